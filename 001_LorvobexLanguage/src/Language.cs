@@ -1,0 +1,8 @@
+namespace Lorvobex.Language
+{
+	public enum Language
+	{
+		Indonesian,
+		English
+	}
+}

@@ -1,0 +1,10 @@
+namespace Lorvobex.Controls.Android
+{
+    public static class ControlsManager
+    {
+        public static void Init()
+        {
+            
+        }
+    }
+}
