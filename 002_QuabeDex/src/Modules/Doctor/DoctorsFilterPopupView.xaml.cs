@@ -3,7 +3,6 @@ using QuabeDex.Controls;
 using ReactiveUI;
 using FFImageLoading.Forms;
 using Lorvobex.ReactivePopup;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
