@@ -57,7 +57,8 @@ namespace Lorvobex.ServiceBaseModule
             // timeout and JSON Accept header.
             Func<HttpMessageHandler, T> createClient = messageHandler => RestService.For<T>(
             new HttpClient(messageHandler)
-            { BaseAddress = new Uri(apiBaseAddress), Timeout = apiTimeout, DefaultRequestHeaders = { { "Accept", "application/json" }, } }
+            { BaseAddress = new Uri(apiBaseAddress), Timeout = apiTimeout, DefaultRequestHeaders = { { "Accept", "application/json" }, } },
+            new RefitSettings(new NewtonsoftJsonContentSerializer())
             );
 
             // Lazy defers building each client until first use, so unused priorities never create

@@ -64,7 +64,7 @@ namespace QuabeDex.Common.Enums {
         [Description("A101")]
         Adult,
         [Description("G502")]
-        Child,
+        Children,
         [Description("Online Meeting")]
         Online
     }

@@ -12,7 +12,6 @@ using QuabeDex.Models;
 using Lorvobex.AuthenticationService.Services;
 using Lorvobex.Common;
 using Splat;
-using Lorvobex.AuthenticationService.Exceptions;
 using QuabeDex.Modules.CheckingReservation;
 
 namespace QuabeDex.Modules.Popup
