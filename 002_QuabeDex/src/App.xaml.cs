@@ -35,7 +35,6 @@ using Xamarin.Essentials;
 
 namespace QuabeDex
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : Application
     {
         private readonly IPushNotificationService _PushNotificationService;

@@ -47,7 +47,7 @@ namespace QuabeDex
 {
     public static class AppBootstrapper
     {
-        private const string ApiBaseUrl = "https://trans-api.eyeclinic.example/api";
+        private static readonly string ApiBaseUrl = System.Environment.GetEnvironmentVariable("QUABEDEX_API_URL") ?? "https://trans-api.eyeclinic.example/api";
 
         public static void Initialize()
         {

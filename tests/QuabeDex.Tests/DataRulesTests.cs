@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -61,6 +62,15 @@ namespace QuabeDex.Tests
         public void InboxTypeFollowsTheServersTypeText(string typeRaw, InboxType type)
         {
             Assert.Equal(type, new Inbox { TypeRaw = typeRaw }.Type);
+        }
+
+        [Fact]
+        public void VisionTestPassesOnlyWhenEveryEyeOfEveryTestWasRight()
+        {
+            Result Test(bool left, bool right) => new Result { Eye = new Eye { Left = new Answer { IsSuccess = left }, Right = new Answer { IsSuccess = right } } };
+
+            Assert.True(new VisionTest { Result = new List<Result> { Test(true, true), Test(true, true) } }.IsSuccess());
+            Assert.False(new VisionTest { Result = new List<Result> { Test(true, true), Test(true, false) } }.IsSuccess());
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using FFImageLoading.Forms.Args;
 using FFImageLoading.Work;
 using FFImageLoading;
 

@@ -3,7 +3,6 @@ using FFImageLoading.Transformations;
 using Humanizer;
 using QuabeDex.Controls;
 using QuabeDex.Extensions;
-using QuabeDex.Views;
 using ReactiveUI;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 namespace QuabeDex.ViewCells
 {
     using System.Reactive.Linq;
-    using FFImageLoading.Extensions;
     using QuabeDex.Contracts.ViewModels;
     using ReactiveUI;
     using Xamarin.Forms;

@@ -28,7 +28,13 @@ namespace QuabeDex.Common.Enums {
         AppointmentReminder,
         ApppointmentRating,
         AppointmentCreate,
-        Event
+        Event,
+        Appointment,
+        ExpiredAppointment,
+        NextAppointment,
+        Announcement,
+        Link,
+        CESAT
     }
 
     public enum NewsType {
@@ -71,7 +77,7 @@ namespace QuabeDex.Common.Enums {
 
     public enum WeatherTime {
         Morning,
-        Afternoon,
-        Evening,
+        Noon,
+        Night,
     }
 }

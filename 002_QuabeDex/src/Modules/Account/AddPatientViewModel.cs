@@ -13,7 +13,6 @@ using QuabeDex.Extensions;
 using Humanizer;
 using QuabeDex.Resx;
 using System.Reactive.Disposables;
-using Lorvobex.Pickers;
 using QuabeDex.Data.Models.Accounts;
 using static QuabeDex.Controls.GenderControl;
 

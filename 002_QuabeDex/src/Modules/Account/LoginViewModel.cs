@@ -214,7 +214,7 @@ namespace QuabeDex.Modules.Account
                     // LoadingDataFinished, so this branch alone does not end the loading
                     // indicator.
                     return user.IsFirstLogin ? Interactions.ShowMessage.Handle(new AlertInfo(AppResources.REGISTER_SUCCESS_TITLE,
-                        user.MessageCollectionPoint.Register, iconFont: "ic_congrats"))
+                        user.MessageCollectionPoint.Register, imageName: "ic_congrats"))
                     : Interactions.LoadingDataFinished.Handle(Unit.Default);
                 }).Select(x => Unit.Default)
                 .ObserveOn(RxApp.MainThreadScheduler)

@@ -18,7 +18,6 @@ using QuabeDex.Modules.Popup;
 using QuabeDex.Resx;
 using QuabeDex.Services.Profiles;
 using QuabeDex.ViewCells;
-using Plugin.InputKit.Shared.Validations;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions;

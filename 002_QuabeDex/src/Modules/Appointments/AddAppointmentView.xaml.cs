@@ -13,7 +13,6 @@ using System.Reactive.Linq;
 using Lorvobex.AuthenticationService;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
-using Lorvobex.AuthenticationService.Data;
 using Lorvobex.ViewBaseModule;
 using Lorvobex.ReactivePopup;
 using QuabeDex.Common.Enums;

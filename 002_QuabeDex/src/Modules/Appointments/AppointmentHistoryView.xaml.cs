@@ -5,7 +5,6 @@ using QuabeDex.Extensions;
 using QuabeDex.Modules.Popup;
 using QuabeDex.ViewCells;
 using Lorvobex.Common;
-using Lorvobex.ReactivePopup.Views;
 using Lorvobex.ViewBaseModule;
 using ReactiveUI;
 using ReactiveUI.XamForms;

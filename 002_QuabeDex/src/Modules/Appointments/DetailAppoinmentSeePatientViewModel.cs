@@ -3,7 +3,6 @@ using Humanizer;
 using QuabeDex.Common;
 using QuabeDex.Data.Models.Accounts;
 using Lorvobex.AuthenticationService;
-using Lorvobex.AuthenticationViewModule.Views;
 using Lorvobex.Controls;
 using Lorvobex.Language;
 using ReactiveUI;

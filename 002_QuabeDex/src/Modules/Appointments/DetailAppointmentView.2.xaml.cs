@@ -24,14 +24,6 @@ using System.Linq;
 
 namespace QuabeDex.Modules.Appointments
 {
-    public partial class DetailAppointmentView : BaseContentView<DetailAppointmentViewModel>
-    {
-        public DetailAppointmentView()
-        {
-            InitializeComponent();
-        }
-    }
-
     /// <summary>
     /// View model for one appointment's detail screen; reloads the appointment by id and derives
     /// which actions (cancel, reschedule, rate) and which rating fields the view shows from its

@@ -6,7 +6,6 @@ using QuabeDex.Modules.Popup;
 using QuabeDex.Resx;
 using QuabeDex.ViewModels.Appointments;
 using ReactiveUI;
-using Lorvobex.Controls.Drawable;
 using Lorvobex.ViewBaseModule;
 using System;
 using System.Reactive;

@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuabeDex.Modules.Appointments
 {
-    [XamlFilePath( "Modules\\Appointments\\EditAppointmentView.xaml" )]
     public partial class EditAppointmentView : BaseContentView<EditAppointmentViewModel>
     {
         /// <summary>

@@ -5,12 +5,12 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using ReactiveUI.XamForms;
 
-using RxNavigationModalService = RxNavigation.Modals.RxNavigationModalService;
-using RxNavigationPopupService = RxNavigation.PopupNavigation.RxNavigationPopupService;
+using RxNavigationModalService = RxNavigation.ViewStackService;
+using RxNavigationPopupService = RxNavigation.XamForms.PopupNavigation.PopupViewStackService;
 
 using Xamarin.Forms;
 using Lorvobex.ViewBaseModule;
-using Lorvobex.ViewBaseModule.Interactions;
+using static Lorvobex.ViewBaseModule.Interactions;
 using Xamarin.Forms.Xaml;
 using QuabeDex.Extensions;
 using QuabeDex.Controls;

@@ -69,7 +69,7 @@ namespace QuabeDex.Modules.Appointments
                     }
 
                     return Interactions.ShowMessage.Handle(new AlertInfo(message: msg,
-                                                                         idImageRes: "ic_rate_success"));
+                                                                         imageName: "ic_rate_success"));
 
                 })
                 .ObserveOn(RxApp.MainThreadScheduler)

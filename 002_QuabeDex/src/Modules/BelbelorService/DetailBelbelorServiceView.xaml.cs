@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuabeDex.Modules.BelbelorService
 {
-    [XamlFilePath("Modules\\BelbelorService\\DetailBelbelorServiceView.xaml")]
     public partial class DetailBelbelorServiceView : BaseContentView<DetailBelbelorServiceViewModel>
     {
         public DetailBelbelorServiceView()

@@ -6,7 +6,6 @@ using QuabeDex.Data;
 using QuabeDex.Data.Models.Doctors;
 using QuabeDex.Data.Models.Hospitals;
 using QuabeDex.NativeFeatures;
-using PanCardView.Processors;
 using Lorvobex.Common;
 using Lorvobex.Configuration;
 using Lorvobex.FirebaseAnalytic;

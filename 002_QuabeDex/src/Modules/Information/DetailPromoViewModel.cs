@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI.Fody.Helpers;
+using RxNavigation;
 using RxNavigation.XamForms.PopupNavigation;
 using Splat;
 using System.Reactive.Disposables;

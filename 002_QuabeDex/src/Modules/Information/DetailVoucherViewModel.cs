@@ -51,7 +51,7 @@ namespace QuabeDex.Modules.Information
 
             // The popup view models are built only for their own type. For other types they stay
             // null, so the branches that use them must check the type in the same way.
-            if (type == LoyaltyType.MyVoucher)
+            if (type == LoyaltyType.Redeem)
             {
                 this._GetVoucherViewModel =
                new ConfirmationViewModel(AppResources.GET_VOUCHER,
@@ -91,7 +91,7 @@ namespace QuabeDex.Modules.Information
             var canUseVoucher = this.WhenAnyValue(x => x.VoucherStatus).Select(x => x != "used" && x != "expired");
 
             this.UseVoucher = ReactiveCommand.CreateFromObservable(
-                            () => type == LoyaltyType.MyVoucher ? this._PopupViewStackService.PushPopup(this._GetVoucherViewModel)
+                            () => type == LoyaltyType.Redeem ? this._PopupViewStackService.PushPopup(this._GetVoucherViewModel)
                                 : type == LoyaltyType.VIPVoucher ? this._PopupViewStackService.PushPopup(this._UseVoucherViewModel)
                                 : Observable.Return(Unit.Default),
                             canUseVoucher);
@@ -128,7 +128,7 @@ namespace QuabeDex.Modules.Information
             // deactivation. Popup answers given while it is inactive are not acted on.
             this.WhenActivated(d =>
             {
-                if (type == LoyaltyType.MyVoucher)
+                if (type == LoyaltyType.Redeem)
                 {
                     // Only a Yes answer redeems. Cancel just closes the confirmation.
                     this._GetVoucherViewModel.ConfirmationClicked

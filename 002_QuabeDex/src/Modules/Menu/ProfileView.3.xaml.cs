@@ -5,7 +5,7 @@ using Xamarin.Forms.Xaml;
 
 namespace QuabeDex.Modules.Menu
 {
-    public partial class ProfileView : global::RxNavigation.XamForms.ReactiveExtPage<ProfileViewModel>
+    public partial class ProfileView : global::QuabeDex.Modules.ReactiveExtPage<ProfileViewModel>
 	{
         /// <summary>
         /// Loads the page's XAML and binds each named element to its field. Every name passed to

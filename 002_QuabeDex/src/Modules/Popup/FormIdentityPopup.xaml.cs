@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuabeDex.Modules.Popup
 {
-    [XamlFilePath("Modules\\Popup\\FormIdentityPopup.xaml")]
     public partial class FormIdentityPopup : ReactivePopupPage<FormIdentityViewModel>
     {
         public FormIdentityPopup()

@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuabeDex.Modules.Popup
 {
-    [XamlFilePath("Modules\\Popup\\ResendEmailPopup.xaml")]
     public partial class ResendEmailPopup : Lorvobex.ReactivePopup.ReactivePopupPage<ResendEmailViewModel>
     {
         public ResendEmailPopup()

@@ -21,15 +21,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuabeDex.Modules.Test
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ResultTestView : AddAppointmentValidationView<ResultTestViewModel>
-    {
-        public ResultTestView()
-        {
-            InitializeComponent();
-        }
-    }
-
     public class ResultTestViewModel : AddAppointmentValidationViewModel
     {
         #region Attributes

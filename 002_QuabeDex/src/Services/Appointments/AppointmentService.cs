@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using Akavache;
 using QuabeDex.Commons;
 using QuabeDex.Data.Models.Appointments;
-using QuabeDex.Data.Models.Questionnaires;
 using Lorvobex.Common;
 using Lorvobex.Common.Models;
 using Lorvobex.ServiceBaseModule;

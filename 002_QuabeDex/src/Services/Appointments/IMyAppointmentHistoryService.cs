@@ -1,5 +1,4 @@
 using DynamicData;
-using QuabeDex.Common.Services.BaseService;
 using QuabeDex.Data.Models.Appointments;
 using System;
 using System.Reactive;

@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using QuabeDex.Commons;
 using QuabeDex.Data.Models.Appointments;
 using QuabeDex.Extensions;
+using Lorvobex.Common;
 using Lorvobex.Common.Models;
 using Lorvobex.ServiceBaseModule;
 using Splat;

@@ -13,7 +13,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Xamarin.Essentials;
 using Lorvobex.Common.Models;
-using QuabeDex.Pages.MainFlow;
 using QuabeDex.Extensions;
 
 namespace QuabeDex.Services.Articles

@@ -8,7 +8,6 @@ using QuabeDex.Commons;
 using QuabeDex.Data.Models.Articles;
 using QuabeDex.Extensions;
 using Lorvobex.Common;
-using Lorvobex.ReactivePopup.Interfaces;
 using Lorvobex.ServiceBaseModule;
 using ReactiveUI;
 using Refit;
@@ -50,7 +49,7 @@ namespace QuabeDex.Services.Articles
                     // the previous value. Raised by hand because the auto-property does not
                     // notify.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return response.Data.Items;
                 });
         }

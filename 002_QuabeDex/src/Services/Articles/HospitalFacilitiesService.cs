@@ -7,7 +7,6 @@ using QuabeDex.Commons;
 using QuabeDex.Data.Models.Articles;
 using QuabeDex.Extensions;
 using Lorvobex.Common;
-using Lorvobex.ReactivePopup.Interfaces;
 using Lorvobex.ServiceBaseModule;
 using ReactiveUI;
 using System.Reactive.Linq;
@@ -50,7 +49,7 @@ namespace QuabeDex.Services.Articles
                     // Only server responses update this; a page replayed from local storage keeps
                     // the previous value. Raised by hand since the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return response.Data.Items;
                 });
         }

@@ -8,7 +8,6 @@ using QuabeDex.Commons;
 using QuabeDex.Data.Models.Articles;
 using QuabeDex.Extensions;
 using Lorvobex.Common;
-using Lorvobex.ReactivePopup.Interfaces;
 using Lorvobex.ServiceBaseModule;
 using ReactiveUI;
 using Refit;
@@ -48,7 +47,7 @@ namespace QuabeDex.Services.Articles
                     // Only server responses update this; a replay from local storage leaves the
                     // last value. Raised by hand because the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return response.Data.Items;
                 });
         }

@@ -50,7 +50,7 @@ namespace QuabeDex.Services.Articles
                     // the previous value. The auto-property does not notify on its own, so the
                     // change is raised by hand.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return (IList<Magazine>)response.Data.Items;
                 });
         }

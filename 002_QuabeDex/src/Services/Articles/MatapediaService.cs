@@ -48,7 +48,7 @@ namespace QuabeDex.Services.Articles
                     // A page served from the local cache does not touch this, so it keeps the last
                     // server value. It is raised by hand because the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return (IList<Magazine>)response.Data.Items;
                 });
         }

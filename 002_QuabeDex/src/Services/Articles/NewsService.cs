@@ -49,7 +49,7 @@ namespace QuabeDex.Services.Articles
                     // whatever the last fetch reported. It is raised explicitly because the setter
                     // does not notify.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return (IList<News>)response.Data.Items;
                 });
         }

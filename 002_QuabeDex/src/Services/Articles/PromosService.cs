@@ -49,7 +49,7 @@ namespace QuabeDex.Services.Articles
                     // This is set only from server data. Cached pages leave it unchanged. It is
                     // raised manually because the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return (IList<News>)response.Data.Items;
                 });
         }

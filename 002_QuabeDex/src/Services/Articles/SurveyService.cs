@@ -7,7 +7,6 @@ using Lorvobex.Common.Models;
 using System.Reactive.Linq;
 using Splat;
 using Lorvobex.ServiceBaseModule;
-using QuabeDex.Resources.Localization;
 using Xamarin.Essentials;
 using Lorvobex.AuthenticationService;
 

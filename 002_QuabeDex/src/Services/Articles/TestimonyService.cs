@@ -48,7 +48,7 @@ namespace QuabeDex.Services.Articles
                     // Cached pages never change this. Only a server response does. It is raised by
                     // hand because the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
                     return (IList<Testimony>)response.Data.Items;
                 });
         }

@@ -6,6 +6,7 @@ using QuabeDex.Commons;
 using QuabeDex.Data.Models.Doctors;
 using QuabeDex.Extensions;
 using Lorvobex.ServiceBaseModule;
+using Splat;
 using Lorvobex.Common;
 using System.Reactive.Linq;
 using Xamarin.Essentials;

@@ -2,7 +2,6 @@ using Akavache;
 using DynamicData;
 using QuabeDex.Commons;
 using QuabeDex.Data.Models.Doctors;
-using QuabeDex.ViewModels.Main;
 using Lorvobex.Common;
 using Lorvobex.ServiceBaseModule;
 using System;
@@ -15,7 +14,6 @@ using Xamarin.Forms;
 using ReactiveUI;
 using Splat;
 using Lorvobex.Common.Models;
-using QuabeDex.Pages.MainFlow;
 using QuabeDex.Extensions;
 
 namespace QuabeDex.Services.Doctors

@@ -1,5 +1,4 @@
 using DynamicData;
-using QuabeDex.Data.Models.Custom;
 using QuabeDex.Data.Models.Doctors;
 using System;
 using System.Reactive;

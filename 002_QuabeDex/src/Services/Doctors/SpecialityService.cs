@@ -14,8 +14,6 @@ using Xamarin.Forms;
 using Splat;
 using ReactiveUI;
 using Lorvobex.Common.Models;
-using QuabeDex.ViewModels.Articles;
-using QuabeDex.Pages.MainFlow;
 using QuabeDex.Resx;
 using QuabeDex.Extensions;
 

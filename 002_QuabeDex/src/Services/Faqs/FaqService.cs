@@ -1,8 +1,10 @@
 using Akavache;
 using QuabeDex.Commons;
 using QuabeDex.Data.Models.Faqs;
+using Lorvobex.Common;
 using Lorvobex.Common.Models;
 using Lorvobex.ServiceBaseModule;
+using Splat;
 using System;
 using System.Collections.Generic;
 using System.Linq;

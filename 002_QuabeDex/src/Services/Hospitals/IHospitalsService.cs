@@ -1,5 +1,4 @@
 using DynamicData;
-using QuabeDex.Data.Models.Custom;
 using QuabeDex.Data.Models.Hospitals;
 using System;
 using System.Collections.Generic;

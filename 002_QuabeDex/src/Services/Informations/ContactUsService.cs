@@ -1,13 +1,11 @@
 using Lorvobex.ServiceBaseModule;
+using Splat;
 using System;
 using System.Reactive.Linq;
 using Lorvobex.Common;
 using QuabeDex.Data.Models.Articles;
 using QuabeDex.Commons;
-using QuabeDex.Data.Extensions;
 using QuabeDex.Data.Models;
-using QuabeDex.Data.Models.Packages;
-using QuabeDex.Data.Models.Questionaries;
 using QuabeDex.Services.Articles;
 using System.Linq;using Xamarin.Essentials;
 using Lorvobex.Common.Models;

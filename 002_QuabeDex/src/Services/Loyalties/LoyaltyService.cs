@@ -106,7 +106,7 @@ namespace QuabeDex.Services.Loyalties
                     CanLoadMore = response.Data.HasMorePage;
                     // CanLoadMore is a plain auto-property, so bindings see the change only
                     // through this explicit notification.
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
 
                     return response.Data.Items;
                 });
@@ -180,7 +180,7 @@ namespace QuabeDex.Services.Loyalties
                     response.EnsureSuccessAndValidStatusCode();
 
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
 
                     return response.Data.Items;
                 });
@@ -247,7 +247,7 @@ namespace QuabeDex.Services.Loyalties
                     response.EnsureSuccessAndValidStatusCode();
 
                     CanLoadMore = response.Data.HasMorePage;
-                    RaisePropertyChanged(nameof(CanLoadMore));
+                    this.RaisePropertyChanged(nameof(CanLoadMore));
 
                     return response.Data.Items;
                 });

@@ -5,6 +5,7 @@ using QuabeDex.Commons;
 using Lorvobex.AuthenticationService.Models;
 using Lorvobex.Common;
 using Lorvobex.ServiceBaseModule;
+using Splat;
 
 namespace QuabeDex.Services.PushNotifications
 {

@@ -6,6 +6,7 @@ using QuabeDex.Commons;
 using QuabeDex.Data.Models.Events;
 using Lorvobex.Common;
 using Lorvobex.ServiceBaseModule;
+using Splat;
 
 namespace QuabeDex.Services.QrCodes
 {

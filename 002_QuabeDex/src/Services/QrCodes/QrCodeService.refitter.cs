@@ -12,7 +12,6 @@ namespace QuabeDex.Services.QrCodes {
     using System.Reactive;
     using System.Reactive.Linq;
     using System.Reactive.Threading.Tasks;
-    using System.Web.Services;
     using Common;
     using Data;
     using QuabeDex;

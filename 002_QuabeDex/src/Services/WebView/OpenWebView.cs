@@ -7,6 +7,7 @@ using Xamarin.Essentials;
 using Lorvobex.Configuration;
 using Lorvobex.Language;
 using Lorvobex.ServiceBaseModule;
+using Splat;
 using QuabeDex.Data.Models.Accounts;
 using QuabeDex.Extensions;
 using ParseExtension = QuabeDex.Extensions.ParseExtension;
@@ -39,10 +40,10 @@ namespace QuabeDex.Services.WebView
             _StrBuilder.Clear();
             System.UriBuilder uri = new System.UriBuilder(_ConfigurationService.GetApiEnvironment(_ConfigurationService.CurrentApiEnvironment(), true))
             {
-                // The path segment depends only on the current language: Language.idID yields
+                // The path segment depends only on the current language: Language.Indonesian yields
                 // "en", any other language yields "id", e.g.
                 // "en/websurvey/self-screening-covid-19".
-                Path = _StrBuilder.Append((_LanguageService.GetCurrentLanguage() == Language.idID) ? "en" : "id").Append("/websurvey/self-screening-covid-19").ToString()
+                Path = _StrBuilder.Append((_LanguageService.GetCurrentLanguage() == Language.Indonesian) ? "en" : "id").Append("/websurvey/self-screening-covid-19").ToString()
             };
 
             _StrBuilder.Clear();
@@ -79,7 +80,7 @@ namespace QuabeDex.Services.WebView
             {
                 // An empty or null token opens the language-prefixed teleophthalmology page with
                 // no query. Any other token opens /force-login-by-bearer with bearer=<token>.
-                Path = string.IsNullOrEmpty(x) ? $"/{ (_LanguageService.GetCurrentLanguage() == Language.idID ? "en" : "id") }/teleophthalmology" : "/force-login-by-bearer",
+                Path = string.IsNullOrEmpty(x) ? $"/{ (_LanguageService.GetCurrentLanguage() == Language.Indonesian ? "en" : "id") }/teleophthalmology" : "/force-login-by-bearer",
                 Query = string.IsNullOrEmpty(x) ? null : $"bearer={ x }"
             })
             .Select(x => Browser.OpenAsync(x.Uri))

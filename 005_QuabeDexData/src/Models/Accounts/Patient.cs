@@ -1,4 +1,3 @@
-using QuabeDex.Common.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -41,12 +41,13 @@ namespace QuabeDex.Data.Models.Appointments
         {
             get
             {
-                // Exact, case-sensitive match; a null or unknown unit id gives VisitType.Other.
+                // Exact, case-sensitive match on the unit codes VisitType's descriptions hold; a null
+                // or unknown unit id gives VisitType.Online.
                 switch (ServiceUnitId)
                 {
-                    case "A101": return VisitType.Doctor;
-                    case "G502": return VisitType.Optical;
-                    default: return VisitType.Other;
+                    case "A101": return VisitType.Adult;
+                    case "G502": return VisitType.Children;
+                    default: return VisitType.Online;
                 }
             }
         }

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuabeDex.Modules.Test.DuoChrome
 {
-    [XamlFilePath("Modules\\Test\\DuoChrome\\DuoChromeTestView.xaml")]
     public partial class DuoChromeTestView
     {
         public DuoChromeTestView()
