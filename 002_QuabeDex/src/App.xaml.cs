@@ -173,7 +173,7 @@ namespace QuabeDex
                 // Pops back to the tab menu first, so the appointment page or the inbox tab opens
                 // on top of the root and not over an older page.
                 if (!(navigationPage.CurrentPage is TabMenuView))
-                    stackPage.PopToRoot();
+                    stackPage.PopToRoot().Subscribe();
 
                 if (notification.Type == InboxType.Appointment && !string.IsNullOrEmpty(notification.TargetId))
                 {

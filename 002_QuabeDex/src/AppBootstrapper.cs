@@ -62,7 +62,7 @@ namespace QuabeDex
 
             // The name given here is the application name that Akavache uses for its storage, so
             // it must be set before BlobCache is touched on the next line.
-            Registrations.Start("BELBELOR");
+            Akavache.Registrations.Start("BELBELOR");
             // The cache has to be set up before the services are registered, because any service
             // built during registration or later reads and writes through BlobCache.
             BlobCache.EnsureInitialized();

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using QuabeDex.Common;
 using QuabeDex.Controls;
 using QuabeDex.Data.Models.Doctors;
 using QuabeDex.Resx;
@@ -49,6 +50,29 @@ namespace QuabeDex.Extensions
         /// </summary>
         public static string ToDateNameWithDay(this DateTimeOffset date, Language? language = null) =>
             date.ToString("dddd, dd MMMM yyyy", language?.ToCultureInfo() ?? AppResources.Culture ?? CultureInfo.CurrentUICulture);
+
+        /// <summary>
+        /// A passed check as Font Awesome's check circle in green, a failed one as its times circle
+        /// in red.
+        /// </summary>
+        public static FormattedString ToFaCheck(this bool isSuccess) => new FormattedString
+        {
+            Spans =
+            {
+                new Span
+                {
+                    Text = isSuccess ? Constant.FaCheckCircle : Constant.FaTimesCircle,
+                    FontFamily = Device.RuntimePlatform == Device.iOS ? Constant.FontAwesomeSiOS : Constant.FontAwesomeSAndroid,
+                    TextColor = (Color)Application.Current.Resources[isSuccess ? "Green" : "RedChoco"]
+                }
+            }
+        };
+
+        /// <summary>
+        /// The date with its month named and the time of day, e.g. "05 January 2020 14:30".
+        /// </summary>
+        public static string ToDateNameWithTime(this DateTimeOffset date, Language? language = null) =>
+            date.ToString("dd MMMM yyyy HH:mm", language?.ToCultureInfo() ?? AppResources.Culture ?? CultureInfo.CurrentUICulture);
 
         /// <summary>
         /// The appointment's date at the start of its time slot: the first "hh:mm" or "hh.mm" in

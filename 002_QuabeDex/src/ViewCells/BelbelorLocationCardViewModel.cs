@@ -4,7 +4,7 @@ using System.Reactive;
 using QuabeDex.Commons;
 using QuabeDex.Data.Models.Appointments;
 using QuabeDex.Data.Models.Hospitals;
-using QuabeDex.Modules.AddAppointmentValidationViewModel;
+using static QuabeDex.Modules.AddAppointmentValidationViewModel;
 using QuabeDex.Modules.Hospitals;
 
 using Lorvobex.FirebaseAnalytic;

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using RxNavigation;
 using Lorvobex.Common;
 using QuabeDex.Common;
-using QuabeDex.Common.Models;
 
 using Lorvobex.Configuration;
 using QuabeDex.Data;

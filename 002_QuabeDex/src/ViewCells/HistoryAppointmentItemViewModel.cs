@@ -25,7 +25,7 @@ namespace QuabeDex.ViewCells
             AppointmentId = appointment.AppointmentId;
             switch (appointment.AppointmentStatusId)
             {
-                case Common.Enums.AppointmentStatus.New:
+                case Common.Enums.AppointmentStatus.Open:
                     AppointmentStatus = HistoryAppointmentStatus.Open;
                    break;
                 case Common.Enums.AppointmentStatus.Confirm:
@@ -34,13 +34,13 @@ namespace QuabeDex.ViewCells
                 case Common.Enums.AppointmentStatus.Cancel:
                     AppointmentStatus = HistoryAppointmentStatus.Cancelled;
                     break;
-                case Common.Enums.AppointmentStatus.Done:
+                case Common.Enums.AppointmentStatus.Closed:
                     AppointmentStatus = appointment.Rating != null ? HistoryAppointmentStatus.DoneWithRating : HistoryAppointmentStatus.DoneWithoutRating;
                     break;
             }
 
             GiveRating = ReactiveCommand.CreateFromObservable((Appointment arg) =>
-                ViewStackService.PushModal(new Modules.Appointments.GiveRatingViewModel(arg)));
+                ViewStackService.PushModal(new Modules.Appointments.GiveRatingViewModel(arg, false)));
             OpenDetailAppointment = ReactiveCommand.CreateFromObservable((Appointment arg) =>
                 ViewStackService.PushPage(new Modules.Appointments.DetailAppointmentViewModel(arg)));
         }

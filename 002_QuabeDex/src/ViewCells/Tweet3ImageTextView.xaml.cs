@@ -1,7 +1,6 @@
 namespace QuabeDex.ViewCells
 {
     using System.Reactive.Linq;
-    using QuabeDex.Contracts.ViewModels;
     using ReactiveUI;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;

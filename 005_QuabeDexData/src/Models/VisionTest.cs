@@ -24,6 +24,12 @@ namespace QuabeDex.Data.Models
         /// True when every test was answered right with both eyes.
         /// </summary>
         public bool IsSuccess() => Result.All(x => x.Eye.Left.IsSuccess && x.Eye.Right.IsSuccess);
+
+        /// <summary>
+        /// Each test's outcome per eye, in test order: an eye answered wrong has a problem.
+        /// </summary>
+        public IEnumerable<(bool LeftEyeHasProblem, bool RightEyeHasProblem)> ToEyeResults() =>
+            Result.Select(x => (!x.Eye.Left.IsSuccess, !x.Eye.Right.IsSuccess));
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace QuabeDex.Modules.Account
         #endregion
 
         public AddPatientViewModel(
-            Patient patient,
+            Patient patient = null,
             IPatientService patientService = default,
             IViewStackService viewStackService = default,
             IFirebaseAnalyticService firebaseAnalyticService = default) : base(viewStackService, firebaseAnalyticService)
@@ -112,7 +112,7 @@ namespace QuabeDex.Modules.Account
                 dateOfBirthError,
                 addressError,
                 genderError,
-                (firstNameError, lastNameError, emailError, mobileError, dateOfBirthError, addressError, genderError) => IsReadOnly || !(firstNameError || lastNameError || emailError.Error || mobileError.Error || dateOfBirthError || addressError || genderError));
+                (firstNameError, lastNameError, emailError, mobileError, dateOfBirthError, addressError, genderError) => IsReadOnly || !(firstNameError || lastNameError || emailError.Item1 || mobileError.Item1 || dateOfBirthError || addressError || genderError));
 
             Save = ReactiveCommand.CreateFromObservable(() =>
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
-using QuabeDex.Common.Models.Profiles;
 using QuabeDex.Resx;
 using QuabeDex.Services.Profiles;
 using Lorvobex.FirebaseAnalytic;

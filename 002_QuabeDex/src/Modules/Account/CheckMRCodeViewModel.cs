@@ -6,7 +6,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RxNavigation;
 using RxNavigation.XamForms.PopupNavigation;
-using ServiceBaseModule.Shared;
 using Splat;
 using System;
 using System.Reactive;

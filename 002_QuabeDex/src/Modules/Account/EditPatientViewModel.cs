@@ -4,7 +4,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
-using QuabeDex.Controls.GenderControl;
+using static QuabeDex.Controls.GenderControl;
 using QuabeDex.Data.Models.Accounts;
 using QuabeDex.Extensions;
 using QuabeDex.Modules.Popup;
@@ -119,8 +119,8 @@ namespace QuabeDex.Modules.Account
             // patient.
             var isValid = isFirstNameValid
                 .CombineLatest(isLastNameValid, isEmailValid, isMobileValid, isDateOfBirthValid, isAddressValid, isGenderValid,
-                               (firstNameError, lastNameError, emailError, mobileError, dateOfBirthError, addressError, genderError) => !firstNameError && !lastNameError && !emailError.hasError &&
-                                                                                                                                       !mobileError.hasError && !dateOfBirthError && !addressError &&
+                               (firstNameError, lastNameError, emailError, mobileError, dateOfBirthError, addressError, genderError) => !firstNameError && !lastNameError && !emailError.Item1 &&
+                                                                                                                                       !mobileError.Item1 && !dateOfBirthError && !addressError &&
                                                                                                                                        !genderError);
 
             #endregion

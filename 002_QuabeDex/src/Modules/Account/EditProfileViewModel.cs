@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using QuabeDex.Controls.GenderControl;
+using static QuabeDex.Controls.GenderControl;
 using QuabeDex.Data.Models.Accounts;
 using QuabeDex.Data.Models;
 using QuabeDex.Extensions;
@@ -348,7 +348,7 @@ namespace QuabeDex.Modules.Account
                 // screen from the photo picker or another page keeps unsaved edits instead of
                 // reloading them.
                 if (string.IsNullOrEmpty(_PatientId))
-                    GetMyFullProfile.InvokeCommand(Observable.Return(Unit.Default));
+                    Observable.Return(Unit.Default).InvokeCommand(GetMyFullProfile);
             });
         }
 

@@ -113,7 +113,7 @@ namespace QuabeDex.Modules.Account
             });
 
             // Show the result of a deletion, then reload the patients
-            GetPatients.InvokeCommand(_DeletePatient
+            _DeletePatient
                 .SelectMany(x =>
                 {
                     var message = x;
@@ -122,7 +122,7 @@ namespace QuabeDex.Modules.Account
 
                     return Interactions.ShowMessage.Handle(new AlertInfo(message));
                 })
-                .Select(_ => Unit.Default));
+                .Select(_ => Unit.Default).InvokeCommand(GetPatients);
 
             // Deletion failures are passed to the loading-failed handler, and the list is not
             // reloaded.

@@ -3,6 +3,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
+using Splat;
 using Lorvobex.AuthenticationService.Services;
 using RxNavigation;
 using Lorvobex.ViewBaseModule;
@@ -97,9 +98,9 @@ namespace QuabeDex.Modules.Account
             _ConfirmPasswordError = isConfirmPasswordError.ToProperty(this, nameof(ConfirmPasswordError));
             // Emits only once both fields have passed their own checks. The value is true when the
             // two strings differ ordinally, so "Abc123" and "abc123" count as a mismatch.
-            IsCombinedPasswordError = isPasswordError.Select(x => x.isError)
+            IsCombinedPasswordError = isPasswordError.Select(x => x.Item1)
                                                      .Where(x => !x)
-                                                     .CombineLatest(isConfirmPasswordError.Select(x => x.isError)
+                                                     .CombineLatest(isConfirmPasswordError.Select(x => x.Item1)
                                                                                           .Where(x => !x),
                                                                     (isPassError, isConfirmPassError) => Password != null && ConfirmPassword != null && !Password.Equals(ConfirmPassword, StringComparison.Ordinal));
 
@@ -114,7 +115,7 @@ namespace QuabeDex.Modules.Account
                                                               isTermsChecked,
                                                               (firstNameError, lastNameError, emailError, combinedPasswordError, termsChecked) => !(firstNameError ||
                                                                                                                                                    lastNameError ||
-                                                                                                                                                   emailError.isError ||
+                                                                                                                                                   emailError.Item1 ||
                                                                                                                                                    combinedPasswordError) && termsChecked);
 
 

@@ -16,7 +16,6 @@ using Microsoft.AppCenter.Analytics;
 using Lorvobex.ViewBaseModule;
 using Lorvobex.ReactivePopup;
 using QuabeDex.Common.Enums;
-using QuabeDex.Common.Models;
 using QuabeDex.Data.Models.Appointments;
 using QuabeDex.Modules.Account;
 using QuabeDex.Modules.Doctor;
@@ -86,7 +85,7 @@ namespace QuabeDex.Modules.Appointments
 
                     // The selector's result depends only on the appointment type; SelectedDoctor
                     // is listed so a doctor change also re-runs UpdateChooseDoctorView.
-                    this.WhenAnyValue(x => x.ViewModel.SelectedDoctorAppointmentType, x => x.ViewModel.SelectedDoctor, (doctorAppointmentType, selectedDoctor) => doctorAppointmentType == DoctorAppointmentOptionsType.LimitedDoctor)
+                    this.WhenAnyValue(x => x.ViewModel.SelectedDoctorAppointmentType, x => x.ViewModel.SelectedDoctor, (doctorAppointmentType, selectedDoctor) => doctorAppointmentType == DoctorAppointmentOptionsType.ChooseDoctorManually)
                     .Do(UpdateChooseDoctorView)
                     .Subscribe()
                     .DisposeWith(disposable);

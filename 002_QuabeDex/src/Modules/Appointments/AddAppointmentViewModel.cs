@@ -80,7 +80,7 @@ namespace QuabeDex.Modules.Appointments
             ISpecialityService specialityService = null, ILanguageService languageService = null,
             IOpenWebView openWebView = null, IMakeAppointmentService makeAppointmentService = null, IPopupViewStackService popupViewStackService = null,
             IViewStackService viewStackService = null, IFirebaseAnalyticService firebaseAnalyticService = null) 
-            : base(viewStackService, firebaseAnalyticService, screenName: "Create Appointment")
+            : base(viewStackService, firebaseAnalyticService, title: "Create Appointment")
         {
             DoctorSchedules = new ObservableCollection<DoctorDateScheduleDropdownItemViewModel>();
 
@@ -197,7 +197,7 @@ namespace QuabeDex.Modules.Appointments
             GetAllDoctorSpecialities.IsExecuting.Subscribe(x => x.ShowLoading());
 
             _GetHospitals = ReactiveCommand.CreateFromObservable(() =>
-                _HospitalService.GetHospitals(isDoctorFromTime: _IsRecommendDoctorSelected));
+                _HospitalService.GetHospitals(availableOnly: _IsRecommendDoctorSelected));
 
             _GetHospitals.ThrownExceptions
                 .SelectMany(ex =>
@@ -277,7 +277,7 @@ namespace QuabeDex.Modules.Appointments
                     _DoctorService.GetRandomDoctorBySpecialityAndHospital(SelectedHospital.Id, SelectedDateForRecommendedDoctor.Value));
 
             _GetRandomDoctor
-                .Do(x => SelectedDoctor = new DoctorForAppointmentItemViewModel(x, isShowTitle: true))
+                .Do(x => SelectedDoctor = new DoctorForAppointmentItemViewModel(x, isChecked: true))
                 .Subscribe();
 
             _GetRandomDoctor.ThrownExceptions
@@ -315,7 +315,7 @@ namespace QuabeDex.Modules.Appointments
             
             _GetDoctorSchedules = ReactiveCommand.CreateFromObservable(() =>
                 _DoctorService.GetDoctorSchedule(SelectedDoctor.Id, SelectedHospital.Id, SelectedVisitType.Id,
-                    isDoctorFromTime: true));
+                    withCache: true));
 
             _GetDoctorSchedules
                 .Do(x =>
@@ -362,7 +362,7 @@ namespace QuabeDex.Modules.Appointments
 
             _GetAvailableTimeSlot = ReactiveCommand.CreateFromObservable(() =>
                 _DoctorService.GetDoctorTimeSlot(SelectedDoctor.Id, SelectedHospital.Id, SelectedVisitType.Id,
-                    SelectedDoctorSchedule.DoctorSchedule.Date, isDoctorFromTime: true));
+                    SelectedDoctorSchedule.DoctorSchedule.Date, withCache: true));
 
             _GetAvailableTimeSlot
                 .Do(x =>
@@ -504,7 +504,7 @@ namespace QuabeDex.Modules.Appointments
                         SelectedSpeciality = _Specialities.FirstOrDefault(v =>
                             v.Id == (appointmentDoctor.SpecialityId ??
                                      appointmentDoctor.Doctor.Speciality.FirstOrDefault().Id));
-                        SelectedDoctor = new DoctorForAppointmentItemViewModel(appointmentDoctor.Doctor, isShowTitle: true);
+                        SelectedDoctor = new DoctorForAppointmentItemViewModel(appointmentDoctor.Doctor, isChecked: true);
                     }
                 })
                 .DisposeWith(_Disposables);
@@ -593,10 +593,10 @@ namespace QuabeDex.Modules.Appointments
             // Schedules are fetched only when hospital, visit type and doctor are all set. The 300
             // ms throttle folds a burst of changes, such as a hospital reset followed by a new
             // doctor, into one request that uses the latest values.
-            _GetDoctorSchedules.InvokeCommand(isCanGetDoctorSchedule
+            isCanGetDoctorSchedule
                 .ObserveOn(RxApp.TaskpoolScheduler)
                 .Throttle(TimeSpan.FromMilliseconds(300))
-                .Where(x => x).Select(_ => Unit.Default))
+                .Where(x => x).Select(_ => Unit.Default).InvokeCommand(_GetDoctorSchedules)
                 .DisposeWith(_Disposables);
 
             DoctorSchedules.ToObservableChangeSet()
@@ -655,7 +655,7 @@ namespace QuabeDex.Modules.Appointments
             DoctorTimeSchedules.Clear();
             SelectedDoctorTimeSchedule = null;
             SelectedDoctorAppointmentType =
-                _IsRecommendDoctorSelected ? DoctorAppointmentOptionsType.Recommend : DoctorAppointmentOptionsType.Select;
+                _IsRecommendDoctorSelected ? DoctorAppointmentOptionsType.RecommendDoctor : DoctorAppointmentOptionsType.ChooseDoctorManually;
             if (selectVisitType)
             {
                 SelectedVisitType = _IsAdultVisitTypeSelected

@@ -112,26 +112,26 @@ namespace QuabeDex.Modules.Appointments
                     // was before the reload.
                     switch (x.AppointmentStatusId)
                     {
-                        case AppointmentStatus.WaitingForConfirmation:
+                        case AppointmentStatus.Open:
                             IsCancelAppointmentVisible = true;
                             // Video visits cannot be rescheduled while waiting for confirmation.
-                            IsRescheduleAppointmentVisible = x.VisitType != VisitType.Video;
+                            IsRescheduleAppointmentVisible = x.VisitType != VisitType.Online;
                             CancelAppointmentButtonBackgroundColor = Color.White;
                             CancelAppointmentButtonTextColor = (Color)Application.Current.Resources["TextBlack"];
                             IsGiveRatingVisible = false;
                             IsRatingVisible = false;
                             break;
-                        case AppointmentStatus.Accepted:
+                        case AppointmentStatus.Confirm:
                             // Once accepted, only non-video visits may still be cancelled, and the
                             // button switches to the filled blue style.
-                            IsCancelAppointmentVisible = x.VisitType != VisitType.Video;
+                            IsCancelAppointmentVisible = x.VisitType != VisitType.Online;
                             IsRescheduleAppointmentVisible = false;
                             CancelAppointmentButtonBackgroundColor = (Color)Application.Current.Resources["Blue"];
                             CancelAppointmentButtonTextColor = Color.White;
                             IsGiveRatingVisible = false;
                             IsRatingVisible = false;
                             break;
-                        case AppointmentStatus.Done:
+                        case AppointmentStatus.Closed:
                             IsCancelAppointmentVisible = false;
                             IsRescheduleAppointmentVisible = false;
                             // A finished visit shows either its existing rating or the button to
@@ -154,7 +154,7 @@ namespace QuabeDex.Modules.Appointments
                                 IsGiveRatingVisible = true;
                             }
                             break;
-                        case AppointmentStatus.Cancelled:
+                        case AppointmentStatus.Cancel:
                             IsCancelAppointmentVisible = false;
                             IsRescheduleAppointmentVisible = false;
                             IsGiveRatingVisible = false;

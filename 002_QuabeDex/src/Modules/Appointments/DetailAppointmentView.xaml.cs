@@ -4,7 +4,6 @@ using QuabeDex.Data.Models.Appointments;
 using QuabeDex.Extensions;
 using QuabeDex.Modules.Popup;
 using QuabeDex.Resx;
-using QuabeDex.ViewModels.Appointments;
 using ReactiveUI;
 using Lorvobex.ViewBaseModule;
 using System;
@@ -140,7 +139,7 @@ namespace QuabeDex.Modules.Appointments
                 this.OneWayBind(ViewModel,
                     vm => vm.Appointment,
                     v => v.ArrivalSuggestLabel.IsVisible,
-                    c => c.AppointmentStatusId == AppointmentStatus.Open && c.VisitType != VisitType.Meeting
+                    c => c.AppointmentStatusId == AppointmentStatus.Open && c.VisitType != VisitType.Online
                 );
 
                 // The point notes show only for closed appointments with a non-empty message. A

@@ -1,8 +1,5 @@
 using QuabeDex.Controls;
-using QuabeDex.Helpers;
 using QuabeDex.Common;
-using QuabeDex.Configurations;
-using QuabeDex.Services.Abstracts;
 using Plugin.FirebasePushNotification;
 using Lorvobex.ViewBaseModule;
 using ReactiveUI.XamForms;

@@ -24,10 +24,10 @@ namespace QuabeDex.Modules.Appointments
             InitializeComponent();
 
             // Picker items are expected to expose Title, which is what each picker shows.
-            PatientPicker.ItemDisplayBinding = new Binding(nameof(DropDownItemViewModel.Title));
-            SpecializationPicker.ItemDisplayBinding = new Binding(nameof(DropDownItemViewModel.Title));
-            HospitalPicker.ItemDisplayBinding = new Binding(nameof(DropDownItemViewModel.Title));
-            DatePicker.ItemDisplayBinding = new Binding(nameof(DropDownItemViewModel.Title));
+            PatientPicker.ItemDisplayBinding = new Binding(nameof(Account.PatientDropDownItemViewModel.Title));
+            SpecializationPicker.ItemDisplayBinding = new Binding(nameof(Doctor.FilterItemViewModel.Title));
+            HospitalPicker.ItemDisplayBinding = new Binding(nameof(Doctor.FilterItemViewModel.Title));
+            DatePicker.ItemDisplayBinding = new Binding(nameof(DoctorDateScheduleDropdownItemViewModel.Title));
 
             // The earliest date offered is tomorrow. It is computed once here, so a view kept
             // alive past midnight keeps the older bound.

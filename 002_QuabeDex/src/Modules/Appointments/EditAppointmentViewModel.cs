@@ -49,7 +49,7 @@ namespace QuabeDex.Modules.Appointments
 		public ReactiveCommand<Unit, Unit> SelectChildrenVisitType { get; }
 		public ReactiveCommand<Unit, (Appointment appointmentResult, string message)> MakeAppointment { get; }
 		public ReactiveCommand<Unit, Unit> GetMyPatients { get; }
-		private readonly ReactiveCommand<Unit, Doctor> _GetRandomDoctor;
+		private readonly ReactiveCommand<Unit, Data.Models.Doctors.Doctor> _GetRandomDoctor;
 		private readonly ReactiveCommand<Unit, Unit> _GetHospitals;
 		private readonly ReactiveCommand<Unit, IEnumerable<DoctorSchedule>> _GetDoctorSchedules;
 		private readonly ReactiveCommand<Unit, IEnumerable<string>> _GetAvailableTimeSlot;
@@ -322,7 +322,7 @@ namespace QuabeDex.Modules.Appointments
 
 			// Reads the backing field at execution time, so the hospital list fetched depends on
 			// which doctor option is active when the command runs, not when it was created.
-			this._GetHospitals = ReactiveCommand.CreateFromObservable(() => _HospitalService.GetHospitals(userDoctor: _IsRecommendDoctorSelected));
+			this._GetHospitals = ReactiveCommand.CreateFromObservable(() => _HospitalService.GetHospitals(availableOnly: _IsRecommendDoctorSelected));
 			this._GetHospitals.ThrownExceptions.SelectMany(async ex =>
 			{
 				this.Log().Write(ex, $"{this.VmName}/_GetHospitals", LogLevel.Error);
@@ -362,7 +362,7 @@ namespace QuabeDex.Modules.Appointments
 
 			// Requires SelectedHospital and SelectedDateForRecommendedDoctor to be non-null when
 			// invoked; it is only triggered after a date is picked.
-			this._GetRandomDoctor = ReactiveCommand.CreateFromObservable<Unit, Doctor>(
+			this._GetRandomDoctor = ReactiveCommand.CreateFromObservable<Unit, Data.Models.Doctors.Doctor>(
 				_ => _DoctorService.GetRandomDoctorBySpecialityAndHospital(SelectedHospital.Id, SelectedDateForRecommendedDoctor.Value));
 			this._GetRandomDoctor.Do(x => SelectedDoctor = new DoctorForAppointmentItemViewModel(x, true)).Subscribe();
 			this._GetRandomDoctor.ThrownExceptions.SelectMany(async ex =>
@@ -445,7 +445,7 @@ namespace QuabeDex.Modules.Appointments
 			#region Time Schedule Section
 
 			this._GetAvailableTimeSlot = ReactiveCommand.CreateFromObservable(() =>
-				_DoctorService.GetDoctorTimeSlot(SelectedDoctor.Id, SelectedHospital.Id, SelectedVisitType.Id, SelectedDoctorSchedule.DoctorSchedule.Date));
+				_DoctorService.GetDoctorTimeSlot(SelectedDoctor.Id, SelectedHospital.Id, SelectedVisitType.Id, SelectedDoctorSchedule.DoctorSchedule.Date, !_IsInParsingDetailAppointment));
 			this._GetAvailableTimeSlot.Do(x =>
 			{
 				DoctorTimeSchedules.Clear();
@@ -757,8 +757,8 @@ namespace QuabeDex.Modules.Appointments
 			DoctorTimeSchedules.Clear();
 			SelectedDoctorTimeSchedule = null;
 			SelectedDoctorAppointmentType = IsRecommendDoctorSelected
-				? DoctorAppointmentOptionsType.RandomBasedOnHospital
-				: DoctorAppointmentOptionsType.Choose;
+				? DoctorAppointmentOptionsType.RecommendDoctor
+				: DoctorAppointmentOptionsType.ChooseDoctorManually;
 
 			if (selectVisitType)
 			{

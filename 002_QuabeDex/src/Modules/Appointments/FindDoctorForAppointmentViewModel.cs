@@ -148,7 +148,7 @@ namespace QuabeDex.Modules.Appointments
                 // activated.
                 this.WhenAnyValue(x => x._DoctorService.CanLoadMore)
                     .DistinctUntilChanged()
-                    .ToProperty(this, x => x.CanLoadMore, out _CanLoadMore, false).DisposeWith(disposable);
+                    .ToProperty(this, x => x.CanLoadMore, out _CanLoadMore, initialValue: false).DisposeWith(disposable);
             });
         }
 

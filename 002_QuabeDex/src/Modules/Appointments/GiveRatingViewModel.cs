@@ -74,7 +74,7 @@ namespace QuabeDex.Modules.Appointments
                 })
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .SelectMany(x => ViewStackService.PopModal()
-                                                 .LoggedCatch(this, ex => Observable.Return(Unit.Default))
+                                                 .LoggedCatch(this, (Exception ex) => Observable.Return(Unit.Default))
                                                  .SelectMany(y => !isFromDetailAppointment ? ViewStackService
                                                                                             .PushPage(new DetailAppointmentViewModel(appointment), null, false, true)
                                                                                            : Observable.Return(Unit.Default)))

@@ -12,6 +12,7 @@ using System.Reactive.Linq;
 using Lorvobex.FirebaseAnalytic;
 using Lorvobex.ViewBaseModule;
 using ReactiveUI;
+using Splat;
 using Xamarin.Forms;
 
 namespace QuabeDex.Modules.BelbelorService

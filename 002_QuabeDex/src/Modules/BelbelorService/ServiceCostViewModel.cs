@@ -16,7 +16,7 @@ using Lorvobex.ViewBaseModule;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RxNavigation;
-using ServiceBaseModule;
+using Splat;
 using System.Collections.Generic;
 using System.Reactive;
 using System.Reactive.Linq;

@@ -44,7 +44,7 @@ namespace QuabeDex.Modules.BelbelorService
         public ThankYouViewModel(
             IEnumerable<AppLink> appLinks,
             IHospitalsService hospitalsService = null)
-            : base(firebaseAnalytic: null, title:"Thank You")
+            : base(firebaseAnalyticService: null, title:"Thank You")
         {
             // An injected service takes priority; otherwise the one registered with Splat is used.
             _HospitalsService = hospitalsService ?? Locator.Current.GetService<IHospitalsService>();

@@ -117,12 +117,12 @@ namespace QuabeDex.Modules.Doctor
             SpecialityLabel.Text = string.Join(", ", v.Speciality.Select(x => x.Title));
         }
 
-        private void TabAClicked(object sender, EventArgs e)
+        private void TabAClicked(object sender, System.EventArgs e)
         {
             SetCurrentTab(0);
         }
 
-        private void TabBClicked(object sender, EventArgs e)
+        private void TabBClicked(object sender, System.EventArgs e)
         {
             SetCurrentTab(1);
         }

@@ -74,7 +74,7 @@ namespace QuabeDex.Modules.Doctor
 
             GetSpeciality = ReactiveCommand.CreateFromObservable(() =>
             {
-                return _SpecialityService.GetSpecialities(getOnlyEnabled: true);
+                return _SpecialityService.GetSpecialities(includeAllSpecialities: true);
             });
 
             GetSpeciality
@@ -103,7 +103,7 @@ namespace QuabeDex.Modules.Doctor
                 .Subscribe();
             GetHospitals = ReactiveCommand.CreateFromObservable(() =>
             {
-                return _HospitalService.GetHospitals(getOnlyEnabled: true);
+                return _HospitalService.GetHospitals(includeAllHospitals: true);
             });
             GetHospitals
                 .ThrownExceptions

@@ -90,7 +90,7 @@ namespace QuabeDex.Modules.Doctor
 
             // Throttle lets only the last of several clicks within 100 ms through, so a quick
             // double tap opens the filter once.
-            Observable.FromEvent<EventHandler, EventArgs>(h => new EventHandler((sender, e) => h(e)), h => FilterButton.Clicked += h, h => FilterButton.Clicked -= h)
+            Observable.FromEvent<EventHandler, System.EventArgs>(h => new EventHandler((sender, e) => h(e)), h => FilterButton.Clicked += h, h => FilterButton.Clicked -= h)
                 .Throttle(TimeSpan.FromMilliseconds(100), RxApp.MainThreadScheduler)
                 .Select(_ => Unit.Default)
                 .InvokeCommand(ViewModel.OpenFilter)

@@ -64,11 +64,11 @@ namespace QuabeDex.Modules.Doctor
             // The command parameter is the name search; the filters come from fields. A filter id
             // of 0, or a day of -1, is sent as "no filter", so 0 and -1 stand for an "any" choice.
             GetDoctors = ReactiveCommand.CreateFromObservable<string, Unit>(searchByName =>
-                _DoctorService.GetDoctors(pageToLoad: _CurrentPage,
+                _DoctorService.GetDoctors(page: _CurrentPage,
                     searchByName: searchByName,
                     specialityId: _SelectedSpeciality == 0 ? default(int?) : _SelectedSpeciality,
                     hospitalId: _SelectedHospital == 0 ? default(int?) : _SelectedHospital,
-                    dayOfWeek: _SelectedScheduleDay.HasValue && _SelectedScheduleDay != -1
+                    scheduleDay: _SelectedScheduleDay.HasValue && _SelectedScheduleDay != -1
                         ? ((DayOfWeek)_SelectedScheduleDay.Value).ToString()
                         : null, 10));
             GetDoctors.ThrownExceptions
@@ -101,11 +101,11 @@ namespace QuabeDex.Modules.Doctor
                 // The page is increased before the request and is not rolled back if it fails, so
                 // a retry asks for the next page.
                 _CurrentPage++;
-                return _DoctorService.GetDoctors(pageToLoad: _CurrentPage,
+                return _DoctorService.GetDoctors(page: _CurrentPage,
                     searchByName: SearchText,
                     specialityId: _SelectedSpeciality == 0 ? default(int?) : _SelectedSpeciality,
                     hospitalId: _SelectedHospital == 0 ? default(int?) : _SelectedHospital,
-                    dayOfWeek: _SelectedScheduleDay.HasValue && _SelectedScheduleDay != -1
+                    scheduleDay: _SelectedScheduleDay.HasValue && _SelectedScheduleDay != -1
                         ? ((DayOfWeek)_SelectedScheduleDay.Value).ToString()
                         : null, 10);
             });

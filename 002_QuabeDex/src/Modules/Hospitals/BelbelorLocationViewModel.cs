@@ -9,8 +9,6 @@ using DynamicData;
 using DynamicData.Binding;
 using QuabeDex.Common;
 using QuabeDex.Commons;
-using QuabeDex.Data.Services;
-using QuabeDex.Modules.Profiles;
 using QuabeDex.Services.Hospitals;
 using QuabeDex.Services.Profiles;
 using QuabeDex.ViewCells;

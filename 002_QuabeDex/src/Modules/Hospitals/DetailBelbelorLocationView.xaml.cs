@@ -13,7 +13,6 @@ using QuabeDex.Commons;
 using QuabeDex.Controls;
 using QuabeDex.ViewCells;
 using System.Collections.Generic;
-using QuabeDex.Resources;
 using QuabeDex.Resx;
 using Lorvobex.ViewBaseModule;
 using QuabeDex.Data.Models.Hospitals;

@@ -9,7 +9,6 @@ using ReactiveUI;
 using Lorvobex.ViewBaseModule;
 
 using QuabeDex.ViewCells;
-using QuabeDex.Helpers;
 
 namespace QuabeDex.Modules.Information
 {

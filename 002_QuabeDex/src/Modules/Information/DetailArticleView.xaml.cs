@@ -9,7 +9,6 @@ using System;
 using System.Net;
 using QuabeDex.Commons;
 using QuabeDex.NativeFeatures;
-using QuabeDex.Modules.Notification;
 using Lorvobex.FirebaseAnalytic;
 using RxNavigation;
 using Xamarin.Forms;

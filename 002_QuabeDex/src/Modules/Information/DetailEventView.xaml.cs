@@ -7,22 +7,16 @@ using ReactiveUI;
 using ReactiveUI.XamForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using QuabeDex.Rests;
 using QuabeDex.Commons;
-using QuabeDex.Commons.Constants;
 using QuabeDex.Data.Models;
 using QuabeDex.Data.Models.Articles;
 using QuabeDex.Extensions;
-using QuabeDex.Modules.Main;
-using QuabeDex.Modules.Authentications;
 using QuabeDex.Resx;
 using RxNavigation;
 using Event = QuabeDex.Data.Models.Articles.Event;
 using QuabeDex.NativeFeatures;
-using QuabeDex.Rests.Requests;
 using System.Reactive.Subjects;
 using Lorvobex.FirebaseAnalytic;
-using QuabeDex.Modules.Notification;
 using Lorvobex.ViewBaseModule;
 
 namespace QuabeDex.Modules.Information

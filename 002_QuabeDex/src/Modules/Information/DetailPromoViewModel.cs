@@ -19,15 +19,12 @@ using QuabeDex.Common.Enums;
 using ZXing.Net.Mobile.Forms;
 using QuabeDex.Data.Models;
 using QuabeDex.Services.Appointments;
-using QuabeDex.Services.Partners;
 using QuabeDex.Services.Profiles;
-using QuabeDex.Commons.Validations;
 using Lorvobex.FirebaseAnalytic;
 using Lorvobex.ViewBaseModule;
 using QuabeDex.Services.Articles;
 using QuabeDex.Extensions;
 using QuabeDex.Data.Models.Articles;
-using QuabeDex.Common.Exceptions;
 namespace QuabeDex.Modules.Information
 {
     /// <summary>
@@ -59,7 +56,7 @@ namespace QuabeDex.Modules.Information
             // the null voucher.
             _FormIdentityViewModel = new FormIdentityViewModel(
                 news.Id,
-                FormType.ARTICLE,
+                FormType.Promo,
                 news.Voucher?.AvailableStock ?? 0
             );
 

@@ -9,7 +9,6 @@ using QuabeDex.Data.Models.Articles;
 using QuabeDex.Data.Models.Loyalties;
 using QuabeDex.Modules.Account;
 using QuabeDex.Modules.Popup;
-using QuabeDex.Modules.ScanQr;
 using QuabeDex.NativeFeatures;
 using QuabeDex.Resx;
 using QuabeDex.Services.Loyalties;

@@ -3,8 +3,8 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Lorvobex.ViewBaseModule;
-using QuabeDex.Services.Preference;
 using QuabeDex.Services.Articles;
 using DynamicData;
 using ReactiveUI;
@@ -18,10 +18,8 @@ using Xamarin.Essentials;
 using Lorvobex.FirebaseAnalytic;
 using QuabeDex.Data.Models.Articles;
 using Lorvobex.Language;
-using QuabeDex.Services.SetPreferences;
 using Lorvobex.FirebaseAnalytic;
 using Lorvobex.Configuration;
-using QuabeDex.Services.Preference;
 
 
 namespace QuabeDex.Modules.Information
@@ -35,7 +33,7 @@ namespace QuabeDex.Modules.Information
 		ObservableAsPropertyHelper<bool> _CanLoadMore;
 
 		public ListMagazineViewModel(string title, IMagazineService magazineService, IViewStackService viewStackService = null,  IFirebaseAnalyticService firebaseAnalyticService = null)
-			: base(viewStackService: viewStackService, firebaseAnalyticService: firebaseAnalyticService, vmName:$"List {title}")
+			: base(viewStackService: viewStackService, firebaseAnalyticService: firebaseAnalyticService, title:$"List {title}")
 		{
 			Title = title;
 			_MagazineService = magazineService ?? Locator.Current.GetService<IMagazineService>();

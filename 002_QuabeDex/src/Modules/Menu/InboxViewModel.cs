@@ -218,7 +218,7 @@ namespace QuabeDex.Modules.Menu
                     {
                         case InboxType.Promo:
                             return _PromoService.GetDetailPromo(id, false)
-                                                .LoggedCatch(this, ex =>
+                                                .LoggedCatch(this, (Exception ex) =>
                                                 {
                                                     Interactions.LoadingDataFailed.Handle(ex).Subscribe();
                                                     // Mapping a failure to null lets the SelectMany
@@ -235,7 +235,7 @@ namespace QuabeDex.Modules.Menu
                                                 });
                         case InboxType.Survey:
                             return _SurveyService.GetDetailSurvey(id, false)
-                                                 .LoggedCatch(this, ex =>
+                                                 .LoggedCatch(this, (Exception ex) =>
                                                  {
                                                      Interactions.LoadingDataFailed.Handle(ex).Subscribe();
                                                      return Observable.Return<Survey>(null);
@@ -252,7 +252,7 @@ namespace QuabeDex.Modules.Menu
                                                  });
                         case InboxType.Event:
                             return _EventService.GetDetailEvent(id, false)
-                                                .LoggedCatch(this, ex =>
+                                                .LoggedCatch(this, (Exception ex) =>
                                                 {
                                                     Interactions.LoadingDataFailed.Handle(ex).Subscribe();
                                                     return Observable.Return<Data.Models.Articles.Event>(null);
@@ -275,7 +275,7 @@ namespace QuabeDex.Modules.Menu
                 // Appointment targets are passed to the service as the raw string, so they are not
                 // required to be numeric.
                 return _AppointmentService.GetDetailAppointment(targetId, false)
-                                          .LoggedCatch(this, ex =>
+                                          .LoggedCatch(this, (Exception ex) =>
                                           {
                                               Interactions.LoadingDataFailed.Handle(ex).Subscribe();
                                               return Observable.Return<Data.Models.Appointments.Appointment>(null);

@@ -7,6 +7,7 @@ using QuabeDex.Modules.Information;
 using QuabeDex.Services.Profiles;
 using QuabeDex.Services.WebView;
 using Lorvobex.AuthenticationService.Models;
+using Lorvobex.Common;
 using Lorvobex.ViewBaseModule;
 using ReactiveUI;
 using System.Reactive;

@@ -1,7 +1,6 @@
 using System;
 using System.Reactive;
 using System.Reactive.Subjects;
-using QuabeDex.Modules.Main;
 using ReactiveUI;
 using RxNavigation.XamForms.PopupNavigation;
 using Xamarin.Forms;

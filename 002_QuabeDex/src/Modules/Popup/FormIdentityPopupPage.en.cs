@@ -12,7 +12,6 @@ using QuabeDex.Commons;
 using QuabeDex.Common.Enums;
 using QuabeDex.Resx;
 using ReactiveUI.Fody.Helpers;
-using Lorvobex.Common;
 using System.Reactive.Subjects;
 using Lorvobex.ReactivePopup;
 using Lorvobex.ViewBaseModule;
@@ -62,8 +61,16 @@ namespace QuabeDex.Modules.Popup
 
         public IObservable<bool> FormSent => _FormSent;
 
-        public FormIdentityViewModel(FormType formType, long id)
+        public FormIdentityViewModel(long id, FormType formType = FormType.Service, int slotAvailable = -1)
         {
+            SlotAvailable = slotAvailable;
+            _PromoService = Locator.Current.GetService<IPromoService>();
+            _InformationService = Locator.Current.GetService<IInformationService>();
+            _ProfileService = Locator.Current.GetService<IProfileService>();
+            _Settings = Locator.Current.GetService<ISettings>();
+            _PopupViewStackService = PopupViewStackService;
+            _ConfirmationPopupViewModel = new ConfirmationViewModel(AppResources.FORM_SEND_QUESTION_TITLE_CAPS, AppResources.FORM_SEND_QUESTION_DESC_CAPS,
+                                                                    AppResources.YES_ALL_CAPS, AppResources.CANCEL_ALL_CAPS, true);
 
             // Null profiles are filtered out, so the fields keep their current values when no
             // profile comes back.

@@ -8,11 +8,9 @@ using RxNavigation;
 using RxNavigation.XamForms.PopupNavigation;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using QuabeDex.Models;
 using Lorvobex.AuthenticationService.Services;
 using Lorvobex.Common;
 using Splat;
-using QuabeDex.Modules.CheckingReservation;
 
 namespace QuabeDex.Modules.Popup
 {

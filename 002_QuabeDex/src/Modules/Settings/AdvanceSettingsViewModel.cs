@@ -47,13 +47,13 @@ namespace QuabeDex.Modules.Settings
             // clipboard.
             _PushNotificationService.GetToken().Subscribe(x => FirebaseToken = x);
 
-            ApiEndpoint = _ConfigurationService.CurrentApiEnvironment() == Environment.STAGING
+            ApiEndpoint = _ConfigurationService.CurrentApiEnvironment() == Environment.Development
                 ? "https://development.example"
                 : "https://trans-api.example";
 
             // Index 0 is staging and 1 is live. SaveSettings maps the index back the same way, so
             // the two must stay in step.
-            SelectedEndpoint = _ConfigurationService.CurrentApiEnvironment() == Environment.STAGING
+            SelectedEndpoint = _ConfigurationService.CurrentApiEnvironment() == Environment.Development
                 ? 0
                 : 1;
 
@@ -77,7 +77,7 @@ namespace QuabeDex.Modules.Settings
             {
                 // Only index 0 maps to staging; any other index, including an out-of-range one,
                 // saves live.
-                var env = SelectedEndpoint == 0 ? Environment.STAGING : Environment.LIVE;
+                var env = SelectedEndpoint == 0 ? Environment.Development : Environment.Production;
 
                 // The image client and the API environment are both switched, so images and API
                 // calls go to the same server after the save.

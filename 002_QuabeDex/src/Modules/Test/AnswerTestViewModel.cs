@@ -78,7 +78,7 @@ namespace QuabeDex.Modules.Test
                         result.Eye.Left = GetAnswer(result.Eye.Left.ActualAnswer, arg);
                         switch (visionTest.Current.TestType)
                         {
-                            case TestType.AjusmentVA:
+                            case TestType.VisualAcuity:
                                 return ViewStackService.PushAndDestroyLastPage(
                                     new VisualAcuityTestViewModel(visionTest), false);
                             case TestType.Astigmatism:
@@ -90,7 +90,7 @@ namespace QuabeDex.Modules.Test
                             case TestType.DuoChrome:
                                 return ViewStackService.PushAndDestroyLastPage(
                                     new DuoChromeTestViewModel(visionTest), false);
-                            case TestType.Colorblindness:
+                            case TestType.ColorBlind:
                                 return ViewStackService.PushAndDestroyLastPage(
                                     new ColorBlindTestViewModel(visionTest), false);
                             case TestType.AmslerGrid:

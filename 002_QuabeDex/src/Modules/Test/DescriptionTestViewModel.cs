@@ -52,34 +52,34 @@ namespace QuabeDex.Modules.Test
                 visionTest.Current = result;
                 switch (result.TestType)
                 {
-                    case TestType.VISUAL_ACUITY:
+                    case TestType.VisualAcuity:
                         // The title is also stored on Current, so that later screens given this
                         // VisionTest can read it.
                         Title = visionTest.Current.Title = Resx.AppResources.TEST_VISUAL_ACUITY_ALLCAPS;
                         TestDescription = Resx.AppResources.TEST_VISUAL_ACUITY_DESC;
                         ImageUri = ImageSource.FromFile("va.png");
                         break;
-                    case TestType.ASTIGMATISM:
+                    case TestType.Astigmatism:
                         Title = visionTest.Current.Title = Resx.AppResources.TEST_ASTIGMATISM_ALLCAPS;
                         TestDescription = Resx.AppResources.TEST_ASTIGMATISM_DESC;
                         ImageUri = ImageSource.FromFile("astigmatism.png");
                         break;
-                    case TestType.PRESBYOPIA:
+                    case TestType.Presbyopia:
                         Title = visionTest.Current.Title = Resx.AppResources.TEST_PRESBYOPIA_ALLCAPS;
                         TestDescription = Resx.AppResources.TEST_PRESBYOPIA_DESC;
                         ImageUri = ImageSource.FromFile("presbyopia.png");
                         break;
-                    case TestType.DUO_CHROME:
+                    case TestType.DuoChrome:
                         Title = visionTest.Current.Title = Resx.AppResources.TEST_DUO_CHROME_ALLCAPS;
                         TestDescription = Resx.AppResources.TEST_DUO_CHROME_DESC;
                         ImageUri = ImageSource.FromFile("duo_chrome.png");
                         break;
-                    case TestType.COLOR_BLIND:
+                    case TestType.ColorBlind:
                         Title = visionTest.Current.Title = Resx.AppResources.TEST_COLOR_BLIND_ALLCAPS;
                         TestDescription = Resx.AppResources.TEST_COLOR_BLIND_DESC;
                         ImageUri = ImageSource.FromFile("cbt.png");
                         break;
-                    case TestType.AMSLER_GRID:
+                    case TestType.AmslerGrid:
                         Title = visionTest.Current.Title = Resx.AppResources.TEST_AMSLER_GRID_ALLCAPS;
                         TestDescription = Resx.AppResources.TEST_AMSLER_GRID_DESC;
                         ImageUri = ImageSource.FromFile("agt.png");
@@ -98,24 +98,24 @@ namespace QuabeDex.Modules.Test
 
                                     switch (visionTest.Current.TestType)
                                     {
-                                        case TestType.VISUAL_ACUITY:
+                                        case TestType.VisualAcuity:
                                             // Destroying this description page means going back
                                             // from the test does not land here again.
                                             return ViewStackService
                                             .PushAndDestroyLastPage(new Test.VisualAcuity.VisualAcuityTestViewModel(visionTest));
-                                        case TestType.ASTIGMATISM:
+                                        case TestType.Astigmatism:
                                             return ViewStackService
                                             .PushAndDestroyLastPage(new Test.Astigmatism.AstigmatismTestViewModel(visionTest));
-                                        case TestType.PRESBYOPIA:
+                                        case TestType.Presbyopia:
                                             return ViewStackService
                                             .PushAndDestroyLastPage(new Test.Presbyopia.PresbyopiaTestViewModel(visionTest));
-                                        case TestType.DUO_CHROME:
+                                        case TestType.DuoChrome:
                                             return ViewStackService
                                             .PushAndDestroyLastPage(new Test.DuoChrome.DuoChromeTestViewModel(visionTest));
-                                        case TestType.COLOR_BLIND:
+                                        case TestType.ColorBlind:
                                             return ViewStackService
                                             .PushAndDestroyLastPage(new Test.ColorBlind.ColorBlindTestViewModel(visionTest));
-                                        case TestType.AMSLER_GRID:
+                                        case TestType.AmslerGrid:
                                             return ViewStackService
                                             .PushAndDestroyLastPage(new Test.AmslerGrid.AmslerGridTestViewModel(visionTest));
                                         // Any other TestType falls back to the visual acuity test,
@@ -136,12 +136,12 @@ namespace QuabeDex.Modules.Test
 
                 switch (visionTest.Current.TestType)
                 {
-                    case TestType.VISUAL_ACUITY: { eventName = "Description Vision Test Visual Acuity"; break; }
-                    case TestType.ASTIGMATISM: { eventName = "Description Vision Test Astigmatism"; break; }
-                    case TestType.PRESBYOPIA: { eventName = "Description Vision Test Presbyopia"; break; }
-                    case TestType.DUO_CHROME: { eventName = "Description Vision Test Duo Chrome"; break; }
-                    case TestType.COLOR_BLIND: { eventName = "Description Vision Test Color Blind"; break; }
-                    case TestType.AMSLER_GRID: { eventName = "Description Vision Test Amsler Grid"; break; }
+                    case TestType.VisualAcuity: { eventName = "Description Vision Test Visual Acuity"; break; }
+                    case TestType.Astigmatism: { eventName = "Description Vision Test Astigmatism"; break; }
+                    case TestType.Presbyopia: { eventName = "Description Vision Test Presbyopia"; break; }
+                    case TestType.DuoChrome: { eventName = "Description Vision Test Duo Chrome"; break; }
+                    case TestType.ColorBlind: { eventName = "Description Vision Test Color Blind"; break; }
+                    case TestType.AmslerGrid: { eventName = "Description Vision Test Amsler Grid"; break; }
                 }
 
                 FirebaseAnalyticService.SendPage(eventName, this);

@@ -112,7 +112,7 @@ namespace QuabeDex.Modules.Test
                 // text, and the date is formatted in the current language's culture.
                 var testTimeLbl = new Label
                 {
-                    Text = string.Format(currentLanguage == Lorvobex.Language.Language.id ? "Waktu tes: {0}" : "Test time: {0}", DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm", currentLanguage.ToCultureInfo())),
+                    Text = string.Format(currentLanguage == Lorvobex.Language.Language.Indonesian ? "Waktu tes: {0}" : "Test time: {0}", DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm", currentLanguage.ToCultureInfo())),
                     Margin = new Thickness(0, 30, 0, 10),
                     HorizontalTextAlignment = TextAlignment.Center,
                     FontSize = 12

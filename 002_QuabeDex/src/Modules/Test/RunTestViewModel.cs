@@ -39,7 +39,7 @@ namespace QuabeDex.Modules.Test
                     TestType.Astigmatism => this.ViewStackService.PushAndDestroyLastPage(new AstigmatismAnswerTestViewModel(visionTest)),
                     TestType.Presbyopia => this.ViewStackService.PushAndDestroyLastPage(new PresbyopiaAnswerTestViewModel(visionTest)),
                     TestType.DuoChrome => this.ViewStackService.PushAndDestroyLastPage(new DuoChromeAnswerTestViewModel(visionTest)),
-                    TestType.Colorblind => this.ViewStackService.PushAndDestroyLastPage(new ColorBlindAnswerTestViewModel(visionTest)),
+                    TestType.ColorBlind => this.ViewStackService.PushAndDestroyLastPage(new ColorBlindAnswerTestViewModel(visionTest)),
                     TestType.AmslerGrid => this.ViewStackService.PushAndDestroyLastPage(new AmslerGridAnswerTestViewModel(visionTest)),
                     _ => this.ViewStackService.PushAndDestroyLastPage(new VisualAcuityAnswerTestViewModel(visionTest)),
                 };

@@ -1,6 +1,5 @@
 using QuabeDex.Common;
 using QuabeDex.Modules.Popup;
-using QuabeDex.Modules.TestIntro;
 using Rg.Plugins.Popup.Services;
 using ReactiveUI;
 using ReactiveUI.XamForms;

@@ -8,9 +8,7 @@ using Lorvobex.FirebaseAnalytic;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
-using QuabeDex.Data.Services;
 using QuabeDex.Data.Models;
-using QuabeDex.Common.ViewModels;
 
 namespace QuabeDex.Modules.Test.Presbyopia
 {

@@ -8,10 +8,8 @@ using Refit;
 using Lorvobex.Controls;
 using Lorvobex.ReactivePopup;
 using Rg.Plugins.Popup.Services;
-using QuabeDex.Repository;
 using Lorvobex.AuthenticationService;
 using System.Net.Http;
-using QuabeDex.Modules.Main;
 using QuabeDex.Modules.Popup;
 
 namespace QuabeDex.Modules.Test.VisualAcuity

@@ -1,5 +1,4 @@
 using QuabeDex.Data.Models;
-using QuabeDex.Localization;
 using RxNavigation;
 using Lorvobex.FirebaseAnalytic;
 using QuabeDex.Common;
