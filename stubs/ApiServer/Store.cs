@@ -27,7 +27,7 @@ namespace ApiServer
         public User User;
         public string Password;
         public string ReferralCode;
-        public bool Newsletter, LoggedInBefore;
+        public bool Newsletter, LoggedInBefore, Unverified;
         public int Points, Collected;
         public List<Patient> Patients = new List<Patient>();
         public List<Appointment> Appointments = new List<Appointment>();
@@ -60,6 +60,7 @@ namespace ApiServer
             {
                 var account = Register((string)demo["full_name"], (string)demo["email"], (string)demo["password"], (string)demo["phone"],
                     (string)demo["gender"], (string)demo["address"], ParseDate((string)demo["dob"]));
+                account.Unverified = (bool?)demo["verified"] == false;
                 foreach (JObject family in demo["family"] ?? new JArray())
                     AddPatient(account, family.ToObject<Patient>());
                 foreach (JObject booking in demo["appointments"] ?? new JArray())

@@ -105,7 +105,7 @@ namespace QuabeDex.Host
                 case "show": return;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(arg1 ?? "1"))); return;
                 case "tap":
-                    var target = Screen.Find(arg1, int.TryParse(rest, out var n) ? n : 0);
+                    var target = int.TryParse(rest, out var n) || rest == null ? Screen.Find(arg1, n) : Screen.Find(arg1 + " " + rest);
                     if (target == null || !Screen.Tap(target)) Console.WriteLine("! nothing to tap: " + arg1);
                     return;
                 case "type":
@@ -117,7 +117,7 @@ namespace QuabeDex.Host
                     }
                 case "pick": Pick(arg1, int.Parse(rest ?? "0")); return;
                 case "back":
-                    if (!Back()) App.MainPage.SendBackButtonPressed();
+                    if (!Back()) (App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage).SendBackButtonPressed();
                     return;
                 case "sleep": Lifecycle("SendSleep"); return;
                 case "resume": Lifecycle("SendResume"); return;

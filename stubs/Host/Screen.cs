@@ -126,12 +126,14 @@ namespace QuabeDex.Host
             {
                 case Label l: return l.FormattedText?.ToString() ?? l.Text;
                 case Button b: return b.Text;
+                case QuabeDex.Controls.ExtErrorEntry ee when ee.IsErrorMessageShown: return $"[{ee.Text}] ({ee.Placeholder}) !{ee.ErrorMessage}";
                 case Entry en: return $"[{en.Text}] ({en.Placeholder})";
                 case Editor ed: return $"[{ed.Text}] ({ed.Placeholder})";
                 case Picker p: return $"<{p.SelectedItem ?? p.Title}> of {p.Items.Count}";
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd");
                 case Switch s: return s.IsToggled ? "on" : "off";
                 case CheckBox c: return c.IsChecked ? "[x]" : "[ ]";
+                case Plugin.InputKit.Shared.Controls.CheckBox ic: return (ic.IsChecked ? "[x]" : "[ ]") + (ic.Text != null ? " " + ic.Text : "");
                 case ToolbarItem t: return t.Text;
                 case TextCell tc: return tc.Text + (tc.Detail != null ? " / " + tc.Detail : "");
                 case ActivityIndicator a: return a.IsRunning ? "(busy)" : null;
@@ -171,6 +173,7 @@ namespace QuabeDex.Host
                 {
                     var tap = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                     if (tap != null) { tap.SendTapped(v); return true; }
+                    if (v is Label label && label.FormattedText?.Spans.SelectMany(x => x.GestureRecognizers).OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer spanTap) { spanTap.SendTapped(label); return true; }
                 }
                 if (el is Cell cell && cell.Parent is ListView list)
                 {

@@ -74,15 +74,15 @@ namespace QuabeDex.Modules.Account
 
             // Empty input and malformed input give different messages: blank yields INSERT_EMAIL,
             // text that fails IsEmailValid yields INSERT_VALID_EMAIL, valid text yields (false,
-            // null).
+            // "").
             var emailError = this.WhenAnyValue(x => x.Email)
-                .Select(x => !string.IsNullOrWhiteSpace(x) ? ValidationHelper.IsEmailValid(x) ? (false, null) : (true, AppResources.INSERT_VALID_EMAIL) : (true, AppResources.INSERT_EMAIL));
+                .Select(x => !string.IsNullOrWhiteSpace(x) ? ValidationHelper.IsEmailValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_EMAIL) : (true, AppResources.INSERT_EMAIL));
 
             _EmailError = emailError.ToProperty(this, nameof(EmailError));
 
-            // Same three-way rule as email: blank, invalid format, or valid with a null message.
+            // Same three-way rule as email: blank, invalid format, or valid with an empty message.
             var mobileNumberError = this.WhenAnyValue(x => x.Mobile)
-                .Select(x => !string.IsNullOrWhiteSpace(x) ? ValidationHelper.IsPhoneNumberValid(x) ? (false, null) : (true, AppResources.INSERT_VALID_MOBILE_NUMBER) : (true, AppResources.INSERT_MOBILE_NUMBER));
+                .Select(x => !string.IsNullOrWhiteSpace(x) ? ValidationHelper.IsPhoneNumberValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_MOBILE_NUMBER) : (true, AppResources.INSERT_MOBILE_NUMBER));
 
             _MobileNumberError = mobileNumberError.ToProperty(this, nameof(MobileNumberError));
 

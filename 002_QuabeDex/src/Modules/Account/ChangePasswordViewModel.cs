@@ -40,7 +40,7 @@ namespace QuabeDex.Modules.Account
                                            .Select(x => string.IsNullOrWhiteSpace(x) ?
                                                       (isError: true, message: AppResources.INSERT_PASSWORD) :
                                                       x.Length < 6 ? (isError: true, message: AppResources.INSERT_PASSWORD_MORE_THAN_5_CHARS) :
-                                                      (isError: false, message: null));
+                                                      (isError: false, message: string.Empty));
             // The helper holds the latest result, so the error reflects the field's current text.
             _OldPasswordError = getOldPasswordChange.ToProperty(this, nameof(OldPasswordError));
 
@@ -49,7 +49,7 @@ namespace QuabeDex.Modules.Account
                                            .Select(x => string.IsNullOrWhiteSpace(x) ?
                                                       (isError: true, message: AppResources.INSERT_PASSWORD) :
                                                       x.Length < 6 ? (isError: true, message: AppResources.INSERT_PASSWORD_MORE_THAN_5_CHARS) :
-                                                      (isError: false, message: null));
+                                                      (isError: false, message: string.Empty));
             _NewPasswordError = getNewPasswordChange.ToProperty(this, nameof(NewPasswordError));
 
             var getConfirmNewPasswordChange = this.WhenAnyValue(x => x.ConfirmNewPassword)
@@ -57,7 +57,7 @@ namespace QuabeDex.Modules.Account
                                                   .Select(x => string.IsNullOrWhiteSpace(x) ?
                                                              (isError: true, message: AppResources.INSERT_CONFIRM_PASSWORD) :
                                                              x.Length < 6 ? (isError: true, message: AppResources.INSERT_CONFIRM_PASSWORD_MORE_THAN_5_CHARS) :
-                                                             (isError: false, message: null));
+                                                             (isError: false, message: string.Empty));
 
             _ConfirmNewPasswordError = getConfirmNewPasswordChange.ToProperty(this, nameof(ConfirmNewPasswordError));
 

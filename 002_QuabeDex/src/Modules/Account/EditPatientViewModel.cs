@@ -88,10 +88,10 @@ namespace QuabeDex.Modules.Account
 
             // The email check has two levels. An empty email gives "insert email"; a non-empty
             // email that fails the format check gives "insert valid email". A valid email carries
-            // a null message.
+            // an empty message.
             var isEmailValid = this.WhenAnyValue(x => x.Email)
                                    .Select(x => !String.IsNullOrWhiteSpace(x) ? (
-                                                    ValidationHelper.IsEmailValid(x) ? (false, (string) null) : (true, AppResources.INSERT_VALID_EMAIL)) : (true, AppResources.INSERT_EMAIL));
+                                                    ValidationHelper.IsEmailValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_EMAIL)) : (true, AppResources.INSERT_EMAIL));
             _EmailError = isEmailValid.ToProperty(this, x => x.EmailError);
 
 
@@ -99,7 +99,7 @@ namespace QuabeDex.Modules.Account
             // input gets another.
             var isMobileValid = this.WhenAnyValue(x => x.Mobile)
                                     .Select(x => !String.IsNullOrWhiteSpace(x) ?
-                                                    ValidationHelper.IsPhoneNumberValid(x) ? (false, (string) null) : (true, AppResources.INSERT_VALID_MOBILE_NUMBER) :
+                                                    ValidationHelper.IsPhoneNumberValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_MOBILE_NUMBER) :
                                                     (true, AppResources.INSERT_MOBILE_NUMBER));
 
             _MobileNumberError = isMobileValid.ToProperty(this, x => x.MobileNumberError);

@@ -100,10 +100,10 @@ namespace QuabeDex.Modules.Account
                 .Select(x =>
                 {
                     // A blank value gets the "enter an email" message, and a malformed one gets
-                    // the "enter a valid email" message. A valid address yields (false, null), so
+                    // the "enter a valid email" message. A valid address yields (false, ""), so
                     // no message is shown.
                     if (!string.IsNullOrWhiteSpace(x))
-                        return ValidationHelper.IsEmailValid(x) ? (false, default) : (true, AppResources.INSERT_VALID_EMAIL);
+                        return ValidationHelper.IsEmailValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_EMAIL);
                     else
                         return (true, AppResources.INSERT_EMAIL);
                 });
@@ -118,7 +118,7 @@ namespace QuabeDex.Modules.Account
                  // This follows the same rule as email: blank and invalid numbers each get their
                  // own message, and a valid number clears the error.
                  if (!string.IsNullOrWhiteSpace(x))
-                     return ValidationHelper.IsPhoneNumberValid(x) ? (false, default) : (true, AppResources.INSERT_VALID_MOBILE_NUMBER);
+                     return ValidationHelper.IsPhoneNumberValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_MOBILE_NUMBER);
                  else
                      return (true, AppResources.INSERT_MOBILE_NUMBER);
              });

@@ -83,18 +83,18 @@ namespace QuabeDex.Modules.Account
             _IsLastNameError = isLastNameError.ToProperty(this, nameof(IsLastNameError));
 
             var isEmailError = this.WhenAnyValue(x => x.Email)
-                                   .Select(x => !string.IsNullOrWhiteSpace(x) ? ValidationHelper.IsEmailValid(x) ? (false, null as string) : (true, AppResources.INSERT_VALID_EMAIL) : (true, AppResources.INSERT_EMAIL));
+                                   .Select(x => !string.IsNullOrWhiteSpace(x) ? ValidationHelper.IsEmailValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_EMAIL) : (true, AppResources.INSERT_EMAIL));
             _EmailError = isEmailError.ToProperty(this, nameof(EmailError));
 
 
             // Passwords need at least 6 characters, so "abcde" (5) fails and "abcdef" passes. A
             // whitespace-only value reports the empty-password message, not the length one.
             var isPasswordError = this.WhenAnyValue(x => x.Password)
-                                      .Select(x => !string.IsNullOrWhiteSpace(x) ? x.Length >= 6 ? (false, null as string) : (true, AppResources.INSERT_PASSWORD_MORE_THAN_5_CHARS) : (true, AppResources.INSERT_PASSWORD));
+                                      .Select(x => !string.IsNullOrWhiteSpace(x) ? x.Length >= 6 ? (false, string.Empty) : (true, AppResources.INSERT_PASSWORD_MORE_THAN_5_CHARS) : (true, AppResources.INSERT_PASSWORD));
             _PasswordError = isPasswordError.ToProperty(this, nameof(PasswordError));
 
             var isConfirmPasswordError = this.WhenAnyValue(x => x.ConfirmPassword)
-                                             .Select(x => !string.IsNullOrWhiteSpace(x) ? x.Length >= 6 ? (false, null as string) : (true, AppResources.INSERT_CONFIRM_PASSWORD_MORE_THAN_5_CHARS) : (true, AppResources.INSERT_CONFIRM_PASSWORD));
+                                             .Select(x => !string.IsNullOrWhiteSpace(x) ? x.Length >= 6 ? (false, string.Empty) : (true, AppResources.INSERT_CONFIRM_PASSWORD_MORE_THAN_5_CHARS) : (true, AppResources.INSERT_CONFIRM_PASSWORD));
             _ConfirmPasswordError = isConfirmPasswordError.ToProperty(this, nameof(ConfirmPasswordError));
             // Emits only once both fields have passed their own checks. The value is true when the
             // two strings differ ordinally, so "Abc123" and "abc123" count as a mismatch.
