@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -57,12 +58,18 @@ namespace QuabeDex.Host
             if (element is VisualElement ve && !ve.IsVisible) return;
             foreach (var child in Children(element))
             {
+                if (child is VisualElement hidden && !hidden.IsVisible) continue;
                 names.TryGetValue(child, out var name);
                 var text = Text(child);
                 if (name != null || text != null || child is Button || child is InputView || child is ListView || child is ItemsView || child is ToolbarItem)
                 {
                     _seen.Add((child, name, depth));
                     lines.Add(new string(' ', depth * 2) + (name != null ? name + " " : "") + child.GetType().Name + (text != null ? ": " + text.Replace("\n", " / ") : ""));
+                }
+                foreach (var span in (child as Label)?.FormattedText?.Spans.Where(names.ContainsKey) ?? Enumerable.Empty<Span>())
+                {
+                    _seen.Add((span, names[span], depth + 1));
+                    lines.Add(new string(' ', depth * 2 + 2) + names[span] + " Span: " + span.Text);
                 }
                 Walk(child, depth + 1, lines, names);
             }
@@ -87,8 +94,10 @@ namespace QuabeDex.Host
             if (element is ListView list)
             {
                 var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                if (list.HeaderElement != null) yield return list.HeaderElement;
                 for (int i = 0; i < templated.Count; i++)
                     yield return templated[i];
+                if (list.FooterElement != null) yield return list.FooterElement;
                 yield break;
             }
             if (element is ItemsView items && !(element is CarouselView))
@@ -135,6 +144,7 @@ namespace QuabeDex.Host
                 case ToolbarItem t: return t.Text;
                 case TextCell tc: return tc.Text + (tc.Detail != null ? " / " + tc.Detail : "");
                 case ActivityIndicator a: return a.IsRunning ? "(busy)" : null;
+                case WebView w: return w.Source is UrlWebViewSource url ? "<" + url.Url + ">" : w.Source is HtmlWebViewSource html ? PageText(html.Html) : null;
                 default:
                     switch (e.GetType().GetProperty("Source")?.GetValue(e))
                     {
@@ -144,6 +154,10 @@ namespace QuabeDex.Host
                     }
             }
         }
+
+        /// <summary>A web page's text as the reader sees it: no head, style or script, no tags.</summary>
+        static string PageText(string html) => System.Net.WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(Regex.Replace(html ?? "",
+            "<(head|style|script)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]+>", " "), "\\s+", " ").Trim());
 
         /// <summary>The n-th element on the last screen printed whose x:Name or text is <paramref name="key"/>.</summary>
         public Element Find(string key, int n = 0)
@@ -164,6 +178,8 @@ namespace QuabeDex.Host
                 case ToolbarItem t: ((IMenuItemController)t).Activate(); return true;
                 case Switch s: s.IsToggled = !s.IsToggled; return true;
                 case CheckBox c: c.IsChecked = !c.IsChecked; return true;
+                case Span span when span.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault()?.Command is System.Windows.Input.ICommand command:
+                    command.Execute(null); return true;
             }
             for (var el = e; el != null; el = el.Parent)
             {
