@@ -62,7 +62,7 @@ namespace QuabeDex.Host
                 if (name != null || text != null || child is Button || child is InputView || child is ListView || child is ItemsView || child is ToolbarItem)
                 {
                     _seen.Add((child, name, depth));
-                    lines.Add(new string(' ', depth * 2) + (name != null ? name + " " : "") + child.GetType().Name + (text != null ? ": " + text.Replace("\n", " / ") : ""));
+                    lines.Add(new string(' ', depth * 2) + (name != null ? name + " " : "") + child.GetType().Name + (text != null ? ": " + text.Replace("\n", " / ") : "") + (child is VisualElement cv && !cv.IsVisible ? " (hidden)" : ""));
                 }
                 Walk(child, depth + 1, lines, names);
             }
