@@ -48,6 +48,7 @@ namespace QuabeDex.Host
         /// <summary>Starts the app on the UI thread as MainActivity does, and shows its first screen.</summary>
         public static void Start()
         {
+            HttpWatch.Install();
             FormsPlatform.Install(Ui);
             RxApp.MainThreadScheduler = new SynchronizationContextScheduler(Ui);
             InstallDevices();
@@ -65,7 +66,7 @@ namespace QuabeDex.Host
         {
             while (true)
             {
-                Ui.RunUntil(() => !(App?.MainPage is NavigationPage nav) || nav.CurrentPage != null, Quiet);
+                Ui.RunUntil(() => HttpWatch.Idle(Quiet) && (!(App?.MainPage is NavigationPage nav) || nav.CurrentPage != null), Quiet);
                 if (!UpdateVisible()) break;
             }
             if (print) Console.WriteLine(Show());

@@ -58,7 +58,6 @@ namespace QuabeDex.Host
             if (element is VisualElement ve && !ve.IsVisible) return;
             foreach (var child in Children(element))
             {
-                if (child is VisualElement hidden && !hidden.IsVisible) continue;
                 names.TryGetValue(child, out var name);
                 var text = Text(child);
                 if (name != null || text != null || child is Button || child is InputView || child is ListView || child is ItemsView || child is ToolbarItem)
@@ -167,6 +166,7 @@ namespace QuabeDex.Host
             var byName = _seen.Where(x => x.name == key).Select(x => x.element).ToList();
             if (byName.Count == 0)
                 byName = _seen.Where(x => string.Equals(Text(x.element)?.Trim(), key, StringComparison.OrdinalIgnoreCase)).Select(x => x.element).ToList();
+            byName = byName.OrderBy(x => x is VisualElement v && !v.IsVisible).ToList();
             return n < byName.Count ? byName[n] : null;
         }
 
