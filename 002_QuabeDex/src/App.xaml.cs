@@ -181,7 +181,7 @@ namespace QuabeDex
                     appointmentService = appointmentService ?? Locator.Current.GetService<IAppointmentService>();
                     // On failure, the alert is shown and null is emitted instead of an error. The
                     // next step still runs, so the loading dialog is hidden and nothing is pushed.
-                    appointmentService.GetDetailAppointment(notification.TargetId)
+                    appointmentService.GetDetailAppointment(notification.TargetId, false)
                         .Catch<Data.Models.Appointments.Appointment, Exception>((ex) =>
                         {
                             AlertPopup.Instance.ShowErrorAsync(ex).ToObservable();

@@ -24,7 +24,9 @@ namespace Lorvobex.Configuration
             switch (env)
             {
                 case Environment.Development:
-                    return API_ENDPOINT_DEV;
+                    // QUABEDEX_API_URL_DEVELOPMENT points Development at another address (off the
+                    // phone: this machine); unset, the address above is used.
+                    return System.Environment.GetEnvironmentVariable("QUABEDEX_API_URL_DEVELOPMENT") ?? API_ENDPOINT_DEV;
                 // Any value other than Development, including an undefined cast, resolves to
                 // production addresses.
                 default:

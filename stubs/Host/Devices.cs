@@ -21,7 +21,10 @@ namespace QuabeDex.Host
     {
         public const string DeviceHelp =
             "device: dismiss | picture PATH | qr PATH | location LAT LON | offline | online | account EMAIL FIRST LAST | " +
-            "push token TOKEN | push receive key=value;... | push open key=value;... | sleep | resume";
+            "push token TOKEN | push receive key=value;... | push open key=value;... | sleep | resume\n" +
+            "test only: test-open-advance-settings (pushes AdvanceSettingsViewModel as a right access key would; no key exists)";
+
+        const string PushTokenKey = "host.firebase.token";
 
         static readonly SignIn.FacebookLoginService Facebook = new SignIn.FacebookLoginService();
         static readonly SignIn.GoogleLoginService Google = new SignIn.GoogleLoginService();
@@ -40,6 +43,9 @@ namespace QuabeDex.Host
             Locator.CurrentMutable.RegisterConstant<IFacebookLoginService>(Facebook);
             Locator.CurrentMutable.RegisterConstant<IGoogleLoginService>(Google);
             new HostPlatformEnvironment().SetFFImageHttpClient(Lorvobex.Configuration.Environment.Production);
+            // Firebase keeps the device's token across starts (in the app's storage, as on Android).
+            var pushToken = Preferences.Get(PushTokenKey, null);
+            if (pushToken != null) CrossFirebasePushNotification.Current.RaiseTokenRefresh(pushToken);
             DeviceActions.Called += (s, call) => Console.WriteLine("[device] " + call);
             UserDialogs.Shown += (s, dialog) => { if (dialog.Kind != UserDialogKind.Loading) Console.WriteLine("[dialog] " + dialog); };
         }
@@ -86,11 +92,18 @@ namespace QuabeDex.Host
                         .Select(x => x.Split('=', 2)).ToDictionary(x => x[0].Trim(), x => (object)(x.Length > 1 ? x[1].Trim() : ""));
                     switch (arg1)
                     {
-                        case "token": CrossFirebasePushNotification.Current.RaiseTokenRefresh(rest); return true;
+                        case "token":
+                            Preferences.Set(PushTokenKey, rest);
+                            CrossFirebasePushNotification.Current.RaiseTokenRefresh(rest);
+                            return true;
                         case "receive": CrossFirebasePushNotification.Current.RaiseReceived(data); return true;
                         case "open": CrossFirebasePushNotification.Current.RaiseOpened(data); return true;
                     }
                     return false;
+                case "test-open-advance-settings":
+                    // For tries and tests only: the app's AskKey popup stays in force and no key is made for it.
+                    Locator.Current.GetService<RxNavigation.IViewStackService>().PushPage(new QuabeDex.Modules.Settings.AdvanceSettingsViewModel()).Subscribe();
+                    return true;
                 default: return false;
             }
         }

@@ -91,7 +91,7 @@ namespace QuabeDex.Host
         }
 
         static void Lifecycle(string method) =>
-            typeof(Application).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(App, null);
+            typeof(Application).GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(App, null);
 
         /// <summary>One typed command, run on the UI thread.</summary>
         public static void Command(string line)

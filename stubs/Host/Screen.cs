@@ -37,7 +37,7 @@ namespace QuabeDex.Host
                 lines.Add("== " + string.Join(" > ", nav.Navigation.NavigationStack.Select(Title)));
             var tabs = FindTabs(page, root);
             if (tabs != null)
-                lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select((c, i) => (c == tabs.CurrentPage ? "*" : "") + i + ":" + Title(c))));
+                lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select((c, i) => (c == tabs.CurrentPage ? "*" : "") + i + ":" + Title(c) + Badge(c))));
             lines.Add("[" + page.GetType().Name + "] " + page.Title);
             Walk(page, 1, lines, new Dictionary<object, string>());
             return string.Join(Environment.NewLine, lines);
@@ -50,6 +50,9 @@ namespace QuabeDex.Host
         }
 
         static string Title(Page p) => string.IsNullOrEmpty(p.Title) ? p.GetType().Name : p.Title;
+
+        /// <summary>The tab's badge (Plugin.Badge's BadgeText), as " (TEXT)"; none when empty.</summary>
+        static string Badge(Page p) => p.GetValue(Plugin.Badge.Abstractions.TabBadge.BadgeTextProperty) is string b && b != "" ? " (" + b + ")" : "";
 
         void Walk(Element element, int depth, List<string> lines, Dictionary<object, string> names)
         {
@@ -132,6 +135,7 @@ namespace QuabeDex.Host
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd");
                 case Switch s: return s.IsToggled ? "on" : "off";
                 case CheckBox c: return c.IsChecked ? "[x]" : "[ ]";
+                case Plugin.InputKit.Shared.Controls.RadioButton r: return (r.IsChecked ? "(x) " : "( ) ") + r.Text;
                 case ToolbarItem t: return t.Text;
                 case TextCell tc: return tc.Text + (tc.Detail != null ? " / " + tc.Detail : "");
                 case ActivityIndicator a: return a.IsRunning ? "(busy)" : null;

@@ -11,4 +11,6 @@ server=$!
 trap 'kill $server 2>/dev/null' EXIT
 until curl -s -o /dev/null "http://127.0.0.1:$port/api/faq"; do sleep 0.2; done
 export QUABEDEX_API_URL="http://127.0.0.1:$port/api"
+# Development swaps the request host: here to localhost, the same stand-in under another name.
+export QUABEDEX_API_URL_DEVELOPMENT="http://localhost:$port/api"
 dotnet "$repo/stubs/Host/bin/Debug/net10.0/QuabeDex.Host.dll"

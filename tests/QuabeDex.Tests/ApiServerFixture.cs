@@ -21,6 +21,12 @@ namespace QuabeDex.Tests
         public const string Collection = "ApiServer";
 
         private readonly Process _Server;
+        private readonly System.Text.StringBuilder _Requests = new System.Text.StringBuilder();
+
+        /// <summary>
+        /// The requests the stand-in served so far, one "METHOD /path?query -> STATUS" a line.
+        /// </summary>
+        public string Requests { get { lock (_Requests) return _Requests.ToString(); } }
 
         /// <summary>
         /// The app's API base address, e.g. http://127.0.0.1:PORT/api.
@@ -51,7 +57,7 @@ namespace QuabeDex.Tests
                 start.ArgumentList.Add(argument);
             _Server = Process.Start(start);
             var log = new System.Text.StringBuilder();
-            _Server.OutputDataReceived += (s, e) => { };
+            _Server.OutputDataReceived += (s, e) => { lock (_Requests) _Requests.AppendLine(e.Data); };
             _Server.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
             _Server.BeginOutputReadLine();
             _Server.BeginErrorReadLine();
