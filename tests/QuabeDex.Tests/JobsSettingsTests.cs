@@ -55,9 +55,9 @@ namespace QuabeDex.Tests
             Assert.DoesNotContain("[ConfirmationPopup]", output.Substring(0, output.IndexOf("> tap IndonesianButton")));
             Assert.Contains("tabs: *0:Home", HostRunner.Last(output));
 
-            var screen = HostRunner.Last(HostRunner.Run(_Server, dataDir, "tap PromoButton"));
-            Assert.Contains("LblDate Label: 01 Februari 2025", screen);
-            screen = HostRunner.Last(HostRunner.Run(_Server, dataDir, "pick tabs 4", "tap <setting>"));
+            output = HostRunner.Run(_Server, dataDir, "tap PromoButton", "back", "pick tabs 4", "tap <setting>");
+            Assert.Contains("LblDate Label: 01 Februari 2025", output);
+            var screen = HostRunner.Last(output);
             Assert.Contains("IndonesianCheckbox Checkbox: <radiobtnon>", screen);
             Assert.Contains("EnglishCheckbox Checkbox: <radiobtn>", screen);
         }
@@ -106,14 +106,14 @@ namespace QuabeDex.Tests
             var dataDir = HostRunner.NewDataDir();
             var served = _Server.Requests.Length;
 
-            HostRunner.Run(_Server, dataDir, new[] { "push token tok-first" }.Concat(LogIn(email)).ToArray());
+            HostRunner.Run(_Server, dataDir, new[] { "push token tok-first" }.Concat(LogIn(email)).Append("wait 1").ToArray());
 
             var requests = _Server.Requests.Substring(served);
             Assert.Contains("POST /register-pushtoken?push_token=tok-first -> 401", requests);
             Assert.Contains("POST /register-pushtoken?push_token=tok-first -> 200", requests);
 
             served = _Server.Requests.Length;
-            HostRunner.Run(_Server, dataDir, "push token tok-second");
+            HostRunner.Run(_Server, dataDir, "push token tok-second", "wait 1");
 
             requests = _Server.Requests.Substring(served);
             Assert.Contains("POST /register-pushtoken?push_token=tok-first -> 200", requests);
