@@ -59,7 +59,7 @@ namespace QuabeDex.Tests
 
             var home = After(output, "show");
             Assert.Contains("FirstNameLabel Label: Guest", home);
-            Assert.DoesNotContain("NotificationBellButton", home);
+            Assert.Contains("NotificationBellButton ImageButton: <notification> (hidden)", home);
             Assert.Contains("[LoginView]", After(output, "tap ScanQrButton"));
         }
 
