@@ -134,9 +134,9 @@ namespace QuabeDex.Host
             switch (e)
             {
                 case Label l: return l.FormattedText?.ToString() ?? l.Text;
-                case Button b: return b.Text;
-                case Entry en: return $"[{en.Text}] ({en.Placeholder})";
-                case Editor ed: return $"[{ed.Text}] ({ed.Placeholder})";
+                case Button b: return b.Text + (b.IsEnabled ? "" : " (disabled)");
+                case Entry en: return $"[{en.Text}] ({en.Placeholder})" + Error(en);
+                case Editor ed: return $"[{ed.Text}] ({ed.Placeholder})" + Error(ed);
                 case Picker p: return $"<{p.SelectedItem ?? p.Title}> of {p.Items.Count}";
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd");
                 case Switch s: return s.IsToggled ? "on" : "off";
@@ -154,6 +154,10 @@ namespace QuabeDex.Host
                     }
             }
         }
+
+        /// <summary>The message an input shows under itself while it holds a wrong value.</summary>
+        static string Error(Element e) =>
+            e.GetType().GetProperty("IsErrorMessageShown")?.GetValue(e) is true ? " ! " + e.GetType().GetProperty("ErrorMessage")?.GetValue(e) : "";
 
         /// <summary>A web page's text as the reader sees it: no head, style or script, no tags.</summary>
         static string PageText(string html) => System.Net.WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(Regex.Replace(html ?? "",

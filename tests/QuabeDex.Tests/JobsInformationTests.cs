@@ -27,6 +27,13 @@ namespace QuabeDex.Tests
             return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
         }
 
+        /// <summary>The screen printed after the last command before quitting.</summary>
+        private static string Final(string output)
+        {
+            var end = output.LastIndexOf(Environment.NewLine + "> quit", StringComparison.Ordinal);
+            return output.Substring(0, end).Substring(output.LastIndexOf(Environment.NewLine + "> ", end - 1, StringComparison.Ordinal));
+        }
+
         private static string[] Commands(params object[] parts)
         {
             var list = new System.Collections.Generic.List<string>();
@@ -100,6 +107,40 @@ namespace QuabeDex.Tests
             Assert.DoesNotContain("Dry eyes at the office", lifestyle);
             Assert.Contains("LblTitle Label: Children's Vision Day", After(output, "tap EventTabFrame"));
             Assert.Contains("ExtWebView: Glaucoma Awareness Walk Event", After(output, "pick ContentListView 0"));
+        }
+        [Fact]
+        public void PromoDetailFormIsFilledFromTheProfileAndSentOnlyWhenValid()
+        {
+            var output = HostRunner.Run(_Server, null, Commands(LogInAsDemo,
+                "tap PromoButton", "tap BannerImage", "tap UseVoucherButton", "type PhoneNumberEntry 12", "tap SendButton",
+                "type PhoneNumberEntry 081298765432", "tap SendButton", "tap ConfirmButton"));
+
+            Assert.Contains("ExtWebView: Promotion 01 February 2025 20% off LASIK at every clinic.", After(output, "tap BannerImage"));
+            Assert.Contains("FullNameEntry ExtErrorEntry: [Dewi Anggraini]", After(output, "tap UseVoucherButton"));
+            var wrong = After(output, "tap SendButton");
+            Assert.Contains("[FormIdentityPopup]", wrong);
+            Assert.Contains("PhoneNumberEntry ExtErrorEntry: [12] (WhatsApp Number) ! Enter a valid mobile number", wrong);
+            Assert.Contains("SendButton Button: SEND (disabled)", wrong);
+            Assert.Contains("MessageLabel Label: THANK YOU, WE WILL CONTACT YOU SOON", Final(output));
+        }
+
+        [Fact]
+        public void ContactUsSendsTheMessageWithTheProfileAndOpensCallWhatsappAndSocialPages()
+        {
+            var output = HostRunner.Run(_Server, null, Commands(LogInAsDemo,
+                "pick tabs 3", "type PhoneNumberEntry 12", "type PhoneNumberEntry 081234567890", "type MessageEditor Can I bring my glasses?",
+                "tap SendMessageButton", "tap ConfirmButton", "tap PhoneNumberButton", "tap WhatsappNumberButton", "tap InstagramButton"));
+
+            var empty = After(output, "pick tabs 3");
+            Assert.Contains("AddressEditor ExtErrorEditor: [Jl. Sabang 7, Jakarta]", empty);
+            Assert.Contains("MessageEditor ExtErrorEditor: [] (Message) ! Insert message", empty);
+            Assert.Contains("SendMessageButton Button: SEND (disabled)", empty);
+            Assert.Contains("PhoneNumberEntry ExtErrorEntry: [12] (Mobile number) ! Enter a valid mobile number", After(output, "type PhoneNumberEntry 12"));
+            Assert.Contains("MessageLabel Label: Thank you for your message. We will reply soon.", After(output, "tap SendMessageButton"));
+            Assert.Contains("MessageEditor ExtErrorEditor: [] (Message) ! Insert message", After(output, "tap PhoneNumberButton"));
+            Assert.Contains("[device] PhoneDialer.Open 0800 000 0000", output);
+            Assert.Contains("[device] Launcher.Open https://wa.me/6280000000000", output);
+            Assert.Contains("[device] Browser.Open (External) https://www.instagram.com/exampleclinic/", output);
         }
     }
 }

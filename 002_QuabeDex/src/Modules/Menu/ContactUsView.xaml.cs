@@ -73,11 +73,11 @@ namespace QuabeDex.Modules.Menu
                 // Item1 of EmailError controls whether the error is shown, and Item2 supplies its
                 // text.
                 this.OneWayBind(ViewModel, vm => vm.EmailError.Item1, v => v.EmailEntry.IsErrorMessageShown);
-                this.OneWayBind(ViewModel, vm => vm.EmailError.Item2, v => v.EmailEntry.ErrorMessage);
+                this.OneWayBind(ViewModel, vm => vm.EmailError, v => v.EmailEntry.ErrorMessage, x => x.ErrorMessage);
 
                 this.Bind(ViewModel, vm => vm.UserMobileNumber, v => v.PhoneNumberEntry.Text);
                 this.OneWayBind(ViewModel, vm => vm.MobileNumberError.Item1, v => v.PhoneNumberEntry.IsErrorMessageShown);
-                this.OneWayBind(ViewModel, vm => vm.MobileNumberError.Item2, v => v.PhoneNumberEntry.ErrorMessage);
+                this.OneWayBind(ViewModel, vm => vm.MobileNumberError, v => v.PhoneNumberEntry.ErrorMessage, x => x.ErrorMessage);
 
                 this.Bind(ViewModel, vm => vm.Address, v => v.AddressEditor.Text);
 
