@@ -38,7 +38,7 @@ namespace QuabeDex.Host
                 lines.Add("== " + string.Join(" > ", nav.Navigation.NavigationStack.Select(Title)));
             var tabs = FindTabs(page, root);
             if (tabs != null)
-                lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select((c, i) => (c == tabs.CurrentPage ? "*" : "") + i + ":" + Title(c))));
+                lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select((c, i) => (c == tabs.CurrentPage ? "*" : "") + i + ":" + Title(c) + Badge(c))));
             lines.Add("[" + page.GetType().Name + "] " + page.Title);
             Walk(page, 1, lines, new Dictionary<object, string>());
             return string.Join(Environment.NewLine, lines);
@@ -49,6 +49,9 @@ namespace QuabeDex.Host
             for (Element e = page; e != null; e = e.Parent) if (e is TabbedPage t) return t;
             return null;
         }
+
+        /// <summary>The badge a tab shows, such as an unread count.</summary>
+        static string Badge(Page p) => p.GetValue(Plugin.Badge.Abstractions.TabBadge.BadgeTextProperty) is string badge && badge != "" ? " (" + badge + ")" : "";
 
         static string Title(Page p) => string.IsNullOrEmpty(p.Title) ? p.GetType().Name : p.Title;
 
