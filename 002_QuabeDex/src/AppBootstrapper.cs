@@ -191,6 +191,7 @@ namespace QuabeDex
             Locator.CurrentMutable.Register<IViewFor<ChangePasswordViewModel>>(() => new ChangePasswordView());
             Locator.CurrentMutable.Register<IViewFor<BelbelorPointViewModel>>(() => new BelbelorPointView());
             Locator.CurrentMutable.Register<IViewFor<PatientCardViewModel>>(() => new PatientCardView());
+            Locator.CurrentMutable.Register<IViewFor<MyQrCodeViewModel>>(() => new MyQrCodeView());
 
             Locator.CurrentMutable.Register<IViewFor<AddAppointmentViewModel>>(() => new AddAppointmentView());
             Locator.CurrentMutable.Register<IViewFor<EditAppointmentViewModel>>(() => new EditAppointmentView());

@@ -208,12 +208,12 @@ namespace ApiServer
 
         /// <summary>
         /// The clinic's records that a medical record number and birth date can claim: the seeded ones and
-        /// every registered patient.
+        /// every registered patient. The number is compared without the dashes that the app's masked entry puts in.
         /// </summary>
         public Patient FindRecord(string medicalRecord, DateTime? dob) =>
             All("medical_records").Select(x => x.ToObject<Patient>())
                 .Concat(Accounts.SelectMany(a => a.Patients))
-                .FirstOrDefault(p => p.MedicalRecord == medicalRecord?.Trim() && dob.HasValue && p.Dob?.Date == dob.Value.Date);
+                .FirstOrDefault(p => p.MedicalRecord?.Replace("-", "") == medicalRecord?.Replace("-", "").Trim() && dob.HasValue && p.Dob?.Date == dob.Value.Date);
         #endregion
 
         #region Points and inbox

@@ -169,7 +169,7 @@ namespace QuabeDex.Host
             }
             for (var el = e; el != null; el = el.Parent)
             {
-                if (el is View v)
+                if (el is View v && v.IsEnabled)
                 {
                     var tap = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                     if (tap != null) { tap.SendTapped(v); return true; }

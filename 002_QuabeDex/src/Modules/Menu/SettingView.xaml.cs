@@ -27,6 +27,12 @@ namespace QuabeDex.Modules.Menu
 
                 // The version opens the access key popup in front of the advanced settings.
                 AppVersionButton.Command = ViewModel.OpenAdvanceSettings;
+
+                // The signed-in user's own pages and the log out show only while signed in.
+                AccountLayout.IsVisible = ViewModel.IsLogin;
+                MyQrCodeButton.Command = ViewModel.GoToMyQrCode;
+                ChangePasswordButton.Command = ViewModel.GoToChangePassword;
+                LogoutButton.Command = ViewModel.Logout;
             });
         }
     }

@@ -1,10 +1,13 @@
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
+using QuabeDex.Commons;
 using QuabeDex.Extensions;
+using QuabeDex.Modules.Account;
 using QuabeDex.Modules.Popup;
 using QuabeDex.Modules.Settings;
 using QuabeDex.Resx;
+using QuabeDex.Services.Profiles;
 using Lorvobex.FirebaseAnalytic;
 using Lorvobex.Language;
 using Lorvobex.ViewBaseModule;
@@ -16,8 +19,8 @@ using Splat;
 namespace QuabeDex.Modules.Menu
 {
     /// <summary>
-    /// Settings reached from the profile tab: the app's language, and the advanced settings behind
-    /// the access key.
+    /// Settings reached from the profile tab: the app's language, the signed-in user's QR code,
+    /// password and log out, and the advanced settings behind the access key.
     /// </summary>
     public class SettingViewModel : BaseViewModel
     {
@@ -84,7 +87,25 @@ namespace QuabeDex.Modules.Menu
                 return _PopupViewStackService.PushPopup(askKey);
             });
             OpenAdvanceSettings.ThrownExceptions.Subscribe(ex => this.Log().Error(ex, $"{VmName}/OpenAdvanceSettings"));
+
+            IsLogin = Locator.Current.GetService<ISettings>().IsLogin;
+            GoToMyQrCode = ReactiveCommand.CreateFromObservable(() => ViewStackService.PushPage(new MyQrCodeViewModel()));
+            GoToChangePassword = ReactiveCommand.CreateFromObservable(() => ViewStackService.PushPage(new ChangePasswordViewModel()));
+
+            // As the advanced settings do after a save: the session ends even when the server call
+            // fails, and the app starts over on a new tab menu with no user signed in.
+            Logout = ReactiveCommand.CreateFromObservable(() => Locator.Current.GetService<IProfileService>().Logout(true)
+                .SelectMany(_ => ViewStackService.PushPage(new TabMenuViewModel(), default, true, true)));
+            Logout.ThrownExceptions.Subscribe(ex => this.Log().Error(ex, $"{VmName}/Logout"));
         }
+
+        public bool IsLogin { get; }
+
+        public ReactiveCommand<Unit, Unit> GoToMyQrCode { get; }
+
+        public ReactiveCommand<Unit, Unit> GoToChangePassword { get; }
+
+        public ReactiveCommand<Unit, Unit> Logout { get; }
 
         public Language CurrentLanguage { get; }
 
