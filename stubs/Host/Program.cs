@@ -1,7 +1,7 @@
 // The phone, headless: installs the Xamarin.Forms platform stand-in and the device stand-ins, then does
 // what MainActivity does (AppBootstrapper.Initialize(), new App(), start). Its screen is text: after each
 // step it prints the page or popup on top. Its touch is typed, one command a line on standard input:
-//   tap NAME [N] | type NAME TEXT | pick NAME N | back | show | wait SECONDS | help | quit
+//   tap NAME [N] | type NAME TEXT | pick NAME N | scroll NAME | back | show | wait SECONDS | help | quit
 // and the device inputs listed by `help`.
 using System;
 using System.Collections.Concurrent;
@@ -116,6 +116,12 @@ namespace QuabeDex.Host
                         default: Console.WriteLine("! nothing to type into: " + arg1); return;
                     }
                 case "pick": Pick(arg1, int.Parse(rest ?? "0")); return;
+                case "scroll":
+                    // Scrolling a list to its end brings each row into view, as the phone does.
+                    if (Screen.Find(arg1) is ListView scrolled)
+                        foreach (var cell in ((ITemplatedItemsView<Cell>)scrolled).TemplatedItems.ToList()) ((IListViewController)scrolled).SendCellAppearing(cell);
+                    else Console.WriteLine("! nothing to scroll: " + arg1);
+                    return;
                 case "back":
                     if (!Back()) (App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage).SendBackButtonPressed();
                     return;

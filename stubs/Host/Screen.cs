@@ -86,6 +86,7 @@ namespace QuabeDex.Host
                 foreach (var item in page.ToolbarItems) yield return item;
             if (element is ListView list)
             {
+                if (((IListViewController)list).HeaderElement is Element header) yield return header;
                 var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
                 for (int i = 0; i < templated.Count; i++)
                     yield return templated[i];

@@ -96,7 +96,7 @@ namespace QuabeDex.ViewCells
             // from graying a non-expired promo.
             if(VoucherImage.Transformations.Count > 1)
                 VoucherImage.Transformations.RemoveAll(x => x.GetType() == typeof(GrayscaleTransformation));
-            if (viewModel.Loyalty.Type == LoyaltyType.Promo)
+            if (viewModel?.Loyalty.Type == LoyaltyType.Promo)
             {
                 if ( ( (Voucher)viewModel.Loyalty).VoucherStatus == "expired")
                 {
