@@ -49,6 +49,11 @@ namespace QuabeDex.Tests
         public static string NewDataDir() => Path.Combine(Path.GetTempPath(), "quabedex-tests", Guid.NewGuid().ToString("N"));
 
         /// <summary>The last screen printed: what follows the last typed command.</summary>
-        public static string Last(string output) => output.Substring(output.LastIndexOf(Environment.NewLine + "> ", StringComparison.Ordinal) + 1);
+        public static string Last(string output)
+        {
+            // The closing "quit" is echoed too, with no screen after it.
+            output = output.EndsWith("> quit" + Environment.NewLine, StringComparison.Ordinal) ? output.Substring(0, output.Length - ("> quit" + Environment.NewLine).Length) : output;
+            return output.Substring(output.LastIndexOf(Environment.NewLine + "> ", StringComparison.Ordinal) + 1);
+        }
     }
 }
