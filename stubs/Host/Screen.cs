@@ -98,6 +98,7 @@ namespace QuabeDex.Host
                 foreach (var item in page.ToolbarItems) yield return item;
             if (element is ListView list)
             {
+                if (((IListViewController)list).HeaderElement is Element header) yield return header;
                 var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
                 if (list.HeaderElement != null) yield return list.HeaderElement;
                 for (int i = 0; i < templated.Count; i++)
@@ -195,7 +196,7 @@ namespace QuabeDex.Host
             }
             for (var el = e; el != null; el = el.Parent)
             {
-                if (el is View v)
+                if (el is View v && v.IsEnabled)
                 {
                     var tap = v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                     if (tap != null) { tap.SendTapped(v); return true; }
