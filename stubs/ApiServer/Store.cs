@@ -302,7 +302,7 @@ namespace ApiServer
             appointment.AppointmentDate = new DateTimeOffset(day.Date);
             appointment.AppointmentDay = day.DayOfWeek.ToString();
             appointment.AppointmentTime = time;
-            appointment.ScheduleNo = $"{doctor["id"]}-{hospital["id"]}-{day:yyyyMMdd}";
+            appointment.ScheduleNo = time;
             appointment.AppointmentStatusId = Open;
             appointment.AppointmentStatus = StatusName(Open);
             appointment.Note = concern;

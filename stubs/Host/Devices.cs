@@ -63,7 +63,7 @@ namespace QuabeDex.Host
         {
             switch (command)
             {
-                case "help": Console.WriteLine("tap NAME [N] | type NAME TEXT | pick NAME N (pick tabs N) | back | show | wait SECONDS | quit" + Environment.NewLine + DeviceHelp); return true;
+                case "help": Console.WriteLine("tap NAME [N] | type NAME TEXT | pick NAME N (pick tabs N) | scroll LIST | back | show | wait SECONDS | quit" + Environment.NewLine + DeviceHelp); return true;
                 case "dismiss": UserDialogs.Open.LastOrDefault(x => x.Kind == UserDialogKind.Alert)?.Dismiss(); return true;
                 case "picture": Plugin.Media.CrossMedia.PicturePath = arg1; return true;
                 case "qr":

@@ -62,7 +62,7 @@ namespace QuabeDex.Host
                 if (name != null || text != null || child is Button || child is InputView || child is ListView || child is ItemsView || child is ToolbarItem)
                 {
                     _seen.Add((child, name, depth));
-                    lines.Add(new string(' ', depth * 2) + (name != null ? name + " " : "") + child.GetType().Name + (text != null ? ": " + text.Replace("\n", " / ") : ""));
+                    lines.Add(new string(' ', depth * 2) + (name != null ? name + " " : "") + child.GetType().Name + (text != null ? ": " + text.Replace("\n", " / ") : "") + (child is VisualElement cv && !cv.IsVisible ? " (hidden)" : ""));
                 }
                 Walk(child, depth + 1, lines, names);
             }
@@ -128,7 +128,7 @@ namespace QuabeDex.Host
                 case Button b: return b.Text;
                 case Entry en: return $"[{en.Text}] ({en.Placeholder})";
                 case Editor ed: return $"[{ed.Text}] ({ed.Placeholder})";
-                case Picker p: return $"<{p.SelectedItem ?? p.Title}> of {p.Items.Count}";
+                case Picker p: return $"<{(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : p.Title)}> of {p.Items.Count}";
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd");
                 case Switch s: return s.IsToggled ? "on" : "off";
                 case CheckBox c: return c.IsChecked ? "[x]" : "[ ]";
@@ -145,12 +145,14 @@ namespace QuabeDex.Host
             }
         }
 
-        /// <summary>The n-th element on the last screen printed whose x:Name or text is <paramref name="key"/>.</summary>
+        /// <summary>The n-th element on the last screen printed whose x:Name or text (else, unnamed, its kind) is <paramref name="key"/>.</summary>
         public Element Find(string key, int n = 0)
         {
             var byName = _seen.Where(x => x.name == key).Select(x => x.element).ToList();
             if (byName.Count == 0)
                 byName = _seen.Where(x => string.Equals(Text(x.element)?.Trim(), key, StringComparison.OrdinalIgnoreCase)).Select(x => x.element).ToList();
+            if (byName.Count == 0)
+                byName = _seen.Where(x => x.name == null && x.element.GetType().Name == key).Select(x => x.element).ToList();
             return n < byName.Count ? byName[n] : null;
         }
 

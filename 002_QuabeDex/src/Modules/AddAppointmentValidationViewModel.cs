@@ -118,7 +118,7 @@ namespace QuabeDex.Modules
         /// </summary>
         private IObservable<ProfileState> Book(Data.Models.Appointments.AppointmentDoctor appointmentDoctor, BookType book)
         {
-            if (appointmentDoctor?.Doctor?.Speciality?.Any() != true)
+            if (appointmentDoctor != null && appointmentDoctor.Doctor?.Speciality?.Any() != true)
             {
                 // The error alert is started without awaiting it, and Default is returned at once.
                 Observable.StartAsync(() => AlertPopup.Instance.ShowErrorAsync(AppResources.DOCTOR_APPOINTMENT_NO_AVAILABLE));

@@ -19,7 +19,7 @@ namespace QuabeDex.Modules.Appointments
             {
                 var patient = ViewModel.Patient;
                 PatientNameLabel.Text = patient.FirstName.ToFullName(patient.LastName);
-                PhoneLabel.Text = patient.Phone;
+                PhoneLabel.Text = patient.Mobile;
                 DateOfBirthLabel.Text = patient.Dob.ToDateName(ViewModel.CurrentLanguage);
                 AddressLabel.Text = patient.Address;
                 // Tapping the close icon runs the view model's ClosePopup command.
