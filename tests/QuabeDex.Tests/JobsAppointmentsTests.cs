@@ -133,6 +133,15 @@ namespace QuabeDex.Tests
         }
 
         [Fact]
+        public void SignedOutTheBookingStartsWithTheLogIn()
+        {
+            var output = HostRunner.Run(_Server, null, "pick tabs 2", "tap MakeAppointmentButton");
+
+            Assert.DoesNotContain("[AlertPopup]", output);
+            Assert.Contains("[LoginView]", LastScreen(output));
+        }
+
+        [Fact]
         public void VideoAppointmentAsksForTheIdCardFirstThenOpensTheConsultation()
         {
             var user = NewUser();
