@@ -71,7 +71,7 @@ namespace QuabeDex.Tests
             HostRunner.Last(output.Substring(0, output.LastIndexOf(Environment.NewLine + "> quit", StringComparison.Ordinal)));
 
         private static string[] LogIn(string email, string password = "secret1") =>
-            new[] { "pick tabs 4", "tap LoginButton", "type EntryMail " + email, "type EntryPassword " + password, "tap BtnLogin", "pick tabs 2" };
+            new[] { "pick tabs 4", "tap LoginButton", "type EntryMail " + email, "type EntryPassword " + password, "tap BtnLogin", "pick tabs 2", "wait 1" };
 
         [Fact]
         public void MakesAnAppointmentWithAChosenDoctorForTheSecondPatient()
@@ -125,7 +125,7 @@ namespace QuabeDex.Tests
         {
             var user = NewUser(complete: false);
 
-            var output = HostRunner.Run(_Server, null, LogIn(user.email).Concat(new[] { "tap MakeAppointmentButton", "tap ConfirmButton" }).ToArray());
+            var output = HostRunner.Run(_Server, null, LogIn(user.email).Concat(new[] { "tap MakeAppointmentButton", "tap ConfirmButton", "wait 1" }).ToArray());
 
             Assert.Contains("TitleLabel Label: Profile Not Complete", output);
             Assert.DoesNotContain("AddAppointmentView", output);
@@ -216,7 +216,7 @@ namespace QuabeDex.Tests
 
             var output = HostRunner.Run(_Server, null, LogIn(user.email).Append("scroll AppointmentsListView").ToArray());
 
-            var first = output.Substring(output.IndexOf("> pick tabs 2"), output.IndexOf("> scroll") - output.IndexOf("> pick tabs 2"));
+            var first = output.Substring(output.IndexOf("> wait 1"), output.IndexOf("> scroll") - output.IndexOf("> wait 1"));
             Assert.Equal(10, Regex.Matches(first, "IdLabel Label: AP").Count);
             Assert.Equal(11, Regex.Matches(LastScreen(output), "IdLabel Label: AP").Count);
         }
