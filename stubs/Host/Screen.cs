@@ -143,7 +143,7 @@ namespace QuabeDex.Host
                 case Button b: return b.Text + (b.IsEnabled ? "" : " (disabled)");
                 case Entry en: return $"[{en.Text}] ({en.Placeholder})" + Error(en);
                 case Editor ed: return $"[{ed.Text}] ({ed.Placeholder})" + Error(ed);
-                case Picker p: return $"<{p.SelectedItem ?? p.Title}> of {p.Items.Count}";
+                case Picker p: return $"<{(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : p.Title)}> of {p.Items.Count}";
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd");
                 case Switch s: return s.IsToggled ? "on" : "off";
                 case CheckBox c: return c.IsChecked ? "[x]" : "[ ]";
@@ -171,12 +171,14 @@ namespace QuabeDex.Host
         static string PageText(string html) => System.Net.WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(Regex.Replace(html ?? "",
             "<(head|style|script)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]+>", " "), "\\s+", " ").Trim());
 
-        /// <summary>The n-th element on the last screen printed whose x:Name or text is <paramref name="key"/>.</summary>
+        /// <summary>The n-th element on the last screen printed whose x:Name or text (else, unnamed, its kind) is <paramref name="key"/>.</summary>
         public Element Find(string key, int n = 0)
         {
             var byName = _seen.Where(x => x.name == key).Select(x => x.element).ToList();
             if (byName.Count == 0)
                 byName = _seen.Where(x => string.Equals(Text(x.element)?.Trim(), key, StringComparison.OrdinalIgnoreCase)).Select(x => x.element).ToList();
+            if (byName.Count == 0)
+                byName = _seen.Where(x => x.name == null && x.element.GetType().Name == key).Select(x => x.element).ToList();
             byName = byName.OrderBy(x => x is VisualElement v && !v.IsVisible).ToList();
             return n < byName.Count ? byName[n] : null;
         }
