@@ -53,10 +53,11 @@ namespace QuabeDex.Tests
                 "tap IndonesianButton", "tap YES");
 
             Assert.DoesNotContain("[ConfirmationPopup]", output.Substring(0, output.IndexOf("> tap IndonesianButton")));
-            Assert.Contains("tabs: *0:Home", HostRunner.Last(output));
+            Assert.Contains("tabs: *0:Beranda", HostRunner.Last(output));
 
             output = HostRunner.Run(_Server, dataDir, "tap PromoButton", "back", "pick tabs 4", "tap <setting>");
             Assert.Contains("LblDate Label: 01 Februari 2025", output);
+            Assert.Contains("tabs: *0:Beranda | 1:Kotak Masuk", output);
             var screen = HostRunner.Last(output);
             Assert.Contains("IndonesianCheckbox Checkbox: <radiobtnon>", screen);
             Assert.Contains("EnglishCheckbox Checkbox: <radiobtn>", screen);
