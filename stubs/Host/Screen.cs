@@ -55,9 +55,6 @@ namespace QuabeDex.Host
 
         static string Title(Page p) => string.IsNullOrEmpty(p.Title) ? p.GetType().Name : p.Title;
 
-        /// <summary>The tab's badge (Plugin.Badge's BadgeText), as " (TEXT)"; none when empty.</summary>
-        static string Badge(Page p) => p.GetValue(Plugin.Badge.Abstractions.TabBadge.BadgeTextProperty) is string b && b != "" ? " (" + b + ")" : "";
-
         void Walk(Element element, int depth, List<string> lines, Dictionary<object, string> names)
         {
             names = Names(element, names);
