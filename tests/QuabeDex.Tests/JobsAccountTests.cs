@@ -288,7 +288,7 @@ namespace QuabeDex.Tests
 
             var first = After(output, "tap Belbelor points");
             Assert.Contains("PointLabel Label: Belbelor points / 1150 /", first);
-            Assert.Equal(10, first.Split("joined with your referral code").Length - 1);
+            Assert.Equal(10, first.Split("joined with your referral code / ").Length - 1);
             Assert.DoesNotContain("Points for joining", first);
             Assert.Contains("+50 / Points for joining", After(output, "scroll ContentListView"));
             Assert.Contains("[device] Clipboard.SetText " + code, output);
