@@ -42,6 +42,28 @@ namespace QuabeDex.Host
             new HostPlatformEnvironment().SetFFImageHttpClient(Lorvobex.Configuration.Environment.Production);
             DeviceActions.Called += (s, call) => Console.WriteLine("[device] " + call);
             UserDialogs.Shown += (s, dialog) => { if (dialog.Kind != UserDialogKind.Loading) Console.WriteLine("[dialog] " + dialog); };
+            // A page's DisplayActionSheet: its buttons are listed, `pick sheet N` answers (past the last, its cancel).
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.ActionSheetArguments>(Ui, Page.ActionSheetSignalName, (page, sheet) =>
+            {
+                Sheet = sheet;
+                Console.WriteLine("[sheet] " + string.Join(" | ", sheet.Buttons.Select((b, i) => i + ":" + b)) + " | " + sheet.Buttons.Count() + ":" + sheet.Cancel);
+            });
+        }
+
+        static Xamarin.Forms.Internals.ActionSheetArguments Sheet;
+
+        /// <summary>What a page asked of the platform before it had one (its sheets and alerts), sent now as the phone's renderer does; false when nothing waited.</summary>
+        static bool SendPageRequests()
+        {
+            var field = typeof(Page).GetField("_pendingActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var waiting = _visible.Concat(Popups()).Select(page => field?.GetValue(page) as List<Action>).Where(x => x != null && x.Count > 0).ToList();
+            foreach (var actions in waiting)
+            {
+                var run = actions.ToList();
+                actions.Clear();
+                run.ForEach(action => action());
+            }
+            return waiting.Count > 0;
         }
 
         static IReadOnlyList<Page> Popups() => PopupNavigation.Instance.PopupStack;
@@ -63,7 +85,7 @@ namespace QuabeDex.Host
         {
             switch (command)
             {
-                case "help": Console.WriteLine("tap NAME [N] | type NAME TEXT | pick NAME N (pick tabs N) | back | show | wait SECONDS | quit" + Environment.NewLine + DeviceHelp); return true;
+                case "help": Console.WriteLine("tap NAME [N] | type NAME TEXT | pick NAME N (pick tabs N, pick sheet N) | scroll LIST | back | show | wait SECONDS | quit" + Environment.NewLine + DeviceHelp); return true;
                 case "dismiss": UserDialogs.Open.LastOrDefault(x => x.Kind == UserDialogKind.Alert)?.Dismiss(); return true;
                 case "picture": Plugin.Media.CrossMedia.PicturePath = arg1; return true;
                 case "qr":

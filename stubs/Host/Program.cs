@@ -1,7 +1,7 @@
 // The phone, headless: installs the Xamarin.Forms platform stand-in and the device stand-ins, then does
 // what MainActivity does (AppBootstrapper.Initialize(), new App(), start). Its screen is text: after each
 // step it prints the page or popup on top. Its touch is typed, one command a line on standard input:
-//   tap NAME [N] | type NAME TEXT | pick NAME N | back | show | wait SECONDS | help | quit
+//   tap NAME [N] | type NAME TEXT | pick NAME N | scroll LIST | back | show | wait SECONDS | help | quit
 // and the device inputs listed by `help`.
 using System;
 using System.Collections.Concurrent;
@@ -66,7 +66,7 @@ namespace QuabeDex.Host
             while (true)
             {
                 Ui.RunUntil(() => !(App?.MainPage is NavigationPage nav) || nav.CurrentPage != null, Quiet);
-                if (!UpdateVisible()) break;
+                if (!UpdateVisible() && !SendPageRequests()) break;
             }
             if (print) Console.WriteLine(Show());
         }
@@ -105,7 +105,7 @@ namespace QuabeDex.Host
                 case "show": return;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(arg1 ?? "1"))); return;
                 case "tap":
-                    var target = Screen.Find(arg1, int.TryParse(rest, out var n) ? n : 0);
+                    var target = int.TryParse(rest, out var n) || rest == null ? Screen.Find(arg1, n) : Screen.Find(arg1 + " " + rest);
                     if (target == null || !Screen.Tap(target)) Console.WriteLine("! nothing to tap: " + arg1);
                     return;
                 case "type":
@@ -116,6 +116,10 @@ namespace QuabeDex.Host
                         default: Console.WriteLine("! nothing to type into: " + arg1); return;
                     }
                 case "pick": Pick(arg1, int.Parse(rest ?? "0")); return;
+                case "scroll":
+                    if (!(Screen.Find(arg1) is ListView scrolled)) { Console.WriteLine("! nothing to scroll: " + arg1); return; }
+                    foreach (var row in ((ITemplatedItemsView<Cell>)scrolled).TemplatedItems.ToList()) ((IListViewController)scrolled).SendCellAppearing(row);
+                    return;
                 case "back":
                     if (!Back()) App.MainPage.SendBackButtonPressed();
                     return;
@@ -131,6 +135,7 @@ namespace QuabeDex.Host
         {
             var tabs = Screen.Top(App.MainPage, Popups())?.Parent as TabbedPage;
             if (key == "tabs" && tabs != null) { tabs.CurrentPage = tabs.Children[index]; return; }
+            if (key == "sheet" && Sheet != null) { var sheet = Sheet; Sheet = null; sheet.SetResult(sheet.Buttons.ElementAtOrDefault(index) ?? sheet.Cancel); return; }
             switch (Screen.Find(key))
             {
                 case Picker picker: picker.SelectedIndex = index; return;
@@ -140,6 +145,12 @@ namespace QuabeDex.Host
                     return;
                 case SelectableItemsView items:
                     items.SelectedItem = items.ItemsSource.Cast<object>().ElementAt(index);
+                    return;
+                case Lorvobex.Controls.ExtWebView web when web.Source is HtmlWebViewSource html:
+                    // The n-th item of the page that calls back into the app when touched.
+                    var actions = System.Text.RegularExpressions.Regex.Matches(html.Html ?? "", @"invokeCSharpAction\('([^']*)'\)");
+                    if (index < actions.Count) web.InvokeAction(System.Net.WebUtility.HtmlDecode(actions[index].Groups[1].Value));
+                    else Console.WriteLine("! nothing to pick from: " + key);
                     return;
                 case Layout<View> layout when layout.Children.Count > index:
                     Screen.Tap(layout.Children[index]);

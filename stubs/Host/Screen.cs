@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -126,15 +127,18 @@ namespace QuabeDex.Host
             {
                 case Label l: return l.FormattedText?.ToString() ?? l.Text;
                 case Button b: return b.Text;
+                case QuabeDex.Controls.ExtErrorEntry ee when ee.IsErrorMessageShown: return $"[{ee.Text}] ({ee.Placeholder}) !{ee.ErrorMessage}";
                 case Entry en: return $"[{en.Text}] ({en.Placeholder})";
                 case Editor ed: return $"[{ed.Text}] ({ed.Placeholder})";
-                case Picker p: return $"<{p.SelectedItem ?? p.Title}> of {p.Items.Count}";
+                case Picker p: return $"<{(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : p.Title)}> of {p.Items.Count}";
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd");
+                case Xamarin.Forms.GoogleMaps.Map m: return string.Join(" | ", m.Pins.Select(x => (x == m.SelectedPin ? "*" : "") + x.Label));
                 case Switch s: return s.IsToggled ? "on" : "off";
                 case CheckBox c: return c.IsChecked ? "[x]" : "[ ]";
                 case ToolbarItem t: return t.Text;
                 case TextCell tc: return tc.Text + (tc.Detail != null ? " / " + tc.Detail : "");
                 case ActivityIndicator a: return a.IsRunning ? "(busy)" : null;
+                case WebView w: return w.Source is UrlWebViewSource url ? "<" + url.Url + ">" : w.Source is HtmlWebViewSource html ? PageText(html.Html) : null;
                 default:
                     switch (e.GetType().GetProperty("Source")?.GetValue(e))
                     {
@@ -144,6 +148,10 @@ namespace QuabeDex.Host
                     }
             }
         }
+
+        /// <summary>A web page's text as the reader sees it: no head, style or script, no tags.</summary>
+        static string PageText(string html) => System.Net.WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(Regex.Replace(html ?? "",
+            "<(head|style|script)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]+>", " "), "\\s+", " ").Trim());
 
         /// <summary>The n-th element on the last screen printed whose x:Name or text is <paramref name="key"/>.</summary>
         public Element Find(string key, int n = 0)

@@ -8,6 +8,7 @@ using RxNavigation.XamForms.PopupNavigation;
 using System;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Lorvobex.FirebaseAnalytic;
 using Lorvobex.ViewBaseModule;
@@ -85,7 +86,7 @@ namespace QuabeDex.Modules.BelbelorService
                 // After a successful form send, all popups are closed first and the thank-you page
                 // is pushed only after that pop completes. Only buttons with a deep link or a URL
                 // are passed on.
-                _FormIdentityViewModel.FormSent.Where(x => x).SelectMany(_ => _PopupViewStackService.PopAllPopup(true).SelectMany(_2 => ViewStackService.PushPage(new ThankYouViewModel(serviceCategory.AfterSurveyButton.Where(x => !string.IsNullOrEmpty(x.DeepLink) | !string.IsNullOrEmpty(x.Url)))))).Subscribe();
+                _FormIdentityViewModel.FormSent.Where(x => x).SelectMany(_ => _PopupViewStackService.PopAllPopup(true).SelectMany(_2 => ViewStackService.PushPage(new ThankYouViewModel(serviceCategory.AfterSurveyButton.Where(x => !string.IsNullOrEmpty(x.DeepLink) | !string.IsNullOrEmpty(x.Url)))))).Subscribe().DisposeWith(disposable);
             });
         }
 

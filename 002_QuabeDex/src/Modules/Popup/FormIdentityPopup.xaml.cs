@@ -71,7 +71,7 @@ namespace QuabeDex.Modules.Popup
 					// validation change the message per case.
 					this.OneWayBind(ViewModel, vm => vm.IsEmailError.Item1, v => v.EmailEntry.IsErrorMessageShown);
 
-					this.OneWayBind(ViewModel, vm => vm.IsEmailError.Item2, v => v.EmailEntry.ErrorMessage);
+					this.OneWayBind(ViewModel, vm => vm.IsEmailError, v => v.EmailEntry.ErrorMessage, x => x.text);
 
 					this.OneWayBind(ViewModel, vm => vm.SlotAvailable, v => v.EmailEntry.IsEnabled, c => c != 0);
 
@@ -79,7 +79,7 @@ namespace QuabeDex.Modules.Popup
 
 					this.OneWayBind(ViewModel, vm => vm.IsPhoneNumberError.Item1, v => v.PhoneNumberEntry.IsErrorMessageShown);
 
-					this.OneWayBind(ViewModel, vm => vm.IsPhoneNumberError.Item2, v => v.PhoneNumberEntry.ErrorMessage);
+					this.OneWayBind(ViewModel, vm => vm.IsPhoneNumberError, v => v.PhoneNumberEntry.ErrorMessage, x => x.text);
 
 					this.OneWayBind(ViewModel, vm => vm.SlotAvailable, v => v.PhoneNumberEntry.IsEnabled, c => c != 0);
 

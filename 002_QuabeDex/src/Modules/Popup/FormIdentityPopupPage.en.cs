@@ -98,14 +98,6 @@ namespace QuabeDex.Modules.Popup
                 })
                 .Subscribe();
 
-            // Sending only shows the confirmation popup. The form is posted by _ConfirmSendForm
-            // after the user picks yes.
-            SendCommand = ReactiveCommand.CreateFromObservable(() =>
-             
-                this._PopupViewStackService.PushPopup(_ConfirmationPopupViewModel, default, true)
-
-            );
-
             CancelCommand = ReactiveCommand.CreateFromObservable(() =>
                 this._PopupViewStackService.PopPopup(true)
             );
@@ -185,6 +177,14 @@ namespace QuabeDex.Modules.Popup
                                                 x => x.IsEmailError,
                                                 x => x.IsPhoneNumberError, (fullName, email, phoneNumber) =>
                                                 !fullName && !email.error && !phoneNumber.error);
+
+            // Sending only shows the confirmation popup. The form is posted by _ConfirmSendForm
+            // after the user picks yes. It can run only while every field passes.
+            SendCommand = ReactiveCommand.CreateFromObservable(() =>
+             
+                this._PopupViewStackService.PushPopup(_ConfirmationPopupViewModel, default, true),
+                isFormValid
+            );
 
             this.WhenActivated(d =>
             {
