@@ -72,13 +72,12 @@ namespace QuabeDex.Modules.BelbelorService
             OpenServiceCost = ReactiveCommand.CreateFromObservable(() => ViewStackService.PushPage(new ServiceCostViewModel(serviceCategory.ServiceCostEstimate)));
 
             IamInterested = ReactiveCommand.CreateFromObservable(() => _PopupViewStackService.PushPopup(_FormIdentityViewModel));
-            // This SelectMany chain is never subscribed, so it does not run as written; exceptions
-            // from the popup push are otherwise surfaced through ThrownExceptions.
+            // A failed popup push is logged here instead of reaching the default exception handler.
             IamInterested.ThrownExceptions.SelectMany(ex =>
             {
                 Splat.LogHost.Log(this).Write(ex, $"{VmName}/IamInterested", Splat.LogLevel.Error);
                 return Observable.Return(Unit.Default);
-            });
+            }).Subscribe();
 
             FirebaseAnalyticService.SendEvent("detail_belbelor_service", "belbelor_service_id", serviceCategory.IdServiceCategory.ToString());
             this.WhenActivated(disposable =>
