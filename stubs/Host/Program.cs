@@ -67,7 +67,7 @@ namespace QuabeDex.Host
             while (true)
             {
                 Ui.RunUntil(() => HttpWatch.Idle(Quiet) && (!(App?.MainPage is NavigationPage nav) || nav.CurrentPage != null), Quiet);
-                if (!UpdateVisible()) break;
+                if (!UpdateVisible() && !SendPageRequests()) break;
             }
             if (print) Console.WriteLine(Show());
         }
@@ -136,6 +136,7 @@ namespace QuabeDex.Host
         {
             var tabs = Screen.Top(App.MainPage, Popups())?.Parent as TabbedPage;
             if (key == "tabs" && tabs != null) { tabs.CurrentPage = tabs.Children[index]; return; }
+            if (key == "sheet" && Sheet != null) { var sheet = Sheet; Sheet = null; sheet.SetResult(sheet.Buttons.ElementAtOrDefault(index) ?? sheet.Cancel); return; }
             switch (Screen.Find(key))
             {
                 case Picker picker: picker.SelectedIndex = index; return;
@@ -145,6 +146,12 @@ namespace QuabeDex.Host
                     return;
                 case SelectableItemsView items:
                     items.SelectedItem = items.ItemsSource.Cast<object>().ElementAt(index);
+                    return;
+                case Lorvobex.Controls.ExtWebView web when web.Source is HtmlWebViewSource html:
+                    // The n-th item of the page that calls back into the app when touched.
+                    var actions = System.Text.RegularExpressions.Regex.Matches(html.Html ?? "", @"invokeCSharpAction\('([^']*)'\)");
+                    if (index < actions.Count) web.InvokeAction(System.Net.WebUtility.HtmlDecode(actions[index].Groups[1].Value));
+                    else Console.WriteLine("! nothing to pick from: " + key);
                     return;
                 case Layout<View> layout when layout.Children.Count > index:
                     Screen.Tap(layout.Children[index]);

@@ -142,6 +142,7 @@ namespace QuabeDex.Host
                 case Editor ed: return $"[{ed.Text}] ({ed.Placeholder})" + Error(ed);
                 case Picker p: return $"<{(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : p.Title)}> of {p.Items.Count}";
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd");
+                case Xamarin.Forms.GoogleMaps.Map m: return string.Join(" | ", m.Pins.Select(x => (x == m.SelectedPin ? "*" : "") + x.Label));
                 case Switch s: return s.IsToggled ? "on" : "off";
                 case CheckBox c: return c.IsChecked ? "[x]" : "[ ]";
                 case Plugin.InputKit.Shared.Controls.CheckBox ic: return (ic.IsChecked ? "[x]" : "[ ]") + (ic.Text != null ? " " + ic.Text : "");

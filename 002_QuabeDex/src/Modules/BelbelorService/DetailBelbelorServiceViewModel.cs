@@ -8,6 +8,7 @@ using RxNavigation.XamForms.PopupNavigation;
 using System;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Lorvobex.FirebaseAnalytic;
 using Lorvobex.ViewBaseModule;
@@ -71,13 +72,12 @@ namespace QuabeDex.Modules.BelbelorService
             OpenServiceCost = ReactiveCommand.CreateFromObservable(() => ViewStackService.PushPage(new ServiceCostViewModel(serviceCategory.ServiceCostEstimate)));
 
             IamInterested = ReactiveCommand.CreateFromObservable(() => _PopupViewStackService.PushPopup(_FormIdentityViewModel));
-            // This SelectMany chain is never subscribed, so it does not run as written; exceptions
-            // from the popup push are otherwise surfaced through ThrownExceptions.
+            // A failed popup push is logged here instead of reaching the default exception handler.
             IamInterested.ThrownExceptions.SelectMany(ex =>
             {
                 Splat.LogHost.Log(this).Write(ex, $"{VmName}/IamInterested", Splat.LogLevel.Error);
                 return Observable.Return(Unit.Default);
-            });
+            }).Subscribe();
 
             FirebaseAnalyticService.SendEvent("detail_belbelor_service", "belbelor_service_id", serviceCategory.IdServiceCategory.ToString());
             this.WhenActivated(disposable =>
@@ -85,7 +85,7 @@ namespace QuabeDex.Modules.BelbelorService
                 // After a successful form send, all popups are closed first and the thank-you page
                 // is pushed only after that pop completes. Only buttons with a deep link or a URL
                 // are passed on.
-                _FormIdentityViewModel.FormSent.Where(x => x).SelectMany(_ => _PopupViewStackService.PopAllPopup(true).SelectMany(_2 => ViewStackService.PushPage(new ThankYouViewModel(serviceCategory.AfterSurveyButton.Where(x => !string.IsNullOrEmpty(x.DeepLink) | !string.IsNullOrEmpty(x.Url)))))).Subscribe();
+                _FormIdentityViewModel.FormSent.Where(x => x).SelectMany(_ => _PopupViewStackService.PopAllPopup(true).SelectMany(_2 => ViewStackService.PushPage(new ThankYouViewModel(serviceCategory.AfterSurveyButton.Where(x => !string.IsNullOrEmpty(x.DeepLink) | !string.IsNullOrEmpty(x.Url)))))).Subscribe().DisposeWith(disposable);
             });
         }
 
