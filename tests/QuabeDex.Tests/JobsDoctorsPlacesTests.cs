@@ -99,17 +99,17 @@ namespace QuabeDex.Tests
         {
             var output = Run(new[]
             {
-                "location -6.9 107.6", "tap BelbelorLocationButton", "tap NameLabel 2", "tap DirectionButton 2",
-                "tap DETAIL", "tap CallButton", "tap DirectionButton", "tap TabTitleLabel 2",
+                "location -6.9 107.6", "tap BelbelorLocationButton", "tap NameLabel 0", "tap DirectionButton 0",
+                "tap DETAIL 2", "tap CallButton", "tap DirectionButton", "tap TabTitleLabel 2",
             });
 
             var list = After(output, "tap BelbelorLocationButton");
-            Assert.Equal(new[] { "QuabeDex Eye Clinic Menteng", "QuabeDex Eye Clinic Kelapa Gading", "QuabeDex Eye Clinic Bandung" }, Names(list, "NameLabel"));
-            Assert.Equal(new[] { "115.2 km", "112.5 km", "2.2 km" }, Names(list, "DistanceLabel"));
-            Assert.Contains("CurrentMap Map: My Location | QuabeDex Eye Clinic Menteng", list);
-            Assert.Contains("| *QuabeDex Eye Clinic Bandung", After(output, "tap NameLabel 2"));
-            Assert.Contains("[device] Map.Open -6.8849,107.6134  (Driving)", After(output, "tap DirectionButton 2"));
-            var detail = After(output, "tap DETAIL");
+            Assert.Equal(new[] { "QuabeDex Eye Clinic Bandung", "QuabeDex Eye Clinic Kelapa Gading", "QuabeDex Eye Clinic Menteng" }, Names(list, "NameLabel"));
+            Assert.Equal(new[] { "2.2 km", "112.5 km", "115.2 km" }, Names(list, "DistanceLabel"));
+            Assert.Contains("CurrentMap Map: My Location | QuabeDex Eye Clinic Bandung", list);
+            Assert.Contains("| *QuabeDex Eye Clinic Bandung", After(output, "tap NameLabel 0"));
+            Assert.Contains("[device] Map.Open -6.8849,107.6134  (Driving)", After(output, "tap DirectionButton 0"));
+            var detail = After(output, "tap DETAIL 2");
             Assert.Contains("TitleLabel Label: QuabeDex Eye Clinic Menteng", detail);
             Assert.Contains("PhoneLabel Label: 021-3190001 / 021-3190002", detail);
             Assert.Contains("ScheduleLabel Label: Monday - Friday 08:00 - 20:00 / Saturday 08:00 - 14:00", detail);

@@ -100,6 +100,7 @@ namespace QuabeDex.Modules.Hospitals
                         })
                         .Switch()
                         .DisposeMany()
+                        .Sort(SortExpressionComparer<BelbelorLocationCardViewModel>.Ascending(card => card.Distance))
                         .ObserveOn(RxApp.MainThreadScheduler)
                         .Bind(out _BelbelorLocations, 25)
                         .Throttle(TimeSpan.FromMilliseconds(100), RxApp.TaskpoolScheduler)
