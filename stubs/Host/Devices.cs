@@ -85,8 +85,6 @@ namespace QuabeDex.Host
             return true;
         }
 
-        static string Dialogs() => string.Join(Environment.NewLine, UserDialogs.Open.Select(x => "  " + x));
-
         static bool Device(string command, string arg1, string rest)
         {
             switch (command)
