@@ -55,7 +55,8 @@ namespace ApiServer
 
         public Store(string seedJson)
         {
-            Seed = JObject.Parse(seedJson, new JsonLoadSettings());
+            // Dates stay the strings the seed writes, so they reach the app with their own offset.
+            Seed = JsonConvert.DeserializeObject<JObject>(seedJson, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             foreach (JObject demo in Seed["accounts"] ?? new JArray())
             {
                 var account = Register((string)demo["full_name"], (string)demo["email"], (string)demo["password"], (string)demo["phone"],

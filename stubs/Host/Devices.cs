@@ -21,8 +21,7 @@ namespace QuabeDex.Host
     {
         public const string DeviceHelp =
             "device: dismiss | picture PATH | qr PATH | location LAT LON | offline | online | account EMAIL FIRST LAST | " +
-            "push token TOKEN | push receive key=value;... | push open key=value;... | sleep | resume\n" +
-            "tests only (QUABEDEX_HOST_TESTS=1): test-open-advance-settings (pushes AdvanceSettingsViewModel behind the access key; no key exists)";
+            "push token TOKEN | push receive key=value;... | push open key=value;... | sleep | resume";
 
         const string PushTokenKey = "host.firebase.token";
 
@@ -120,11 +119,6 @@ namespace QuabeDex.Host
                         case "open": CrossFirebasePushNotification.Current.RaiseOpened(data); return true;
                     }
                     return false;
-                case "test-open-advance-settings" when Environment.GetEnvironmentVariable("QUABEDEX_HOST_TESTS") == "1":
-                    // Only in the tests' runs (HostRunner sets QUABEDEX_HOST_TESTS): they begin behind the
-                    // access key; the app's AskKey popup stays in force and no key is made for it.
-                    Locator.Current.GetService<RxNavigation.IViewStackService>().PushPage(new QuabeDex.Modules.Settings.AdvanceSettingsViewModel()).Subscribe();
-                    return true;
                 default: return false;
             }
         }

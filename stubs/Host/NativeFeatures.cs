@@ -61,8 +61,8 @@ namespace QuabeDex.Host
 
     class HostScreenShot : IScreenShot
     {
-        /// <summary>Nothing is drawn here, so the picture is the screen's text.</summary>
-        public Task<byte[]> Capture(View view = null) => Task.FromResult(System.Text.Encoding.UTF8.GetBytes(Program.Show()));
+        /// <summary>Nothing is drawn here, so the picture is the text of the view, or of the screen.</summary>
+        public Task<byte[]> Capture(View view = null) => Task.FromResult(System.Text.Encoding.UTF8.GetBytes(view == null ? Program.Show() : new Screen().Render(view)));
 
         public async Task<(bool success, string messageOrPath)> CaptureAndSave(View view = null, string fileName = null)
         {

@@ -44,6 +44,16 @@ namespace QuabeDex.Host
             return string.Join(Environment.NewLine, lines);
         }
 
+        /// <summary>One view's lines as the screen prints them, named as on the page it stands on.</summary>
+        public string Render(View view)
+        {
+            var outer = new List<Element>();
+            for (var e = view.Parent; e != null; e = e.Parent) outer.Insert(0, e);
+            var lines = new List<string>();
+            Walk(view, 0, lines, outer.Aggregate(new Dictionary<object, string>(), (names, e) => Names(e, names)));
+            return string.Join(Environment.NewLine, lines);
+        }
+
         static TabbedPage FindTabs(Page page, Page root)
         {
             for (Element e = page; e != null; e = e.Parent) if (e is TabbedPage t) return t;
@@ -97,7 +107,6 @@ namespace QuabeDex.Host
             {
                 if (((IListViewController)list).HeaderElement is Element header) yield return header;
                 var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                if (list.HeaderElement != null) yield return list.HeaderElement;
                 for (int i = 0; i < templated.Count; i++)
                     yield return templated[i];
                 if (list.FooterElement != null) yield return list.FooterElement;

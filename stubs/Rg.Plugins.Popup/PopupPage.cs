@@ -31,6 +31,9 @@ namespace Rg.Plugins.Popup.Pages
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
         }
 
+        /// <summary>A popup that doesn't handle the back button itself is closed by it.</summary>
+        protected override bool OnBackButtonPressed() => false;
+
         public void SendBackgroundClick()
         {
             if (CloseWhenBackgroundIsClicked && PopupNavigation.Instance.PopupStack.Contains(this))

@@ -17,10 +17,16 @@ namespace QuabeDex.Tests
         static readonly Lazy<bool> Installed = new Lazy<bool>(() =>
         {
             Device.PlatformServices = new Services();
+            DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             return true;
         });
 
         public static void Install() => _ = Installed.Value;
+
+        class SystemResources : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        }
 
         class Services : IPlatformServices
         {

@@ -40,7 +40,6 @@ namespace QuabeDex.Tests
             start.Environment["QUABEDEX_API_URL_DEVELOPMENT"] = server.ApiUrl.Replace("127.0.0.1", "localhost");
             start.Environment["QUABEDEX_DATA_DIR"] = dataDir ?? NewDataDir();
             start.Environment["QUABEDEX_HOST_QUIET_MS"] = "500";
-            start.Environment["QUABEDEX_HOST_TESTS"] = "1";
             using (var host = Process.Start(start))
             {
                 host.ErrorDataReceived += (s, e) => { };

@@ -100,7 +100,7 @@ namespace QuabeDex.Tests
             var output = Run(new[]
             {
                 "location -6.9 107.6", "tap BelbelorLocationButton", "tap NameLabel 0", "tap DirectionButton 0",
-                "tap DETAIL 2", "tap CallButton", "tap DirectionButton", "tap TabTitleLabel 2",
+                "tap DETAIL 2", "tap CallButton", "tap DirectionButton", "tap TabTitleLabel 2", "tap DoctorNameLabel 1",
             });
 
             var list = After(output, "tap BelbelorLocationButton");
@@ -116,6 +116,9 @@ namespace QuabeDex.Tests
             Assert.Contains("[device] PhoneDialer.Open 0213190001", After(output, "tap CallButton"));
             Assert.Contains("[device] Map.Open -6.1967,106.8343  (Driving)", After(output, "tap DirectionButton"));
             Assert.Equal(4, Doctors(After(output, "tap TabTitleLabel 2")).Length);
+            var doctor = After(output, "tap DoctorNameLabel 1");
+            Assert.Contains("> DetailBelbelorLocationView > DetailDoctorView" + Environment.NewLine, doctor);
+            Assert.Contains("NameLabel Label: dr. Budi Santoso, Sp.M(K)", doctor);
         }
 
         [Fact]

@@ -1,8 +1,20 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Lorvobex.AuthenticationService.Services;
+using Lorvobex.Configuration;
 using Newtonsoft.Json.Linq;
+using QuabeDex.Common.Enums;
+using QuabeDex.Modules.Settings;
+using QuabeDex.NativeFeatures;
+using QuabeDex.Services.Profiles;
+using QuabeDex.Services.PushNotifications;
+using Splat;
+using Xamarin.Essentials;
 using Xunit;
+using Environment = Lorvobex.Configuration.Environment;
 
 namespace QuabeDex.Tests
 {
@@ -73,31 +85,49 @@ namespace QuabeDex.Tests
             Assert.Contains("KeyEntry ExtErrorEntry: [not-the-key]", screen);
         }
 
+        /// <summary>
+        /// The advanced settings lie behind the access key, which no run passes: the test begins
+        /// behind it by its own call, in its own process, with the app joined as MainActivity joins it.
+        /// </summary>
         [Fact]
-        public void AdvanceSettingsCopiesTheTokenAndSwitchesTheApiHostWithALogout()
+        public async Task AdvanceSettingsCopiesTheTokenAndSwitchesTheApiHostWithALogout()
         {
             var (email, _) = NewUser();
-            var dataDir = HostRunner.NewDataDir();
-            var local = _Server.ApiUrl.Replace("/api", "").Replace("127.0.0.1", "localhost");
+            FormsTestPlatform.Install();
+            AppBootstrapper.Initialize();
+            _ = new App();
+            await Locator.Current.GetService<IProfileService>().SaveUser(await Locator.Current.GetService<IAuthenticationService>().Login(email, "secret1"));
+            await Locator.Current.GetService<IPushNotificationService>().RegisterToken("tok-advance");
+            var configuration = Locator.Current.GetService<IConfigurationService>();
+            var platform = new PlatformEnvironment();
             var served = _Server.Requests.Length;
+            var settings = new AdvanceSettingsViewModel(platformEnvironment: platform);
+            System.Environment.SetEnvironmentVariable("QUABEDEX_API_URL_DEVELOPMENT", _Server.ApiUrl);
+            try
+            {
+                await settings.CopyToClipboard.Execute("token");
+                settings.SelectedEndpoint = 0;
+                await settings.SaveSettings.Execute();
 
-            var output = HostRunner.Run(_Server, dataDir, LogIn(email).Concat(new[] { "push token tok-advance", "test-open-advance-settings", "tap CopyTokenButton",
-                "pick EndpointGroup 0", "tap SaveButton", "wait 1" }).ToArray());
+                Assert.Equal("tok-advance", Clipboard.Text);
+                // The stand-in logs a request once it has answered it.
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => _Server.Requests.Substring(served).Contains("POST /logout -> 200"), 5000));
+                Assert.Equal(Environment.Development, configuration.CurrentApiEnvironment());
+                Assert.Equal(Environment.Development, platform.Chosen);
+            }
+            finally
+            {
+                configuration.UpdateApiEnvironment(Environment.Production);
+                System.Environment.SetEnvironmentVariable("QUABEDEX_API_URL_DEVELOPMENT", null);
+            }
+        }
 
-            Assert.Contains("FirebaseTokenEntry ExtErrorEditor: [tok-advance]", output);
-            Assert.Contains("[device] Clipboard.SetText tok-advance", output);
-            Assert.Contains("[dialog] [Toast] Token copied to clipboard", output);
-            Assert.Contains("POST /logout -> 200", _Server.Requests.Substring(served));
-            var screen = HostRunner.Last(output);
-            Assert.Contains("tabs: *0:Home", screen);
-            Assert.Contains("FirstNameLabel Label: Guest", screen);
-            Assert.Contains($"HeaderBannerImage Image: <{local}/assets/header/", screen);
-
-            screen = HostRunner.Last(HostRunner.Run(_Server, dataDir, "test-open-advance-settings"));
-            Assert.Contains("RadioButton: (x) Development", screen);
-            screen = HostRunner.Last(HostRunner.Run(_Server, dataDir, "show"));
-            Assert.Contains($"BannerImage CachedImage: <{local}/assets/banner/", screen);
-            Assert.DoesNotContain("127.0.0.1", screen);
+        /// <summary>The phone's image client, as MainActivity gives it: which server it was set to.</summary>
+        private class PlatformEnvironment : IPlatformEnvironment
+        {
+            public Environment? Chosen;
+            public Task<Theme> GetOperatingSystemTheme() => Task.FromResult(Theme.Light);
+            public void SetFFImageHttpClient(Environment env) => Chosen = env;
         }
 
         [Fact]
@@ -136,7 +166,7 @@ namespace QuabeDex.Tests
                 "push receive type=event;title=Checked in",
             }).ToArray());
 
-            var screens = output.Split(Environment.NewLine + "> ");
+            var screens = output.Split(System.Environment.NewLine + "> ");
             Assert.Contains("tabs: *0:Home | 1:Inbox (1) |", screens.Last(x => x.StartsWith("pick tabs 0")));
             Assert.Contains("tabs: *0:Home | 1:Inbox (2) |", screens.Last(x => x.StartsWith("push receive")
                 && x.Contains("*0:Home")));
@@ -169,10 +199,10 @@ namespace QuabeDex.Tests
             Assert.Contains("[device] Browser.Open (External) https://example.org/news/1", output);
             Assert.Matches(@"\[device\] Browser.Open \(SystemPreferred\) https://example.org/survey\?device_id=[0-9a-f-]{36}", output);
             Assert.Contains("MessageLabel Label: The appointment was not found.", output);
-            Assert.Contains("== TabMenuView > DetailAppointmentView" + Environment.NewLine, output);
+            Assert.Contains("== TabMenuView > DetailAppointmentView" + System.Environment.NewLine, output);
             Assert.DoesNotContain("DetailAppointmentView > DetailAppointmentView", output);
             var screen = HostRunner.Last(output);
-            Assert.Contains("== TabMenuView" + Environment.NewLine, screen);
+            Assert.Contains("== TabMenuView" + System.Environment.NewLine, screen);
             Assert.Contains("*1:Inbox", screen);
         }
 
@@ -181,7 +211,7 @@ namespace QuabeDex.Tests
         {
             var output = HostRunner.Run(_Server, null, "offline", "online");
 
-            Assert.Single(output.Split(Environment.NewLine), x => x == "[dialog] [Toast] No internet connection");
+            Assert.Single(output.Split(System.Environment.NewLine), x => x == "[dialog] [Toast] No internet connection");
             Assert.Contains("[dialog] [Toast] No internet connection", output.Substring(output.IndexOf("> offline"), output.IndexOf("> online") - output.IndexOf("> offline")));
         }
 

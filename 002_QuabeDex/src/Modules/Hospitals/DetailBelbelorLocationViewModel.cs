@@ -11,6 +11,7 @@ using DynamicData.Binding;
 using QuabeDex.Commons;
 using QuabeDex.Data.Models.Doctors;
 using QuabeDex.Data.Models.Hospitals;
+using QuabeDex.Modules.Doctor;
 using QuabeDex.Resx;
 using QuabeDex.Services.Hospitals;
 using QuabeDex.Services.Profiles;
@@ -128,6 +129,10 @@ namespace QuabeDex.Modules.Hospitals
           if (x.Doctors != null && x.Doctors.Any())
           {
             DoctorsInHospital = x.Doctors.Select(v => new DoctorInHospitalItemViewModel(v)).ToList();
+            // A tapped doctor opens its detail, with this location as the selected hospital.
+            DoctorsInHospital.ForEach(v => v.GoToDoctor
+              .SelectMany(_ => ViewStackService.PushPage(new DetailDoctorViewModel(v.Doctor, (int)selectedHospital.Id)))
+              .Subscribe());
           }
 
           if (x.Services != null && x.Services.Any())
