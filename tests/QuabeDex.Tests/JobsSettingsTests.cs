@@ -94,17 +94,20 @@ namespace QuabeDex.Tests
         {
             var (email, _) = NewUser();
             FormsTestPlatform.Install();
-            AppBootstrapper.Initialize();
-            _ = new App();
-            await Locator.Current.GetService<IProfileService>().SaveUser(await Locator.Current.GetService<IAuthenticationService>().Login(email, "secret1"));
-            await Locator.Current.GetService<IPushNotificationService>().RegisterToken("tok-advance");
-            var configuration = Locator.Current.GetService<IConfigurationService>();
             var platform = new PlatformEnvironment();
-            var served = _Server.Requests.Length;
-            var settings = new AdvanceSettingsViewModel(platformEnvironment: platform);
             System.Environment.SetEnvironmentVariable("QUABEDEX_API_URL_DEVELOPMENT", _Server.ApiUrl);
             try
             {
+                AppBootstrapper.Initialize();
+                var app = new App();
+                // The first menu is pushed from the task pool; a phone's single main thread would
+                // finish it before the next push, so the test waits for it.
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => ((Xamarin.Forms.NavigationPage)app.MainPage).CurrentPage != null, 20000));
+                await Locator.Current.GetService<IProfileService>().SaveUser(await Locator.Current.GetService<IAuthenticationService>().Login(email, "secret1"));
+                await Locator.Current.GetService<IPushNotificationService>().RegisterToken("tok-advance");
+                var served = _Server.Requests.Length;
+                var settings = new AdvanceSettingsViewModel(platformEnvironment: platform);
+
                 await settings.CopyToClipboard.Execute("token");
                 settings.SelectedEndpoint = 0;
                 await settings.SaveSettings.Execute();
@@ -112,13 +115,16 @@ namespace QuabeDex.Tests
                 Assert.Equal("tok-advance", Clipboard.Text);
                 // The stand-in logs a request once it has answered it.
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => _Server.Requests.Substring(served).Contains("POST /logout -> 200"), 5000));
-                Assert.Equal(Environment.Development, configuration.CurrentApiEnvironment());
+                Assert.Equal(Environment.Development, Locator.Current.GetService<IConfigurationService>().CurrentApiEnvironment());
                 Assert.Equal(Environment.Development, platform.Chosen);
             }
             finally
             {
-                configuration.UpdateApiEnvironment(Environment.Production);
+                Locator.Current.GetService<IConfigurationService>()?.UpdateApiEnvironment(Environment.Production);
                 System.Environment.SetEnvironmentVariable("QUABEDEX_API_URL_DEVELOPMENT", null);
+                // AppBootstrapper tells Splat that no test runner is here; the tests that follow get
+                // the runner's schedulers back.
+                ModeDetector.OverrideModeDetector(new DefaultModeDetector());
             }
         }
 
