@@ -157,6 +157,11 @@ namespace QuabeDex.Controls {
 			{
 				// With no new items and an empty layout, the views are rebuilt from the sender if
 				// it is an IList.
+				if (e.Action == NotifyCollectionChangedAction.Reset)
+				{
+					_RootLayout.Children.Clear();
+					needsInvalidate = true;
+				}
 				var originSource = sender as IList;
 				if(originSource != null && !_RootLayout.Children.Any())
 				{
@@ -193,10 +198,13 @@ namespace QuabeDex.Controls {
 		StackLayout _RootLayout;
 
 		/// <summary>
-		/// After this the layout is null, so any later change to the items throws.
+		/// After this the layout is null, so setting the items again throws.
 		/// </summary>
 		public  void Dispose()
 		{
+			var observable = ItemsSource as INotifyCollectionChanged;
+			if (observable != null)
+				observable.CollectionChanged -= OnItemsSourceCollectionChanged;
 			_RootLayout.Children.Clear ();
 			_RootLayout = null;
 		}
