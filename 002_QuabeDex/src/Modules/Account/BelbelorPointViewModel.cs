@@ -131,7 +131,7 @@ namespace QuabeDex.Modules.Account
                 // page only ever goes up here; _ShowTab and a new search reset it to 1.
                 page++;
                 return Observable.Return(Unit.Default);
-            });
+            }, _LoadLoyalty.IsExecuting.Select(x => !x));
 
             LoadMore.InvokeCommand(_LoadLoyalty);
 
@@ -233,7 +233,7 @@ namespace QuabeDex.Modules.Account
                             // The voucher opens only if one of its tier names matches the slug of
                             // the patient's current tier. Otherwise the patient is shown the
                             // voucher's tier names, and nothing is pushed.
-                            if (!(((Voucher)x.Loyalty).Tiers.Values.Any(y => y.Name == PatientLoyalty.TierNow.Slug)))
+                            if (!(((Voucher)x.Loyalty).Tiers.Values.Any(y => y.Name == PatientLoyalty?.TierNow?.Slug)))
                             {
                                 Interactions.LoadingDataFailed.Handle(new Exception(string.Format(AppResources.VOUCHER_TIER_NOT_SAME, string.Join(", ", ((Voucher)x.Loyalty).Tiers.Values.Select(y => y.Name))))).Subscribe();
                                 return Observable.Return(Unit.Default);
