@@ -159,7 +159,8 @@ namespace QuabeDex.Modules.Account
                                                                  {
                                                                      Interactions.LoadingDataStarted.Handle(Unit.Default).Subscribe();
 
-                                                                     return _PatientService.DeletePatient(patient.PatientId);
+                                                                     return _PatientService.DeletePatient(patient.PatientId)
+                                                                                           .Do(_ => Interactions.LoadingDataFinished.Handle(Unit.Default).Subscribe());
                                                                  });
 
             // The service may return its own message. An empty or whitespace reply falls back to
