@@ -158,6 +158,7 @@ namespace QuabeDex.Modules.Account
                     if (apiException.Alert?.Code == 101)
                     {
                         var viewModel = new ResendEmailViewModel(Email, apiException.Alert.Message);
+                        Interactions.LoadingDataFinished.Handle(Unit.Default).Subscribe();
 
                         return _PopupViewStackService.PushPopup(viewModel);
                     }
@@ -201,8 +202,8 @@ namespace QuabeDex.Modules.Account
         /// Stores the signed-in user, then registers this device's push token when one exists, then
         /// shows the welcome alert or ends loading, and finally closes every modal on the main
         /// thread. A failed token registration is swallowed and replaced with an empty User, so a
-        /// push problem never blocks sign-in; a failure in SaveUser or in the alert is not caught
-        /// here.
+        /// push problem never blocks sign-in; a failure in SaveUser or in the alert is logged and
+        /// reported through LoadingDataFailed, and no modal is closed.
         /// </summary>
         private void SaveLoginAndFinishLoading(User user)
         {
@@ -217,6 +218,12 @@ namespace QuabeDex.Modules.Account
                         user.MessageCollectionPoint.Register, imageName: "ic_congrats"))
                     : Interactions.LoadingDataFinished.Handle(Unit.Default);
                 }).Select(x => Unit.Default)
+                .Catch((Exception ex) =>
+                {
+                    this.Log().Write(ex, $"{VmName}/SaveLoginAndFinishLoading", LogLevel.Error);
+                    Interactions.LoadingDataFailed.Handle(ex).Subscribe();
+                    return Observable.Empty<Unit>();
+                })
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .InvokeCommand(DestroyAllModal);
         }
