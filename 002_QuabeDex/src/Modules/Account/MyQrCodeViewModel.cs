@@ -58,10 +58,11 @@ namespace QuabeDex.Modules.Account
                     return;
                 }
 
+                Uri.TryCreate(patient.QrImage, UriKind.Absolute, out var qrImage);
                 User = new User
                 {
                     FullName = patient.FirstName + " " + patient.LastName,
-                    QrImage = new Uri(patient.QrImage,UriKind.Absolute),
+                    QrImage = qrImage,
                     MedicalRecord = patient.MedicalRecord,
                 };
             });
