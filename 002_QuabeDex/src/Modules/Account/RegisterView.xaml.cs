@@ -83,8 +83,10 @@ namespace QuabeDex.Modules.Account
 				{
 					if (!isCombinedPasswordError)
 					{
-						EntryPassword.IsErrorMessageShown = false;
-						EntryConfirmPassword.IsErrorMessageShown = false;
+						EntryPassword.ErrorMessage = ViewModel.PasswordError.Item2;
+						EntryPassword.IsErrorMessageShown = ViewModel.PasswordError.Item1;
+						EntryConfirmPassword.ErrorMessage = ViewModel.ConfirmPasswordError.Item2;
+						EntryConfirmPassword.IsErrorMessageShown = ViewModel.ConfirmPasswordError.Item1;
 						return;
 					}
 
