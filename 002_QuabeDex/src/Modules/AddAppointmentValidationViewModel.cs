@@ -126,6 +126,18 @@ namespace QuabeDex.Modules
             }
             if (IsLogin)
             {
+                if (Patient == null)
+                {
+                    // The profile is not loaded yet, so it is loaded first and the booking continues after it.
+                    return _GetMyFullProfile.Execute()
+                        .Take(1)
+                        .SelectMany(p =>
+                        {
+                            Patient = p;
+                            return p == null ? Observable.Return(ProfileState.Default) : Book(appointmentDoctor, book);
+                        });
+                }
+
                 if (Patient.IsProfileComplete)
                 {
                     if (book == BookType.Appointment)
