@@ -72,11 +72,17 @@ namespace QuabeDex.Modules.Appointments
             LoadMoreMyAppointments = ReactiveCommand.CreateFromObservable(() =>
             {
                 // The page is advanced before the request, so the first load-more asks for page 2
-                // after the initial page 1; a failed request still leaves the counter advanced.
+                // after the initial page 1; a failed request steps the counter back.
                 _CurrentPage++;
 
                 return _MyAppointmentHistoryService.GetMyAppointmentsHistory(_CurrentPage, 10);
             });
+            LoadMoreMyAppointments.ThrownExceptions
+                .Subscribe(ex =>
+                {
+                    _CurrentPage--;
+                    this.Log().Write(ex, VmName + "/LoadMoreMyAppointments", LogLevel.Error);
+                });
 
             this.WhenAnyValue(x => x.SelectedAppointment)
                 .Where(x => x != null)
@@ -97,7 +103,7 @@ namespace QuabeDex.Modules.Appointments
                 {
                     // The loading indicator only appears for the very first load of an empty list;
                     // any other execution change just signals that loading has finished.
-                    if(Appointments.Count == 0 && _CurrentPage == 1)
+                    if((Appointments is null || Appointments.Count == 0) && _CurrentPage == 1)
                     {
                         x.ShowLoading(true);
                     }
