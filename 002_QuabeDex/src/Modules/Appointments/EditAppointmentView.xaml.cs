@@ -208,7 +208,8 @@ namespace QuabeDex.Modules.Appointments
                 this.WhenAnyValue(x => x.ViewModel.SelectedVisitType)
                     .Where(_ => ViewModel.SelectedDateForRecommendedDoctor == null)
                     .Do(_ => DateRecommendedPicker.InvokeClearDate())
-                    .Subscribe();
+                    .Subscribe()
+                    .DisposeWith(disposable);
 
                 this.WhenAnyValue(x => x.ViewModel.IsDoctorScheduleAvailable)
                     .Do(x =>
@@ -218,7 +219,8 @@ namespace QuabeDex.Modules.Appointments
                         DatePicker.IsEnabled = x;
                         DatePicker.BackgroundColor = x.ToEnablePickerColor();
                     })
-                    .Subscribe();
+                    .Subscribe()
+                    .DisposeWith(disposable);
 
                 // Throttle merges a burst of changes, such as one selection updating several of
                 // these properties, into a single pass over enabled states and colors. Throttle
@@ -281,7 +283,8 @@ namespace QuabeDex.Modules.Appointments
                             TimePicker.BackgroundColor = TimePicker.IsEnabled.ToEnablePickerColor();
 
                         })
-                        .Subscribe();
+                        .Subscribe()
+                        .DisposeWith(disposable);
 
                 // The change doctor tap and ChooseDoctorButton share GoToChooseDoctor.
                 ChangeDoctorTapGesture.Command = ViewModel.GoToChooseDoctor;
