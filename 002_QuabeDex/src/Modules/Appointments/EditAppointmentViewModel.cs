@@ -386,10 +386,10 @@ namespace QuabeDex.Modules.Appointments
 				// Setting IsReloadData false before navigating marks that returning from the
 				// doctor picker should not reload this page. The speciality and hospital ids are
 				// cast to int and must both be set; the command is only enabled once a speciality
-				// is chosen.
+				// and a hospital are chosen.
 				return ViewStackService
 						.PushPage(new FindDoctorForAppointmentViewModel(SelectedDoctor?.Id, (int)SelectedSpeciality.Id, (int)SelectedHospital.Id));
-			}, isSpecialityFilled);
+			}, this.WhenAnyValue(x => x.SelectedSpeciality, x => x.SelectedHospital, (s, h) => s != null && h != null));
 
 			#endregion
 
@@ -583,10 +583,10 @@ namespace QuabeDex.Modules.Appointments
 				{
 					if (appointment != null && _Specialities.Any() && _IsInParsingDetailAppointment)
 					{
-						// Uses the doctor's first speciality; a doctor with no speciality would
-						// make FirstOrDefault return null and the .Id access throw.
+						// Uses the doctor's first speciality; a doctor with no speciality leaves
+						// the speciality unselected.
 						SelectedSpeciality = _Specialities.FirstOrDefault(v =>
-							v.Id == appointment.Doctor.Speciality.FirstOrDefault().Id);
+							v.Id == appointment.Doctor.Speciality?.FirstOrDefault()?.Id);
 						SelectedDoctor = new DoctorForAppointmentItemViewModel(appointment.Doctor, true);
 					}
 				}).DisposeWith(_Disposables);
