@@ -98,8 +98,8 @@ namespace QuabeDex.Modules.Doctor
 
             LoadMoreDoctors = ReactiveCommand.CreateFromObservable(() =>
             {
-                // The page is increased before the request and is not rolled back if it fails, so
-                // a retry asks for the next page.
+                // The page is increased before the request and rolled back if it fails, so a retry
+                // asks for the same page.
                 _CurrentPage++;
                 return _DoctorService.GetDoctors(page: _CurrentPage,
                     searchByName: SearchText,
@@ -109,7 +109,11 @@ namespace QuabeDex.Modules.Doctor
                         ? ((DayOfWeek)_SelectedScheduleDay.Value).ToString()
                         : null, 10);
             });
-            LoadMoreDoctors.ThrownExceptions.Subscribe(ex => this.Log().Write(ex, $"{VmName}/{nameof(LoadMoreDoctors)}", LogLevel.Error));
+            LoadMoreDoctors.ThrownExceptions.Subscribe(ex =>
+            {
+                _CurrentPage--;
+                this.Log().Write(ex, $"{VmName}/{nameof(LoadMoreDoctors)}", LogLevel.Error);
+            });
 
             this.WhenAnyValue(x => x.SelectedDoctorItem)
                 .Where(v => v != null)
@@ -168,6 +172,7 @@ namespace QuabeDex.Modules.Doctor
                     .Do(doctors => IsEmpty = _Doctors.Any() != true)
                     .Subscribe()
                     .DisposeWith(disposable);
+                this.RaisePropertyChanged(nameof(Doctors));
 
                 // Mirrors the service's own flag for whether more pages exist.
                 this.WhenAnyValue(x => x._DoctorService.CanLoadMore)
@@ -215,6 +220,6 @@ namespace QuabeDex.Modules.Doctor
         [Reactive] public DoctorItemViewModel SelectedDoctorItem { get; set; }
         public ReactiveCommand<string, Unit> GetDoctors { get; }
 
-        public bool CanLoadMore => _CanLoadMore.Value;
+        public bool CanLoadMore => _CanLoadMore?.Value ?? false;
     }
 }
