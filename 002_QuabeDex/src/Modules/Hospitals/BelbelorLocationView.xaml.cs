@@ -57,11 +57,11 @@ namespace QuabeDex.Modules.Hospitals
                     .Subscribe()
                     .DisposeWith(disposable);
 
-                // Pins are diffed only when the list count changes, so a search that swaps
-                // branches but keeps the same count leaves the old pins in place. The work runs on
+                // Pins are diffed whenever the list changes, so a search that swaps branches
+                // while keeping the same count still refreshes the pins. The work runs on
                 // the task pool, and pin-collection edits are posted back to the main thread.
                 this.ViewModel.BelbelorLocations
-                    .WhenPropertyChanged(x => x.Count)
+                    .ObserveCollectionChanges()
                     .ObserveOn(RxApp.TaskpoolScheduler)
                     .DistinctUntilChanged()
                     .Do(x =>
