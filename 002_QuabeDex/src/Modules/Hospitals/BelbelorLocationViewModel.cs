@@ -104,6 +104,7 @@ namespace QuabeDex.Modules.Hospitals
                         .ObserveOn(RxApp.MainThreadScheduler)
                         .Bind(out _BelbelorLocations, 25)
                         .Throttle(TimeSpan.FromMilliseconds(100), RxApp.TaskpoolScheduler)
+                        .ObserveOn(RxApp.MainThreadScheduler)
                         .Do(appointments =>
                         {
                             // Runs after a 100 ms quiet period so a burst of changes sets IsEmpty
