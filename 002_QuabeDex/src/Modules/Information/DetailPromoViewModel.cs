@@ -113,7 +113,8 @@ namespace QuabeDex.Modules.Information
                 _FormIdentityViewModel.FormSent.Where(x => x)
                                                 .SelectMany(_ => _PopupViewStackService.PopAllPopup())
                                                 .SelectMany(_ => Interactions.ShowMessage.Handle(new AlertInfo(AppResources.FORM_SENT_DESC_CAPS)))
-                                                .Subscribe();
+                                                .Subscribe()
+                                                .DisposeWith(d);
             });
         }
 
