@@ -94,7 +94,7 @@ namespace QuabeDex.Modules.Information
                                 : type == LoyaltyType.VIPVoucher ? this._PopupViewStackService.PushPopup(this._UseVoucherViewModel)
                                 : Observable.Return(Unit.Default),
                             canUseVoucher);
-            this.UseVoucher.ThrownExceptions.SelectMany(ex => { this.Log().Write(ex, $"{this.VmName}/UseVoucher", LogLevel.Error); return Observable.Return(Unit.Default); });
+            this.UseVoucher.ThrownExceptions.SelectMany(ex => { this.Log().Write(ex, $"{this.VmName}/UseVoucher", LogLevel.Error); return Observable.Return(Unit.Default); }).Subscribe();
 
             var redeemVoucher = ReactiveCommand.CreateFromObservable(() =>
             {
