@@ -106,10 +106,11 @@ namespace QuabeDex.Modules.Information
                     // refreshed list resets the selection to its first tab.
                     Observable.Return(first.Id).InvokeCommand(_ShowInsurance);
                 })
-                .SelectMany(x => InsuranceCategories.ToObservableChangeSet()
+                .Select(x => InsuranceCategories.ToObservableChangeSet()
                     .WhenPropertyChanged(v => v.IsSelected)
                     .Skip(1)
                     .Where(v => v.Value))
+                .Switch()
                 .Do(x =>
                 {
                     // Tabs do not deselect each other, so the previous tab is cleared here before
