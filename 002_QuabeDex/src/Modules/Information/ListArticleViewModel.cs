@@ -70,11 +70,18 @@ namespace QuabeDex.Modules.Information
 
             LoadMoreNews = ReactiveCommand.CreateFromObservable(() =>
             {
-                // Advanced before the request, so a failed load-more still leaves the counter on
-                // the page it tried.
+                // Advanced before the request; a failed load-more steps the counter back so the
+                // page is tried again.
                 _CurrentPage++;
                 return _NewsService.GetNews(_CurrentPage, 10);
             });
+
+            LoadMoreNews.ThrownExceptions
+                   .Subscribe(ex =>
+                   {
+                       _CurrentPage--;
+                       this.Log().Write(ex, $"{VmName}/LoadMoreNews", Splat.LogLevel.Error);
+                   });
 
             this.WhenAnyValue(x => x.SelectedNews)
                 .Where(x => x != null)
