@@ -100,6 +100,15 @@ namespace QuabeDex.Modules.Information
                   }
             );
 
+            LoadMoreBlogs.ThrownExceptions
+                         .Subscribe(
+                             ex =>
+                             {
+                                 _CurrentPage--;
+                                 LogHost.Log(this).Write(ex, $"{VmName}/LoadMoreBlogs", LogLevel.Error);
+                             }
+                         );
+
             this.WhenAnyValue(x => x.SelectedBlog)
                 .Where(x => x != null)
                 .ObserveOn(RxApp.MainThreadScheduler)
@@ -148,12 +157,13 @@ namespace QuabeDex.Modules.Information
                                         Observable.Return(item.Id).InvokeCommand(_GetBlogs);
                                     }
                                 )
-                                .SelectMany(
+                                .Select(
                                     x => BlogCategories.ToObservableChangeSet()
                                                        .WhenPropertyChanged(v => v.IsSelected)
                                                        .Skip(1)
                                                        .Where(v => v.Value)
                                 )
+                                .Switch()
                                 .Do(
                                     x =>
                                     {
