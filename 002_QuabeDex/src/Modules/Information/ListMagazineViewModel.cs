@@ -61,12 +61,18 @@ namespace QuabeDex.Modules.Information
 
 			LoadMoreMagazines = ReactiveCommand.CreateFromObservable(() =>
 			{
-				// The counter is incremented before the request and is never rolled back on
-				// failure. A failed page is therefore skipped on the next load-more, and page 1
-				// resets only through GetMagazines.
+				// The counter is incremented before the request and rolled back on failure, so a
+				// failed page is asked for again on the next load-more; page 1 resets only through
+				// GetMagazines.
 				_CurrentPage++;
 				return _MagazineService.GetArticles(_CurrentPage);
 			});
+			LoadMoreMagazines.ThrownExceptions
+				.Subscribe(ex =>
+				{
+					_CurrentPage--;
+					this.Log().Write(ex, $"{VmName}/{nameof(LoadMoreMagazines)}", LogLevel.Error);
+				});
 
 			this.WhenAnyValue(x => x.SelectedMagazine)
 				.Where(x => x != null)
@@ -79,11 +85,12 @@ namespace QuabeDex.Modules.Information
 						// again. The captured x keeps its URLs for the browser call below.
 						SelectedMagazine = null;
 					});
-					if (x.MagazineUrl != null || x.EyesightUrl != null){
+					var url = _MagazineService is MagazineService ? x.MagazineUrl : x.EyesightUrl;
+					if (url != null){
 						// The concrete service type picks the link: MagazineService uses
 						// MagazineUrl, and any other service uses EyesightUrl, which may be null
 						// even when the other is set.
-						return Browser.OpenAsync(_MagazineService is MagazineService ? x.MagazineUrl : x.EyesightUrl, BrowserLaunchMode.SystemPreferred).ToObservable();
+						return Browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred).ToObservable();
 					}
 					return Observable.Return(Unit.Default);
 				})
