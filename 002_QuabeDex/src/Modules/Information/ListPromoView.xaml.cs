@@ -26,6 +26,11 @@ namespace QuabeDex.Modules.Information
         /// </summary>
         Tab _CurrentTab = Tab.News;
 
+        /// <summary>
+        /// Bindings of the current tab, held inside the activation's disposable.
+        /// </summary>
+        CompositeDisposable _TabBindings;
+
         public ListPromoView()
         {
             InitializeComponent();
@@ -52,11 +57,12 @@ namespace QuabeDex.Modules.Information
                     ChangeTab(Tab.Event, disposable);
                 });
 
-                this.OneWayBind(ViewModel, vm => vm.Promos, v => v.PromoHorizontalListView.ItemsSource);
-                this.OneWayBind(ViewModel, vm => vm.News, v => v.ContentListView.ItemsSource);
-                this.OneWayBind(ViewModel, vm => vm.CanLoadMoreNews, v => v.ContentListView.CanLoadMore);
+                _TabBindings = new CompositeDisposable().DisposeWith(disposable);
+                this.OneWayBind(ViewModel, vm => vm.Promos, v => v.PromoHorizontalListView.ItemsSource).DisposeWith(disposable);
+                this.OneWayBind(ViewModel, vm => vm.News, v => v.ContentListView.ItemsSource).DisposeWith(_TabBindings);
+                this.OneWayBind(ViewModel, vm => vm.CanLoadMoreNews, v => v.ContentListView.CanLoadMore).DisposeWith(_TabBindings);
                 ContentListView.LoadMoreCommand = ViewModel.LoadMoreNews;
-                this.Bind(ViewModel, vm => vm.SelectedNews, v => v.ContentListView.SelectedItem);
+                this.Bind(ViewModel, vm => vm.SelectedNews, v => v.ContentListView.SelectedItem).DisposeWith(_TabBindings);
 
                 // Each Observable.Return emits once, so each command runs once per activation.
                 // InvokeCommand skips the call if the command cannot execute at that moment.
@@ -84,6 +90,9 @@ namespace QuabeDex.Modules.Information
             }
             // Set current tab.
             _CurrentTab = selectedTab;
+            if (_TabBindings != null)
+                disposable.Remove(_TabBindings);
+            _TabBindings = new CompositeDisposable().DisposeWith(disposable);
             // Each branch must rebind all four list properties, or the list would mix data from
             // both tabs.
             switch (_CurrentTab)
@@ -98,14 +107,14 @@ namespace QuabeDex.Modules.Information
                             EventTabLabel.TextColor = (Color)Application.Current.Resources["TextLightGray"];
                         }
                         // These bindings are tied to the activation's disposable, so they end when
-                        // the view deactivates. Each tab change adds a new binding to the same
-                        // list properties.
-                        this.OneWayBind(ViewModel, vm => vm.News, v => v.ContentListView.ItemsSource).DisposeWith(disposable);
-                        this.OneWayBind(ViewModel, vm => vm.CanLoadMoreNews, v => v.ContentListView.CanLoadMore).DisposeWith(disposable);
+                        // the view deactivates. Each tab change first disposes the previous tab's
+                        // bindings to the same list properties.
+                        this.OneWayBind(ViewModel, vm => vm.News, v => v.ContentListView.ItemsSource).DisposeWith(_TabBindings);
+                        this.OneWayBind(ViewModel, vm => vm.CanLoadMoreNews, v => v.ContentListView.CanLoadMore).DisposeWith(_TabBindings);
                         // The command is swapped along with the items source, so pulling to load
                         // more fetches the list that is on screen.
                         ContentListView.LoadMoreCommand = ViewModel.LoadMoreNews;
-                        this.Bind(ViewModel, vm => vm.SelectedNews, v => v.ContentListView.SelectedItem).DisposeWith(disposable);
+                        this.Bind(ViewModel, vm => vm.SelectedNews, v => v.ContentListView.SelectedItem).DisposeWith(_TabBindings);
                         break;
                     }   // case Tab.News:
                 case Tab.Event:
@@ -117,12 +126,12 @@ namespace QuabeDex.Modules.Information
                             NewsTabFrame.BackgroundColor = Color.Transparent;
                             NewsTabLabel.TextColor = (Color)Application.Current.Resources["TextLightGray"];
                         }
-                        this.OneWayBind(ViewModel, vm => vm.Events, v => v.ContentListView.ItemsSource).DisposeWith(disposable);
-                        this.OneWayBind(ViewModel, vm => vm.CanLoadMoreEvents, v => v.ContentListView.CanLoadMore).DisposeWith(disposable);
+                        this.OneWayBind(ViewModel, vm => vm.Events, v => v.ContentListView.ItemsSource).DisposeWith(_TabBindings);
+                        this.OneWayBind(ViewModel, vm => vm.CanLoadMoreEvents, v => v.ContentListView.CanLoadMore).DisposeWith(_TabBindings);
                         // This matches the News branch: the items, the load-more flag, the command
                         // and the selection all switch together to the event list.
                         ContentListView.LoadMoreCommand = ViewModel.LoadMoreEvents;
-                        this.Bind(ViewModel, vm => vm.SelectedEvent, v => v.ContentListView.SelectedItem).DisposeWith(disposable);
+                        this.Bind(ViewModel, vm => vm.SelectedEvent, v => v.ContentListView.SelectedItem).DisposeWith(_TabBindings);
                         break;
                     }   // case Tab.Event:
             }   // switch ()
