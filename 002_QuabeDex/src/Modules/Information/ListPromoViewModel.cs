@@ -88,10 +88,11 @@ namespace QuabeDex.Modules.Information
 
             LoadMoreNews = ReactiveCommand.CreateFromObservable(() =>
             {
-                // The page count goes up before the request and does not go back down if it fails,
-                // so a failed page is skipped on the next try.
+                // The page count goes up before the request and goes back down if it fails,
+                // so a failed page is asked for again on the next try.
                 _CurrentPageNews += 1;
-                return _NewsService.GetNews(_CurrentPageNews);
+                var page = _CurrentPageNews;
+                return _NewsService.GetNews(page).Do(_ => { }, _ => { if (_CurrentPageNews == page) _CurrentPageNews -= 1; });
             });
             // Load-more failures are only logged, with no user prompt, unlike the full reloads.
             LoadMoreNews.ThrownExceptions.Subscribe(ex => this.Log().Write(ex, $"{VmName}/{nameof(LoadMoreNews)}", LogLevel.Error));
@@ -113,10 +114,11 @@ namespace QuabeDex.Modules.Information
 
             LoadMoreEvents = ReactiveCommand.CreateFromObservable(() =>
             {
-                // The page count goes up before the request and does not go back down if it fails,
-                // so a failed page is skipped on the next try.
+                // The page count goes up before the request and goes back down if it fails,
+                // so a failed page is asked for again on the next try.
                 _CurrentPageEvents += 1;
-                return _EventService.GetEvents(_CurrentPageEvents);
+                var page = _CurrentPageEvents;
+                return _EventService.GetEvents(page).Do(_ => { }, _ => { if (_CurrentPageEvents == page) _CurrentPageEvents -= 1; });
             });
             // Load-more failures are only logged, with no user prompt, unlike the full reloads.
             LoadMoreEvents.ThrownExceptions.Subscribe(ex => this.Log().Write(ex, $"{VmName}/{nameof(LoadMoreEvents)}", LogLevel.Error));
