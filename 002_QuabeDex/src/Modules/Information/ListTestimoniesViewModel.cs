@@ -69,11 +69,15 @@ namespace QuabeDex.Modules.Information
             LoadMoreTestimonies =
                 ReactiveCommand.CreateFromObservable(() =>
                 {
-                    // The counter advances before the request and is not rolled back if the
-                    // request fails, so the next load asks for the page after the failed one.
+                    // The counter advances before the request and is rolled back if the
+                    // request fails, so the next load asks for the failed page again.
                     _CurrentPage++;
-                    return _TestimonyService.GetTestimonies(_CurrentPage, PerPage);
+                    return _TestimonyService.GetTestimonies(_CurrentPage, PerPage)
+                        .Do(_ => { }, _ => _CurrentPage--);
                 });
+
+            LoadMoreTestimonies.ThrownExceptions
+                .Subscribe(ex => this.Log().Write(ex, VmName + "/LoadMoreTestimonies", LogLevel.Error));
 
             this
                 .WhenAnyValue(x => x.SelectedTestimony)
