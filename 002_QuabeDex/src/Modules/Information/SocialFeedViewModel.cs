@@ -60,10 +60,11 @@ namespace QuabeDex.Modules.Information
 
             LoadMoreSocialMedia = ReactiveCommand.CreateFromObservable(() =>
             {
-                // Incremented before the request, so a failed load-more still advances the page
-                // and the next attempt asks for the page after it.
+                // Incremented before the request and stepped back if it fails, so the next attempt
+                // asks for the same page again.
                 _CurrentPage++;
-                return _SocialMediaService.GetAggregatorSocialMedia(_CurrentPage, 10);
+                return _SocialMediaService.GetAggregatorSocialMedia(_CurrentPage, 10)
+                    .Do(_ => { }, _ => _CurrentPage--);
             });
 
             // Load-more failures are only logged; the user gets no alert.
