@@ -214,10 +214,12 @@ namespace QuabeDex.Tests
             foreach (var time in times.Take(5))
                 Book(user.token, user.patients[1], Next(DayOfWeek.Monday, 6), time);
 
-            var output = HostRunner.Run(_Server, null, LogIn(user.email).Append("scroll AppointmentsListView").ToArray());
+            // The first try at the next page fails offline; the second asks for that page again.
+            var output = HostRunner.Run(_Server, null, LogIn(user.email).Concat(new[] { "offline", "scroll AppointmentsListView", "online", "scroll AppointmentsListView" }).ToArray());
 
-            var first = output.Substring(output.IndexOf("> wait 1"), output.IndexOf("> scroll") - output.IndexOf("> wait 1"));
+            var first = output.Substring(output.IndexOf("> wait 1"), output.IndexOf("> offline") - output.IndexOf("> wait 1"));
             Assert.Equal(10, Regex.Matches(first, "IdLabel Label: AP").Count);
+            Assert.Equal(10, Regex.Matches(output.Substring(output.IndexOf("> scroll"), output.IndexOf("> online") - output.IndexOf("> scroll")), "IdLabel Label: AP").Count);
             Assert.Equal(11, Regex.Matches(LastScreen(output), "IdLabel Label: AP").Count);
         }
 

@@ -87,10 +87,18 @@ namespace QuabeDex.Modules.Menu
             LoadMoreMyAppointments = ReactiveCommand.CreateFromObservable(() =>
             {
                 // The page advances before the request, so the first load-more asks for page 2
-                // after the initial page 1; a failed request still leaves the counter advanced.
+                // after the initial page 1; a failed request steps the counter back.
                 _CurrentPage++;
                 return _MyAppointmentService.GetMyAppointments(_CurrentPage, 10);
             });
+
+            LoadMoreMyAppointments
+                .ThrownExceptions
+                .Subscribe(ex =>
+                {
+                    _CurrentPage--;
+                    this.Log().Write(ex, VmName + "/LoadMoreMyAppointments", LogLevel.Error);
+                });
 
             this.WhenAnyValue(x => x.SelectedAppointment)
                 .Where(x => x != null)
@@ -208,7 +216,6 @@ namespace QuabeDex.Modules.Menu
 
         private HistoryAppointmentItemViewModel _SelectedAppointment;
 
-        [Reactive]
         public HistoryAppointmentItemViewModel SelectedAppointment { get => _SelectedAppointment; set => this.RaiseAndSetIfChanged(ref _SelectedAppointment, value); }
 
         private int _CurrentPage = 1;
