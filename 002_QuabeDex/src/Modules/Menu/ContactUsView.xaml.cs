@@ -6,6 +6,7 @@ using ReactiveUI.XamForms;
 using Splat;
 using System;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
 namespace QuabeDex.Modules.Menu
@@ -16,28 +17,31 @@ namespace QuabeDex.Modules.Menu
         {
             InitializeComponent();
 
-            // The handlers are registered once in the constructor, so they stay in place across
-            // every activation of this page instance.
-            Interactions.LoadingDataFailed.RegisterHandler(async arg => {
-                // The spinner is hidden first so the error popup is not shown underneath it.
-                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
-                var result = await AlertPopup.Instance.ShowErrorAsync(arg.Input);
-                arg.SetOutput(result);
-            });
-            Interactions.LoadingDataStarted.RegisterHandler(arg => {
-                // SetOutput marks the interaction as handled, so the caller continues without
-                // waiting on the spinner.
-                arg.SetOutput(Unit.Default);
-                Acr.UserDialogs.UserDialogs.Instance.ShowLoading();
-            });
-            Interactions.LoadingDataFinished.RegisterHandler(arg => {
-                arg.SetOutput(new Lorvobex.ViewBaseModule.AlertEventArgs(false));
-                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
-            });
-            Interactions.ShowMessageWithTitle.RegisterHandler(async arg => {
-                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
-                var result = await AlertPopup.Instance.ShowAlertAsync(arg.Input.Item1, arg.Input.Item2);
-                arg.SetOutput(result);
+            // The handlers are registered on each activation of this page instance and removed
+            // again when it is deactivated.
+            this.WhenActivated((CompositeDisposable handlers) =>
+            {
+                handlers.Add(Interactions.LoadingDataFailed.RegisterHandler(async arg => {
+                    // The spinner is hidden first so the error popup is not shown underneath it.
+                    Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                    var result = await AlertPopup.Instance.ShowErrorAsync(arg.Input);
+                    arg.SetOutput(result);
+                }));
+                handlers.Add(Interactions.LoadingDataStarted.RegisterHandler(arg => {
+                    // SetOutput marks the interaction as handled, so the caller continues without
+                    // waiting on the spinner.
+                    arg.SetOutput(Unit.Default);
+                    Acr.UserDialogs.UserDialogs.Instance.ShowLoading();
+                }));
+                handlers.Add(Interactions.LoadingDataFinished.RegisterHandler(arg => {
+                    arg.SetOutput(new Lorvobex.ViewBaseModule.AlertEventArgs(false));
+                    Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                }));
+                handlers.Add(Interactions.ShowMessageWithTitle.RegisterHandler(async arg => {
+                    Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                    var result = await AlertPopup.Instance.ShowAlertAsync(arg.Input.Item1, arg.Input.Item2);
+                    arg.SetOutput(result);
+                }));
             });
 
             this.WhenActivated(disposable =>
