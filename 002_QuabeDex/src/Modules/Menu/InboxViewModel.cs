@@ -116,9 +116,10 @@ namespace QuabeDex.Modules.Menu
             LoadMoreInboxes = ReactiveCommand.CreateFromObservable(() =>
             {
                 // The counter is increased before the request, so the first load-more after a
-                // refresh asks for page 2. A failed request still leaves the counter advanced.
+                // refresh asks for page 2. A failed request steps the counter back so it can be retried.
                 _CurrentPage++;
-                return _InboxService.GetInboxes(_CurrentPage, 10);
+                return _InboxService.GetInboxes(_CurrentPage, 10)
+                                    .Do(_ => { }, ex => _CurrentPage--);
             });
             LoadMoreInboxes.ThrownExceptions
                            .SelectMany(ex =>
