@@ -18,8 +18,8 @@ namespace QuabeDex.Modules.Popup
         private bool _IsError;
         private TaskCompletionSource<AlertEventArgs> _Tcs;
         /// <summary>
-        /// One shared instance. Each call resets its fields, so only the latest caller's task gets
-        /// completed.
+        /// One shared instance. Each call completes the previous caller's task, then resets its
+        /// fields.
         /// </summary>
         private static readonly Lazy<AlertPopup> _AlertPopup = new Lazy<AlertPopup>(() => new AlertPopup());
 
@@ -31,6 +31,7 @@ namespace QuabeDex.Modules.Popup
 
         public async Task<AlertEventArgs> ShowAlertAsync(string title, string content, string okText = "OK", bool isError = false, string imgSource = null)
         {
+            _Tcs?.TrySetResult(new AlertEventArgs(_IsError));
             _Tcs = new TaskCompletionSource<AlertEventArgs>();
             _IsError = isError;
 
