@@ -47,13 +47,17 @@ namespace QuabeDex.Modules.Popup
             // Setup check referral code command
             _CheckReferralCode = ReactiveCommand.CreateFromObservable((string arg) => profileService.CheckReferralCode(arg));
 
-            // Any successful check marks the code usable. It stays usable until a later check
-            // throws.
+            // Any successful check marks the code usable. It stays usable until the code is
+            // edited or a later check throws.
             _CheckReferralCode.SelectMany(_ =>
             {
                 CanUseReferralCode = true;
                 return Observable.Return(Unit.Default);
             }).Subscribe();
+
+            this.WhenAnyValue(x => x.ReferralCode)
+                .Skip(1)
+                .Subscribe(_ => CanUseReferralCode = false);
             
             // The Message property shows the text of the last failed check.
             _Message = _CheckReferralCode.ThrownExceptions
