@@ -81,12 +81,21 @@ namespace QuabeDex.Modules.Settings
 
                 // The image client and the API environment are both switched, so images and API
                 // calls go to the same server after the save.
-                _PlatformEnvironment.SetFFImageHttpClient(env);
-                _ConfigurationService.UpdateApiEnvironment(env);
-                // Logout runs before the menu is pushed, so the new menu starts with no user
-                // signed in. An error from Logout ends the command before any navigation.
-                return _ProfileService.Logout(true).SelectMany(_ => ViewStackService.PushPage(new TabMenuViewModel(), default, true, true));
+                // Logout runs before the switch and before the menu is pushed, so the new menu starts
+                // with no user signed in. An error from Logout ends the command before the switch or
+                // any navigation.
+                return _ProfileService.Logout(true)
+                    .Do(_ =>
+                    {
+                        _PlatformEnvironment.SetFFImageHttpClient(env);
+                        _ConfigurationService.UpdateApiEnvironment(env);
+                    })
+                    .SelectMany(_ => ViewStackService.PushPage(new TabMenuViewModel(), default, true, true));
             });
+
+            SaveSettings.ThrownExceptions
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(ex => UserDialogs.Instance.Toast(ex.Message));
         }
     }
 }
