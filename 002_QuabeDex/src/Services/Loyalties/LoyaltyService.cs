@@ -115,9 +115,9 @@ namespace QuabeDex.Services.Loyalties
         public IObservable<Unit> GetMyVouchers(int page = 1, int? perPage = null, string search = null)
         {
             // GetAndFetchLatest can emit twice, first the stored page and then the fetched one, so
-            // the Select below may run twice per call. Example key for page 2 with perPage null:
-            // "loyalty-voucher?page=2&perPage=".
-            return BlobCache.LocalMachine.GetAndFetchLatest(string.Format("{0}?page={1}&perPage={2}", KeyMyVoucher, page, perPage), () => FetchMyVouchers(page, perPage, search))
+            // the Select below may run twice per call. Example key for page 2 with perPage and search
+            // null: "loyalty-voucher?page=2&perPage=&search=".
+            return BlobCache.LocalMachine.GetAndFetchLatest(string.Format("{0}?page={1}&perPage={2}&search={3}", KeyMyVoucher, page, perPage, search), () => FetchMyVouchers(page, perPage, search))
                 .Select(x =>
                 {
                     // The placeholder message appears only when the first page is empty; an empty
@@ -189,7 +189,7 @@ namespace QuabeDex.Services.Loyalties
         public IObservable<Unit> GetRedeems(int page = 1, int? perPage = null, string search = null)
         {
             // Same two-step emit as GetMyVouchers, under the "loyalty-redeem" key.
-            return BlobCache.LocalMachine.GetAndFetchLatest(string.Format("{0}?page={1}&perPage={2}", KeyRedeem, page, perPage), () => FetchRedeems(page, perPage, search))
+            return BlobCache.LocalMachine.GetAndFetchLatest(string.Format("{0}?page={1}&perPage={2}&search={3}", KeyRedeem, page, perPage, search), () => FetchRedeems(page, perPage, search))
                 .Select(x =>
                 {
                     if (!x.Any() && page == 1)
