@@ -19,7 +19,7 @@ namespace QuabeDex.ViewCells
                 .Where(x => x != null)
                 .Subscribe(x =>
                 {
-                    DoctorImage.Source = ImageSource.FromUri(ViewModel.ImageUri);
+                    DoctorImage.Source = ViewModel.ImageUri != null ? ImageSource.FromUri(ViewModel.ImageUri) : null;
                     DoctorNameLabel.Text = ViewModel.Name;
                     DoctorOccupationLabel.Text = ViewModel.Occupation;
                     // Tapping the frame runs the view model's GoToDoctor command.
