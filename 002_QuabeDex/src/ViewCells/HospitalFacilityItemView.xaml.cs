@@ -52,9 +52,9 @@ namespace QuabeDex.ViewCells
                                  // HeightRequest changes, so the cell is told to remeasure.
                                  ForceUpdateSize();
                                  GradientGrid.ForceLayout();
-                                 // Disposing the composite ends this subscription, so the height
+                                 // Clearing the composite ends this subscription, so the height
                                  // is set from the first successful load only.
-                                 _Disposables.Dispose();
+                                 _Disposables.Clear();
                              })
                              .DisposeWith(_Disposables);
 
