@@ -292,8 +292,8 @@ namespace QuabeDex.Tests
             Assert.DoesNotContain("Points for joining", first);
             Assert.Contains("+50 / Points for joining", After(output, "scroll ContentListView"));
             Assert.Contains("[device] Clipboard.SetText " + code, output);
-            Assert.Contains("[device] Launcher.Open https://wa.me/?text=Register with my referral code " + code, output);
-            Assert.Contains("[device] Launcher.Open mailto:?to=&subject=My referral code&body=Register with my referral code " + code, output);
+            Assert.Contains("[device] Launcher.Open https://wa.me/?text=Register%20with%20my%20referral%20code%20" + code, output);
+            Assert.Contains("[device] Launcher.Open mailto:?to=&subject=My%20referral%20code&body=Register%20with%20my%20referral%20code%20" + code, output);
         }
 
         [Fact]

@@ -37,9 +37,9 @@ namespace QuabeDex.ViewCells
                     switch (arg)
                     {
                         case "wa":
-                            return Launcher.OpenAsync($"https://wa.me/?text={_body}").ToObservable();
+                            return Launcher.OpenAsync($"https://wa.me/?text={Uri.EscapeDataString(_body)}").ToObservable();
                         case "mail":
-                            return Launcher.OpenAsync($"mailto:?to=&subject={AppResources.REFERRAL_CODE_SHARE_TITLE}&body={_body}").ToObservable();
+                            return Launcher.OpenAsync($"mailto:?to=&subject={Uri.EscapeDataString(AppResources.REFERRAL_CODE_SHARE_TITLE)}&body={Uri.EscapeDataString(_body)}").ToObservable();
                         default:
                             return Clipboard.SetTextAsync(loyalty.Uuid).ToObservable();
                     }
