@@ -31,14 +31,18 @@ namespace QuabeDex.ViewCells
                     LblTitle.Text = x.Title;
                     LblDate.Text = x.Date;
 
-                    // The tap recognizer is added only once, so its command stays bound to the
-                    // first view model this view received.
+                    // The tap recognizer is added only once, and its command follows the
+                    // current view model.
                     if (!GestureRecognizers.Any())
                     {
                         GestureRecognizers.Add(new TapGestureRecognizer
                         {
                             Command = ViewModel.GoToDetail
                         });
+                    }
+                    else if (GestureRecognizers.First() is TapGestureRecognizer tap)
+                    {
+                        tap.Command = x.GoToDetail;
                     }
                 });
         }
