@@ -57,13 +57,13 @@ namespace QuabeDex.Droid.NativeFeatures
             var bytesOfImage = await Capture(view);
             var dir = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures);
             // Slashes and colons are replaced so the date is valid in a file name; with a fixed
-            // fileName the bytes are appended to an existing file.
+            // fileName an existing file is overwritten.
             string dateString = DateTime.Now.ToString("G").Replace("/", "-").Replace(":", "-");
             try
             {
                 var filePath = System.IO.Path.Combine(dir.AbsolutePath, string.IsNullOrEmpty(fileName) ? "Screenshot-" + dateString + ".png" : fileName + ".png");
 
-                using (var sourceStream = File.Open(filePath, FileMode.Append))
+                using (var sourceStream = File.Open(filePath, FileMode.Create))
                 {
                     sourceStream.Seek(0, SeekOrigin.End);
                     await sourceStream.WriteAsync(bytesOfImage, 0, bytesOfImage.Length);
