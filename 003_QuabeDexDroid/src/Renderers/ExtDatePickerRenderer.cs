@@ -35,14 +35,12 @@ namespace QuabeDex.Droid.Renderers
             base.OnElementChanged(e);
             if (e.OldElement != null)
             {
-                Element.Focused -= ElementFocused;
-                Element.Unfocused -= ElementUnfocused;
+                e.OldElement.Focused -= ElementFocused;
+                e.OldElement.Unfocused -= ElementUnfocused;
 
-                var currentience = Element as ExtDatePicker;
+                var currentience = e.OldElement as ExtDatePicker;
                 if (currentience != null)
                     currentience.ClearDate -= ClearDateControl;
-
-                return;
             }
 
             if (e.NewElement == null)
