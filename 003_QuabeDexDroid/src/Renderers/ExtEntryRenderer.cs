@@ -198,7 +198,7 @@ namespace QuabeDex.Droid.Renderers
 
                     // Widens the right-hand hit area by a margin derived from the icon width, so
                     // near misses still toggle.
-                    if (x >= (view.Right - bounds.Width() - width) && x <= (view.Right - view.PaddingRight) + width &&
+                    if (x >= (view.Width - bounds.Width() - width) && x <= (view.Width - view.PaddingRight) + width &&
                             y >= view.PaddingTop - width && y <= (view.Height - view.PaddingBottom) + width)
                     {
                         // The icon is chosen from the state before it flips: an open eye means the
