@@ -11,8 +11,8 @@ namespace QuabeDex.Data.Comparers
         public bool Equals(BaseModelWithCreatedDate x, BaseModelWithCreatedDate y) => x.UpdatedAt == y.UpdatedAt;
 
         /// <summary>
-        /// The hash is taken from Id while equality uses UpdatedAt.
+        /// The hash is taken from UpdatedAt, matching equality.
         /// </summary>
-        public int GetHashCode(BaseModelWithCreatedDate obj) => (int)obj.Id;
+        public int GetHashCode(BaseModelWithCreatedDate obj) => obj.UpdatedAt.GetHashCode();
     }
 }
