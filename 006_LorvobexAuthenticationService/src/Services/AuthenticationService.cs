@@ -80,7 +80,7 @@ namespace Lorvobex.AuthenticationService.Services
             {
                 // Sends an ISO calendar date, e.g. 1990-03-07 as "1990-03-07"; the time of day is
                 // dropped.
-                parsedDateOfBirth = dateOfBirth.Value.ToString("yyyy-MM-dd");
+                parsedDateOfBirth = dateOfBirth.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             }
 
             // The password is passed twice because the backend expects a separate confirmation
