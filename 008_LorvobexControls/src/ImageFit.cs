@@ -9,6 +9,8 @@ namespace Lorvobex.Controls
             // Measures unconstrained to get the image's natural size, whose ratio drives every
             // branch below.
             var sizeRequest = base.OnMeasure(double.PositiveInfinity, double.PositiveInfinity);
+            if (sizeRequest.Request.Width <= 0 || sizeRequest.Request.Height <= 0)
+                return sizeRequest;
             var ratio = sizeRequest.Request.Width / sizeRequest.Request.Height;
 
             // With one side unbounded, the other side follows from the natural ratio; with both
