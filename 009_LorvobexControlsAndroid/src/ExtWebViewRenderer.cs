@@ -16,7 +16,7 @@ namespace Lorvobex.Controls.Android
     {
         private readonly Context _Context;
         private const string _JavascriptFunction = "function invokeCSharpAction(data){jsBridge.invokeAction(data);}";
-        private static ExtWebView _XwebView;
+        private ExtWebView _XwebView;
         private global::Android.Webkit.WebView _WebView;
 
         // To detect redundant calls
@@ -51,13 +51,13 @@ namespace Lorvobex.Controls.Android
             Control.SetWebViewClient(new JavascriptWebViewClient(_Context, "javascript: " + _JavascriptFunction));
             Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
 
-            if (_XwebView.IsAutoHeight)
+            if (_XwebView != null && _XwebView.IsAutoHeight)
             {
                 _WebView = this.Control;
                 _WebView.VerticalScrollBarEnabled = false;
                 if (e.OldElement == null)
                 {
-                  _WebView.SetWebViewClient(new ExtendedWebViewClient(_Context));
+                  _WebView.SetWebViewClient(new ExtendedWebViewClient(_Context) { Renderer = this });
                 }
             }
         }
@@ -84,6 +84,8 @@ namespace Lorvobex.Controls.Android
         {
             private readonly Context _Context;
 
+            internal ExtWebViewRenderer Renderer { get; set; }
+
             /// <summary>
             /// Initializes a new instance of the
             /// <see cref="Lorvobex.Controls.Android.ExtWebViewRenderer.ExtendedWebViewClient"/> class.
@@ -101,13 +103,15 @@ namespace Lorvobex.Controls.Android
             /// <param name="url">URL.</param>
             public override async void OnPageFinished(global::Android.Webkit.WebView view, string url)
             {
-                if (_XwebView != null)
+                view.EvaluateJavascript(_JavascriptFunction, null);
+                var xwebView = Renderer?.ExtWebView;
+                if (xwebView != null)
                 {
                     for (int i = 10; i > 0 && view.ContentHeight == 0; i--)
                     {
                         await Task.Delay(100);
                     }
-                    _XwebView.HeightRequest = view.ContentHeight;
+                    xwebView.HeightRequest = view.ContentHeight;
                 }
                 base.OnPageFinished(view, url);
             }
