@@ -56,12 +56,13 @@ namespace Lorvobex.ServiceBaseModule.Infrastructure.HttpTools
                         var token = await _HttpHelper.GetTokenAsync();
                         if (!string.IsNullOrWhiteSpace(token))
                         {
-                            // Hosts containing "development" get basic and bearer credentials in
-                            // one header; TryAddWithoutValidation is needed because this combined
+                            // Hosts containing "development" get basic (when available) and bearer
+                            // credentials in one header; TryAddWithoutValidation is needed because this combined
                             // value is not a single scheme and parameter.
                             if (request.RequestUri.Host.Contains("development"))
                             {
-                                request.Headers.TryAddWithoutValidation("Authorization", "Basic " + Convert.ToBase64String(_HttpHelper.GenerateBasicAuth(_CurrentEnvironment)) + ",Bearer " + token);
+                                var basicAuth = _HttpHelper.GenerateBasicAuth(_CurrentEnvironment);
+                                request.Headers.TryAddWithoutValidation("Authorization", basicAuth != null ? "Basic " + Convert.ToBase64String(basicAuth) + ",Bearer " + token : "Bearer " + token);
                             }
                             else
                             {
