@@ -82,9 +82,14 @@ namespace QuabeDex.Modules.Appointments
             LoadMoreDoctors = ReactiveCommand.CreateFromObservable(() =>
             {
                 // The page number is raised before the request, so page 1 is never fetched here; a
-                // failed request still leaves the counter advanced.
+                // failed request steps the counter back.
                 _CurrentPage += 1;
                 return _DoctorService.GetDoctors(_CurrentPage, this.SearchText, _SelectedSpeciality, _SelectedHospitalId, 10);
+            });
+            LoadMoreDoctors.ThrownExceptions.Subscribe(exception =>
+            {
+                _CurrentPage -= 1;
+                this.Log().Write(exception, $"{VmName}/LoadMoreDoctors", Splat.LogLevel.Error);
             });
 
             this.WhenAnyValue(x => x.SelectedDoctor).DistinctUntilChanged().Where(x => x is object).ObserveOn(RxApp.MainThreadScheduler).SelectMany(doctor =>
