@@ -28,7 +28,7 @@ namespace QuabeDex.Modules.Information
                 {
                     var result = await AlertPopup.Instance.ShowErrorAsync(v.Input);
                     v.SetOutput(result);
-                });
+                }).DisposeWith(disposable);
 
                 // Runs only once ViewModel.WhyBelbelor is non-null, and switches to the main thread
                 // because WebView.Source must be set on the UI thread.
