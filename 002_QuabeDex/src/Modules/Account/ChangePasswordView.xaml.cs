@@ -78,12 +78,14 @@ namespace QuabeDex.Modules.Account
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Do(isCombinedPasswordError =>
                     {
-                        // Clearing a mismatch hides both entries' errors, including any shown
-                        // through the NewPasswordError or ConfirmNewPasswordError bindings above.
+                        // Clearing a mismatch puts back each entry's own error from
+                        // NewPasswordError and ConfirmNewPasswordError.
                         if (!isCombinedPasswordError)
                         {
-                            NewPasswordEntry.IsErrorMessageShown = false;
-                            NewConfirmPasswordEntry.IsErrorMessageShown = false;
+                            NewPasswordEntry.ErrorMessage = ViewModel.NewPasswordError.message;
+                            NewPasswordEntry.IsErrorMessageShown = ViewModel.NewPasswordError.isError;
+                            NewConfirmPasswordEntry.ErrorMessage = ViewModel.ConfirmNewPasswordError.message;
+                            NewConfirmPasswordEntry.IsErrorMessageShown = ViewModel.ConfirmNewPasswordError.isError;
                             
                             return;
                         }
