@@ -1,4 +1,4 @@
-// Stand-ins for 003's Android classes behind QuabeDex.NativeFeatures: the host is the phone.
+// Stand-ins for QuabeDex.Droid's Android classes behind QuabeDex.NativeFeatures: the host is the phone.
 using System;
 using System.IO;
 using System.Net.Http;
