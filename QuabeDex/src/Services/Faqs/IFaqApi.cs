@@ -1,20 +1,19 @@
-using System;
 using QuabeDex.Data.Models.Faqs;
 using Lorvobex.Common.Models;
 using Refit;
+using System;
 
 namespace QuabeDex.Services.Faqs
 {
     /// <summary>
-    /// Every call in this interface sends the Authorization header.
+    /// Refit contract for the FAQ list.
     /// </summary>
-    [Headers("Authorization: Bearer")]
     public interface IFaqApi
     {
         /// <summary>
-        /// Only the page the server returns by default is requested; no paging arguments are sent.
+        /// Takes no page arguments, so only the server's default page is fetched.
         /// </summary>
-        [Get("/faqs")]
+        [Get("/faq")]
         IObservable<BaseResponse<BasePaginationResponse<Faq>>> GetFaq();
     }
 }

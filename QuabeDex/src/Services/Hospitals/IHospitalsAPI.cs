@@ -1,32 +1,39 @@
-using Refit;
-using System;
-using System.Collections.Generic;
+using QuabeDex.Data.Models.Doctors;
 using QuabeDex.Data.Models.Hospitals;
 using Lorvobex.Common.Models;
+using System;
+using System.Collections.Generic;
+using Refit;
 
 namespace QuabeDex.Services.Hospitals
 {
     /// <summary>
-    /// Refit sends this Authorization header on every call in the interface; the bearer token
-    /// itself is not part of the attribute.
+    /// Hospital endpoints; AliasAs fixes the query names.
     /// </summary>
-    [Headers("Authorization: Bearer")]
     public interface IHospitalsAPI
     {
-        [Get("/hospitals")]
-        IObservable<BaseResponse<BasePaginationResponse<Hospital>>> GetHospitals(int? perPage,
-            int? page, bool availableOnly);
+        /// <summary>
+        /// available_only is false by default, so every hospital is listed unless asked otherwise.
+        /// </summary>
+        [Get("/hospital")]
+        IObservable<BaseResponse<BasePaginationResponse<Hospital>>> GetHospitals([AliasAs("per_page")] int? perPage, int? page, [AliasAs("available_only")]bool availableOnly = false);
 
         /// <summary>
-        /// Coordinates go out as query parameters, in degrees, latitude before longitude.
+        /// Same route as GetHospitals, told apart only by the lat and long query values.
         /// </summary>
-        [Get("/hospitals/nearby")]
-        IObservable<BaseResponse<IEnumerable<Hospital>>> GetNearbyHospitals(double latitude, double longitude);
+        [Get("/hospital")]
+        IObservable<BaseResponse<IEnumerable<Hospital>>> GetNearbyHospitals([AliasAs("lat")]double latitude, [AliasAs("long")]double longitude);
 
-        [Get("/hospitals/available")]
-        IObservable<BaseResponse<IEnumerable<Hospital>>> GetHospitalsByDoctor(long? doctorId);
+        /// <summary>
+        /// A null doctorId is left out of the query.
+        /// </summary>
+        [Get("/grab-hospital-by-doctor")]
+        IObservable<BaseResponse<IEnumerable<Hospital>>> GetHospitalsByDoctor([AliasAs("doctor_id")] long? doctorId);
 
-        [Get("/hospitals/{hospitalId}")]
-        IObservable<BaseResponse<Hospital>> GetDetailHospital(long hospitalId);
+        /// <summary>
+        /// The alias ties the parameter to the route placeholder.
+        /// </summary>
+        [Get("/hospital/detail/{hospital_id}")]
+        IObservable<BaseResponse<Hospital>> GetDetailHospital([AliasAs("hospital_id")] long hospitalId);
     }
 }

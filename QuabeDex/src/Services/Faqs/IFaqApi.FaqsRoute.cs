@@ -1,19 +1,20 @@
+using System;
 using QuabeDex.Data.Models.Faqs;
 using Lorvobex.Common.Models;
 using Refit;
-using System;
 
 namespace QuabeDex.Services.Faqs
 {
     /// <summary>
-    /// Refit contract for the FAQ list.
+    /// Every call in this interface sends the Authorization header.
     /// </summary>
+    [Headers("Authorization: Bearer")]
     public interface IFaqApi
     {
         /// <summary>
-        /// Takes no page arguments, so only the server's default page is fetched.
+        /// Only the page the server returns by default is requested; no paging arguments are sent.
         /// </summary>
-        [Get("/faq")]
+        [Get("/faqs")]
         IObservable<BaseResponse<BasePaginationResponse<Faq>>> GetFaq();
     }
 }
