@@ -131,9 +131,9 @@ namespace Lorvobex.Controls.Android
             }
 
             var imageId = this.Context.Resources.GetIdentifier(fileName, "drawable", this.Context.PackageName);
-            var drawable2 = ContextCompat.GetDrawable(this.Context, imageId);
-            this._CachedDrawable.Add(fileName, drawable2);
-            item.SetIcon(drawable2);
+            var loadedDrawable = ContextCompat.GetDrawable(this.Context, imageId);
+            this._CachedDrawable.Add(fileName, loadedDrawable);
+            item.SetIcon(loadedDrawable);
         }
 
         /// <summary>

@@ -38,9 +38,9 @@ namespace QuabeDex.Droid.Renderers
                 e.OldElement.Focused -= ElementFocused;
                 e.OldElement.Unfocused -= ElementUnfocused;
 
-                var currentience = e.OldElement as ExtDatePicker;
-                if (currentience != null)
-                    currentience.ClearDate -= ClearDateControl;
+                var oldDatePicker = e.OldElement as ExtDatePicker;
+                if (oldDatePicker != null)
+                    oldDatePicker.ClearDate -= ClearDateControl;
             }
 
             if (e.NewElement == null)

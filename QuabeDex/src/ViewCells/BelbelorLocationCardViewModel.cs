@@ -23,7 +23,7 @@ namespace QuabeDex.ViewCells
         public BelbelorLocationCardViewModel(
             Hospital hospital,
             Location currentLocation,
-            ReactiveCommand<AppointmentDoctor, ProfileState> makeApppointment)
+            ReactiveCommand<AppointmentDoctor, ProfileState> makeAppointment)
             : base(null, null, null)
         {
             Hospital = hospital;
@@ -58,7 +58,7 @@ namespace QuabeDex.ViewCells
 
             // The caller's command is reused as is, so every card built with it shares its
             // execution state.
-            CreateAppointment = makeApppointment;
+            CreateAppointment = makeAppointment;
         }
 
         public Hospital Hospital { get; }

@@ -39,10 +39,10 @@ namespace QuabeDex.Modules.Appointments
             // z-order; both share the same cell and visibility decides which shows.
             ListViewGridContainer.Children.Insert(0, _AppointmentListView);
             
-            this.WhenActivated(OnViewActted);
+            this.WhenActivated(OnViewActivated);
         }
 
-        void OnViewActted(CompositeDisposable disposable)
+        void OnViewActivated(CompositeDisposable disposable)
         {
             CtrlNavigationBar.LeftCommand = ViewModel.GoBackToRoot;
             MakeAppointmentButton.Command = ViewModel.MakeAppointment;

@@ -48,7 +48,7 @@ namespace QuabeDex.Modules.BelbelorService
                 BaseUrl = _LocalFileProvider.GetBasePath(),
                 Html = HtmlHelper.WrapHtml(serviceCostEstimate.Description)
             };
-            this.WhenActivated(disposbale =>
+            this.WhenActivated(disposable =>
             {
                 // The event fires on every activation, not once per instance, so reopening the
                 // screen records the service again.

@@ -45,10 +45,10 @@ namespace QuabeDex.Modules.Popup
             // Removes every AlertPopup on the stack, including this shared instance if it is still
             // shown, so it can be pushed again. ToArray copies the matches first because removing
             // pages changes the stack being enumerated.
-            var exisstings = PopupNavigation.Instance.PopupStack.Where(x => x is AlertPopup);
-            if (exisstings.Any())
+            var existingAlerts = PopupNavigation.Instance.PopupStack.Where(x => x is AlertPopup);
+            if (existingAlerts.Any())
             {
-                foreach (var item in exisstings.ToArray())
+                foreach (var item in existingAlerts.ToArray())
                 {
                     await PopupNavigation.Instance.RemovePageAsync(item, true);
                 }

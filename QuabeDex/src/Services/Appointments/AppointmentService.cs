@@ -28,7 +28,7 @@ namespace QuabeDex.Services.Appointments
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IAppointmentAPI>>();
         }
 
-        private IObservable<Appointment> FetchDetailAppointment(string appoinmentId)
+        private IObservable<Appointment> FetchDetailAppointment(string appointmentId)
         {
             // The check runs when the fetch function is called, so it throws synchronously instead
             // of through the observable; callers need to handle both.
@@ -37,7 +37,7 @@ namespace QuabeDex.Services.Appointments
                 throw new NoInternetException();
             }
 
-            return _ApiService.UserInitiated.GetDetailAppointment(appoinmentId)
+            return _ApiService.UserInitiated.GetDetailAppointment(appointmentId)
                               .Select(response =>
                               {
                                   // A failed or invalid response is raised as an error in the

@@ -16,7 +16,7 @@ namespace QuabeDex.Modules.Test.ColorBlind
             // Bindings are made on activation because ViewModel is not yet set in the constructor;
             // each button's CommandParameter from the XAML is what the command receives as the
             // answer.
-            this.WhenActivated((System.Action<System.IDisposable> IDisposable) =>
+            this.WhenActivated((System.Action<System.IDisposable> disposeWith) =>
             {
                 //   Define Command Button
 
