@@ -70,11 +70,11 @@ namespace Lorvobex.Controls.Android
         {
             base.OnElementPropertyChanged(sender, e);
 
-            var currentTab = (ExtTabbedPage)this.Element;
+            var extTabbedPage = (ExtTabbedPage)this.Element;
 
             if (e.PropertyName.Equals(nameof(ExtTabbedPage.CurrentPage), StringComparison.Ordinal))
             {
-                this.UpdateSelectedIcon(currentTab.Children.IndexOf(currentTab.CurrentPage), currentTab);
+                this.UpdateSelectedIcon(extTabbedPage.Children.IndexOf(extTabbedPage.CurrentPage), extTabbedPage);
             }
         }
 
@@ -107,12 +107,12 @@ namespace Lorvobex.Controls.Android
             this._PreviousSelectedTabIndex = selectedIndex;
         }
 
-        private void UpdateIcon(int selectedIndex, ExtTabbedPage extTabbedPage, bool isSelected)
+        private void UpdateIcon(int tabIndex, ExtTabbedPage extTabbedPage, bool isSelected)
         {
-            var item = this._BottomNavigationView.Menu.GetItem(selectedIndex);
+            var item = this._BottomNavigationView.Menu.GetItem(tabIndex);
 
             // Get Image Path
-            var imageWithPath = ((FileImageSource)extTabbedPage.Children[selectedIndex].IconImageSource).File;
+            var imageWithPath = ((FileImageSource)extTabbedPage.Children[tabIndex].IconImageSource).File;
 
             string fileName;
             if (isSelected)

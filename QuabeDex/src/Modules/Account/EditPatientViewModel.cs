@@ -76,49 +76,48 @@ namespace QuabeDex.Modules.Account
             #region Validations
 
 
-            // The names say "Valid", but each of these observables yields true when the field is
-            // in error, for example an empty or whitespace-only first name. The combination below
-            // relies on that meaning.
-            var isFirstNameValid = this.WhenAnyValue(x => x.FirstName).Select(x => string.IsNullOrWhiteSpace(x));
-            _IsFirstNameError = isFirstNameValid.ToProperty(this, x => x.IsFirstNameError);
+            // Each of these observables yields true when the field is in error, for example an
+            // empty or whitespace-only first name. The combination below relies on that meaning.
+            var isFirstNameError = this.WhenAnyValue(x => x.FirstName).Select(x => string.IsNullOrWhiteSpace(x));
+            _IsFirstNameError = isFirstNameError.ToProperty(this, x => x.IsFirstNameError);
 
 
-            var isLastNameValid = this.WhenAnyValue(x => x.LastName).Select(x => string.IsNullOrWhiteSpace(x));
-            _IsLastNameError = isLastNameValid.ToProperty(this, x => x.IsLastNameError);
+            var isLastNameError = this.WhenAnyValue(x => x.LastName).Select(x => string.IsNullOrWhiteSpace(x));
+            _IsLastNameError = isLastNameError.ToProperty(this, x => x.IsLastNameError);
 
             // The email check has two levels. An empty email gives "insert email"; a non-empty
             // email that fails the format check gives "insert valid email". A valid email carries
             // an empty message.
-            var isEmailValid = this.WhenAnyValue(x => x.Email)
+            var isEmailError = this.WhenAnyValue(x => x.Email)
                                    .Select(x => !String.IsNullOrWhiteSpace(x) ? (
                                                     ValidationHelper.IsEmailValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_EMAIL)) : (true, AppResources.INSERT_EMAIL));
-            _EmailError = isEmailValid.ToProperty(this, x => x.EmailError);
+            _EmailError = isEmailError.ToProperty(this, x => x.EmailError);
 
 
             // The mobile check works the same way: empty input gets its own message, and invalid
             // input gets another.
-            var isMobileValid = this.WhenAnyValue(x => x.Mobile)
+            var isMobileError = this.WhenAnyValue(x => x.Mobile)
                                     .Select(x => !String.IsNullOrWhiteSpace(x) ?
                                                     ValidationHelper.IsPhoneNumberValid(x) ? (false, string.Empty) : (true, AppResources.INSERT_VALID_MOBILE_NUMBER) :
                                                     (true, AppResources.INSERT_MOBILE_NUMBER));
 
-            _MobileNumberError = isMobileValid.ToProperty(this, x => x.MobileNumberError);
+            _MobileNumberError = isMobileError.ToProperty(this, x => x.MobileNumberError);
 
-            var isDateOfBirthValid = this.WhenAnyValue(x => x.DateOfBirth).Select(x => x == null);
-            _IsDateOfBirthError = isDateOfBirthValid.ToProperty(this, x => x.IsDateOfBirthError);
+            var isDateOfBirthError = this.WhenAnyValue(x => x.DateOfBirth).Select(x => x == null);
+            _IsDateOfBirthError = isDateOfBirthError.ToProperty(this, x => x.IsDateOfBirthError);
 
-            var isGenderValid = this.WhenAnyValue(x => x.Gender).Select(x => x == null);
-            _IsGenderError = isGenderValid.ToProperty(this, x => x.IsGenderError);
+            var isGenderError = this.WhenAnyValue(x => x.Gender).Select(x => x == null);
+            _IsGenderError = isGenderError.ToProperty(this, x => x.IsGenderError);
 
-            var isAddressValid = this.WhenAnyValue(x => x.Address).Select(x => string.IsNullOrWhiteSpace(x));
-            _IsAddressError = isAddressValid.ToProperty(this, x => x.IsAddressError);
+            var isAddressError = this.WhenAnyValue(x => x.Address).Select(x => string.IsNullOrWhiteSpace(x));
+            _IsAddressError = isAddressError.ToProperty(this, x => x.IsAddressError);
 
             // Save is enabled only when every field observable reports no error. CombineLatest
             // emits only after each source has produced a value. WhenAnyValue supplies the current
             // value at once, so the command starts enabled or disabled based on the loaded
             // patient.
-            var isValid = isFirstNameValid
-                .CombineLatest(isLastNameValid, isEmailValid, isMobileValid, isDateOfBirthValid, isAddressValid, isGenderValid,
+            var isValid = isFirstNameError
+                .CombineLatest(isLastNameError, isEmailError, isMobileError, isDateOfBirthError, isAddressError, isGenderError,
                                (firstNameError, lastNameError, emailError, mobileError, dateOfBirthError, addressError, genderError) => !firstNameError && !lastNameError && !emailError.Item1 &&
                                                                                                                                        !mobileError.Item1 && !dateOfBirthError && !addressError &&
                                                                                                                                        !genderError);

@@ -56,9 +56,9 @@ namespace QuabeDex.Modules.Appointments
                 {
                     // Output is set before the dialog is shown so the view model's awaited
                     // interaction continues at once instead of waiting on the loading indicator.
-                    Interactions.LoadingDataStarted.RegisterHandler(_ =>
+                    Interactions.LoadingDataStarted.RegisterHandler(arg =>
                     {
-                        _.SetOutput(Unit.Default);
+                        arg.SetOutput(Unit.Default);
 
                         UserDialogs.Instance.ShowLoading();
                     })
@@ -66,20 +66,20 @@ namespace QuabeDex.Modules.Appointments
 
                     // The loading indicator is hidden before the error popup; otherwise the popup
                     // would sit behind it. The popup's result is returned to the view model.
-                    Interactions.LoadingDataFailed.RegisterHandler(async _ =>
+                    Interactions.LoadingDataFailed.RegisterHandler(async arg =>
                     {
                         UserDialogs.Instance.HideLoading();
-                        var result = await AlertPopup.Instance.ShowErrorAsync(_.Input);
-                        _.SetOutput(result);
+                        var result = await AlertPopup.Instance.ShowErrorAsync(arg.Input);
+                        arg.SetOutput(result);
                     })
                     .DisposeWith(disposable);
 
-                    Interactions.ShowMessage.RegisterHandler(async _ =>
+                    Interactions.ShowMessage.RegisterHandler(async arg =>
                     {
                         UserDialogs.Instance.HideLoading();
                         // The message text is passed as both title and body.
-                        var result = await AlertPopup.Instance.ShowAlertAsync(_.Input.Message, _.Input.Message, "OK", false, _.Input.Image);
-                        _.SetOutput(result);                        
+                        var result = await AlertPopup.Instance.ShowAlertAsync(arg.Input.Message, arg.Input.Message, "OK", false, arg.Input.Image);
+                        arg.SetOutput(result);                        
                     })
                     .DisposeWith(disposable);
 

@@ -246,7 +246,7 @@ namespace QuabeDex.Modules.Appointments
             var isDoctorFilled = this.WhenAnyValue(x => x.SelectedDoctor)
                 .Select(x => x != null);
 
-            var isDoctorScheduleFilled = this.WhenAnyValue(x => x.SelectedDateForRecommendedDoctor)
+            var isDateForRecommendedDoctorFilled = this.WhenAnyValue(x => x.SelectedDateForRecommendedDoctor)
                 .Select(x => x.HasValue);
 
             var isVisitTypeFilled = this.WhenAnyValue(x => x.SelectedVisitType)
@@ -555,7 +555,7 @@ namespace QuabeDex.Modules.Appointments
             // In recommend mode, choosing a date clears the current doctor and time, then asks the
             // service for a doctor for that hospital and date. The Where keeps a cleared date from
             // triggering the request.
-            isDoctorScheduleFilled
+            isDateForRecommendedDoctorFilled
                 .ObserveOn(RxApp.TaskpoolScheduler)
                 .Where(x => x)
                 .ObserveOn(RxApp.MainThreadScheduler)

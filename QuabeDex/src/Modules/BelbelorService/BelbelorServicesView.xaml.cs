@@ -54,7 +54,7 @@ namespace QuabeDex.Modules.BelbelorService
                 this.OneWayBind(ViewModel, vm => vm.BelbelorServiceHtmlSource, v => v.WebView.Source)
                     .DisposeWith(disposable);
 
-                // The web page reports a tap as "idServiceCategory:idService". Messages with fewer
+                // The web page reports a tap as "serviceId:categoryId". Messages with fewer
                 // than two colon-separated parts are dropped. A non-numeric part makes long.Parse
                 // throw inside the pipeline. Extra parts are ignored.
                 Observable.FromEventPattern<string>(h => WebView.JavascriptAction += h, h => WebView.JavascriptAction -= h)
@@ -63,7 +63,7 @@ namespace QuabeDex.Modules.BelbelorService
                        {
                            var item = v.EventArgs.Split(':');
 
-                           return (idServiceCategory: long.Parse(item[0]), idService: long.Parse(item[1]));
+                           return (serviceId: long.Parse(item[0]), categoryId: long.Parse(item[1]));
                        })
                        .InvokeCommand(ViewModel.GoToDetailBelbelorService)
                        .DisposeWith(disposable);

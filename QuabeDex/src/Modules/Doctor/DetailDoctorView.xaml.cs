@@ -110,11 +110,11 @@ namespace QuabeDex.Modules.Doctor
             });
         }
 
-        private void UpdateDoctorDetail(QuabeDex.Data.Models.Doctors.Doctor v)
+        private void UpdateDoctorDetail(QuabeDex.Data.Models.Doctors.Doctor doctor)
         {
-            Image.Source = v.Image;
-            NameLabel.Text = v.Name;
-            SpecialityLabel.Text = string.Join(", ", v.Speciality.Select(x => x.Title));
+            Image.Source = doctor.Image;
+            NameLabel.Text = doctor.Name;
+            SpecialityLabel.Text = string.Join(", ", doctor.Speciality.Select(x => x.Title));
         }
 
         private void TabAClicked(object sender, System.EventArgs e)

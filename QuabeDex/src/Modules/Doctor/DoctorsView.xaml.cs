@@ -42,8 +42,8 @@ namespace QuabeDex.Modules.Doctor
 			// the interaction gets the user's choice.
 			Interactions.LoadingDataFailed.RegisterHandler(async arg =>
 		   {
-				AlertEventArgs a = await AlertPopup.Instance.ShowErrorAsync(arg.Input);
-				arg.SetOutput(a);
+				AlertEventArgs result = await AlertPopup.Instance.ShowErrorAsync(arg.Input);
+				arg.SetOutput(result);
 		   }).DisposeWith(disposable);
 
             this.Bind(ViewModel, vm => vm.SearchText, v => v.SearchDoctorEntry.Text)

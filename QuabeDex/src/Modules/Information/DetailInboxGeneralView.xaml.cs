@@ -32,9 +32,9 @@ namespace QuabeDex.Modules.Information
                             h => BannerImage.Success -= h)
                         .Subscribe(x =>
                         {
-                            var s = x.EventArgs;
-                            var width = s.ImageInformation.OriginalWidth;
-                            var height = s.ImageInformation.OriginalHeight;
+                            var args = x.EventArgs;
+                            var width = args.ImageInformation.OriginalWidth;
+                            var height = args.ImageInformation.OriginalHeight;
                             var parentWidth = Application.Current.MainPage.Width;
                             BannerImage.WidthRequest = parentWidth;
                             // Keeps the picture's aspect ratio at screen width: a 1200x600 image

@@ -18,12 +18,12 @@ namespace QuabeDex.Modules.Information {
                     // Hide any loading indicator first so the alert is not shown underneath or
                     // behind it.
                     UserDialogs.Instance.HideLoading();
-                    var detailEvent = await AlertPopup.Instance.ShowAlertAsync(
+                    var result = await AlertPopup.Instance.ShowAlertAsync(
                         AppResources.FORM_SENT_TITLE_CAPS,
                         arg.Input.Message, "OK", false, null);
                     // The alert result becomes the interaction's output, so the view model
                     // awaiting ShowMessage resumes only after the popup closes.
-                    arg.SetOutput(detailEvent);
+                    arg.SetOutput(result);
                 }).DisposeWith(disposable);
                 
                 this.BackButton.Command = ViewModel.GoBack;

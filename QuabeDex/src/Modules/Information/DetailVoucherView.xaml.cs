@@ -71,14 +71,14 @@ namespace QuabeDex.Modules.Information
                     Observable.FromEventPattern<CachedImageEvents.SuccessEventArgs> (h => BannerImage.Success += h, h => BannerImage.Success -= h)
                         .Subscribe (x =>
                         {
-                            var d = x.EventArgs;
-                            var ow = d.ImageInformation.OriginalWidth;
-                            var oh = d.ImageInformation.OriginalHeight;
-                            var screen = Application.Current.MainPage.Width;
-                            BannerImage.WidthRequest = screen;
+                            var args = x.EventArgs;
+                            var originalWidth = args.ImageInformation.OriginalWidth;
+                            var originalHeight = args.ImageInformation.OriginalHeight;
+                            var pageWidth = Application.Current.MainPage.Width;
+                            BannerImage.WidthRequest = pageWidth;
                             // Keeps the banner's aspect ratio at full page width, e.g. a 1200x400
                             // image on a 360-wide page gets height 360 / 1200 * 400 = 120.
-                            BannerImage.HeightRequest = screen / ow * oh;
+                            BannerImage.HeightRequest = pageWidth / originalWidth * originalHeight;
                         })
                         .DisposeWith (disposable);
 

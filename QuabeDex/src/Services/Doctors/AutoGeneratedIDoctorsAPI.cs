@@ -66,9 +66,9 @@ namespace QuabeDex.Services.Doctors
             return (System.IObservable<Lorvobex.Common.Models.BaseResponse<QuabeDex.Data.Models.Doctors.Doctor>>)((System.Func<System.Net.Http.HttpClient, object[], object>)requestBuilder.BuildRestResultFuncForMethod("GetRandomDoctorBySpecialityAndHospital", new System.Type[] { typeof(long), typeof(string) } ))(Client, arg_List);
         }
         
-        System.IObservable<Lorvobex.Common.Models.BaseResponse<System.Collections.Generic.IEnumerable<QuabeDex.Data.Models.Doctors.DoctorSchedule>>> IDoctorsAPI.GetDoctorSchedule(long specialityId, long hospitalId, string visitType)
+        System.IObservable<Lorvobex.Common.Models.BaseResponse<System.Collections.Generic.IEnumerable<QuabeDex.Data.Models.Doctors.DoctorSchedule>>> IDoctorsAPI.GetDoctorSchedule(long doctorId, long hospitalId, string visitType)
         {
-            var arg_List = new object[] { specialityId, hospitalId, visitType };
+            var arg_List = new object[] { doctorId, hospitalId, visitType };
             return (System.IObservable<Lorvobex.Common.Models.BaseResponse<System.Collections.Generic.IEnumerable<QuabeDex.Data.Models.Doctors.DoctorSchedule>>>)((System.Func<System.Net.Http.HttpClient, object[], object>)requestBuilder.BuildRestResultFuncForMethod("GetDoctorSchedule", new System.Type[] { typeof(long), typeof(long), typeof(string) } ))(Client, arg_List);
         }
         

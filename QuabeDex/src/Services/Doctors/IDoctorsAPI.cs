@@ -35,11 +35,8 @@ namespace QuabeDex.Services.Doctors
         [Get("/grab-doctor-by-speciality")]
         IObservable<BaseResponse<Doctor>> GetRandomDoctorBySpecialityAndHospital([AliasAs("hospital_id")] long hospitalId, string schedule);
 
-        /// <summary>
-        /// The first parameter is sent as doctor_id despite its C# name.
-        /// </summary>
         [Get("/get-available-schedule")]
-        IObservable<BaseResponse<IEnumerable<DoctorSchedule>>> GetDoctorSchedule([AliasAs("doctor_id")] long specialityId, [AliasAs("hospital_id")]long hospitalId, [AliasAs("service_unit")] string visitType);
+        IObservable<BaseResponse<IEnumerable<DoctorSchedule>>> GetDoctorSchedule([AliasAs("doctor_id")] long doctorId, [AliasAs("hospital_id")]long hospitalId, [AliasAs("service_unit")] string visitType);
 
         /// <summary>
         /// The exclude query is fixed in the route, so hospital data is never requested here.

@@ -91,11 +91,11 @@ namespace QuabeDex.Services.Informations
 
         
         /// <summary>
-        /// promoId is boxed as long, so the Type array entry must stay typeof(long) to match.
+        /// serviceId is boxed as long, so the Type array entry must stay typeof(long) to match.
         /// </summary>
-        System.IObservable<Lorvobex.Common.Models.BaseResponse<object>> IInformationApi.SendFormService(long promoId, string fullName, string email, string mobile, string userId)
+        System.IObservable<Lorvobex.Common.Models.BaseResponse<object>> IInformationApi.SendFormService(long serviceId, string fullName, string email, string mobile, string userId)
         {
-            var arguments = new object[] { promoId, fullName, email, mobile, userId };
+            var arguments = new object[] { serviceId, fullName, email, mobile, userId };
             return (System.IObservable<Lorvobex.Common.Models.BaseResponse<object>>) requestBuilder.BuildRestResultFuncForMethod("SendFormService", new System.Type[] { typeof(long), typeof(string), typeof(string), typeof(string), typeof(string) } )(Client, arguments);
         }
     }

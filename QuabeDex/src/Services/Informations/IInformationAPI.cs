@@ -39,10 +39,10 @@ namespace QuabeDex.Services.Informations
         IObservable<BaseResponse<News>> GetInscuranceDetail(string id);
 
         /// <summary>
-        /// userId defaults to null and is then left out; promoId is sent as id.
+        /// userId defaults to null and is then left out; serviceId is sent as id.
         /// </summary>
         [Post("/post-survey/service")]
-        IObservable<BaseResponse<object>> SendFormService([AliasAs("id")]long promoId,
+        IObservable<BaseResponse<object>> SendFormService([AliasAs("id")]long serviceId,
             [AliasAs("full_name")]string fullName, string email, string mobile, [AliasAs("user_id")]string userId = null);
     }
 }

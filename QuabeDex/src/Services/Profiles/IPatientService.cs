@@ -26,7 +26,7 @@ namespace QuabeDex.Services.Profiles
         /// <summary>
         /// Ids are joined into the single patient_id field the API takes.
         /// </summary>
-        IObservable<string> DeleteMultiplePatient(IEnumerable<string> patientId);
+        IObservable<string> DeleteMultiplePatient(IEnumerable<string> patientIds);
 
         /// <summary>
         /// Checks an MR code with its birth date before adding the patient.

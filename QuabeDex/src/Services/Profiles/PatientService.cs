@@ -141,7 +141,7 @@ namespace QuabeDex.Services.Profiles
 
 		}
 
-		public IObservable<String> DeleteMultiplePatient(IEnumerable<string> patientId)
+		public IObservable<String> DeleteMultiplePatient(IEnumerable<string> patientIds)
 		{
 
 			if (Connectivity.NetworkAccess == NetworkAccess.None)
@@ -151,7 +151,7 @@ namespace QuabeDex.Services.Profiles
 
 			// The ids go to the server as one pipe-separated string, e.g. "12" and "34" become
 			// "12|34".
-			string ids = string.Join("|", patientId);
+			string ids = string.Join("|", patientIds);
 
 			return _ApiService
 				.UserInitiated.DeleteMultiplePatient(ids)

@@ -191,20 +191,20 @@ namespace QuabeDex.Services.Profiles
 
         public IObservable<PatientLoyalty> GetMyFullProfileFromPatientLoyalty(bool fromCacheOnly = false)
         {
-            IObservable<PatientLoyalty> FetchMyPatient()
+            IObservable<PatientLoyalty> FetchMyPatientLoyalty()
             {
                 return this.GetMyProfile(true)
                            .SelectMany(user => this.FetchDetailPatientLoyalty(user.PatientId));
             }
 
             if (fromCacheOnly)
-                return FetchMyPatient();
+                return FetchMyPatientLoyalty();
 
             return BlobCache
                    .Secure
                    .GetAndFetchLatest(
                        "full_profile_loyalty",
-                       FetchMyPatient);
+                       FetchMyPatientLoyalty);
         }
 
         public IObservable<string> SaveMyProfile(string firstName,

@@ -40,15 +40,15 @@ WriteLiteral("\r\n      href=\"https://cdnjs.cloudflare.com/ajax/libs/font-aweso
 WriteLiteral(" />\r\n\r\n<style>\r\n");
 
  
-    var robotoRegularFontPath = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android ? "Ubuntu-R.ttf" : "Fonts/Ubuntu-R.ttf";
-    var robotoBoldFontPath = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android ? "Ubuntu-B.ttf" : "Fonts/Ubuntu-B.ttf";
+    var regularFontPath = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android ? "Ubuntu-R.ttf" : "Fonts/Ubuntu-R.ttf";
+    var boldFontPath = Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android ? "Ubuntu-B.ttf" : "Fonts/Ubuntu-B.ttf";
 
 WriteLiteral("\r\n        ");
 
 WriteLiteral("@font-face {\r\n            font-family: Ubuntu;\r\n            src: url(\'");
 
 #line 26 "..\..\..\..\..\..\JakartaEyeCenter\Modules\Information\HtmlTemplates\BaseStyle.cshtml"
-                 Write(robotoRegularFontPath);
+                 Write(regularFontPath);
 
 #line default
 #line hidden
@@ -58,7 +58,7 @@ WriteLiteral("\');\r\n        }\r\n        ");
 WriteLiteral("@font-face {\r\n            font-family: Ubuntu;\r\n            src: url(\'");
 
 #line 29 "..\..\..\..\..\..\JakartaEyeCenter\Modules\Information\HtmlTemplates\BaseStyle.cshtml"
-                 Write(robotoBoldFontPath);
+                 Write(boldFontPath);
 
 #line default
 #line hidden
