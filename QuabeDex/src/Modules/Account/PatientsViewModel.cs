@@ -181,7 +181,7 @@ namespace QuabeDex.Modules.Account
                         .Bind(out _Patients)
                         .Throttle(TimeSpan.FromMilliseconds(100))
                         .ObserveOn(RxApp.MainThreadScheduler)
-                        .Do(doctors => IsEmpty = !_Patients.Any())
+                        .Do(patients => IsEmpty = !_Patients.Any())
                         .Subscribe().DisposeWith(disposable);
 
                 // The confirmation subscription exists only while the view is active, so a Yes

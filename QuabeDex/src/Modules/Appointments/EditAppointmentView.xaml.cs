@@ -72,7 +72,7 @@ namespace QuabeDex.Modules.Appointments
                 // view also refreshes when the doctor changes while manual mode stays on.
                 this.WhenAnyValue(x => x.ViewModel.SelectedDoctorAppointmentType, x => x.ViewModel.SelectedDoctor,
                     (doctorAppointmentType, selectedDoctor) => doctorAppointmentType == DoctorAppointmentOptionsType.ChooseDoctorManually)
-                    .Do(selectedDoctor => UpdateChooseDoctorView(selectedDoctor))
+                    .Do(isChooseDoctorManually => UpdateChooseDoctorView(isChooseDoctorManually))
                     .Subscribe()
                     .DisposeWith(disposable);
 

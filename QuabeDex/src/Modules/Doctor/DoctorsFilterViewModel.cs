@@ -63,9 +63,9 @@ namespace QuabeDex.Modules.Doctor
                 .Specialities
                 .Connect()
                 .ObserveOn(RxApp.TaskpoolScheduler)
-                .Transform(specialist =>
+                .Transform(speciality =>
                 {
-                    return new FilterItemViewModel(specialist);
+                    return new FilterItemViewModel(speciality);
                 })
                 .DisposeMany()
                 .ObserveOn(RxApp.MainThreadScheduler)

@@ -94,7 +94,7 @@ namespace QuabeDex.Modules.Hospitals
                             // are rebuilt with the latest location.
                             return _HospitalService.Hospitals
                                     .Connect()
-                                    .Transform(appointment => new BelbelorLocationCardViewModel(appointment, location, MakeAppointment))
+                                    .Transform(hospital => new BelbelorLocationCardViewModel(hospital, location, MakeAppointment))
                                     .Filter(arg => string.IsNullOrEmpty(SearchQuery)
                                                    || arg.Name.IndexOf(SearchQuery, StringComparison.OrdinalIgnoreCase) >= 0);
                         })
@@ -105,7 +105,7 @@ namespace QuabeDex.Modules.Hospitals
                         .Bind(out _BelbelorLocations, 25)
                         .Throttle(TimeSpan.FromMilliseconds(100), RxApp.TaskpoolScheduler)
                         .ObserveOn(RxApp.MainThreadScheduler)
-                        .Do(appointments =>
+                        .Do(locations =>
                         {
                             // Runs after a 100 ms quiet period so a burst of changes sets IsEmpty
                             // once; it reads the bound collection, so it reflects the filtered

@@ -141,7 +141,7 @@ namespace QuabeDex.Modules.Information
             _BlogCategoryService.BlogCategories
                                 .Connect()
                                 .ObserveOn(RxApp.TaskpoolScheduler)
-                                .Transform(news => new HorizontalTabViewModel(news.Id, news.Name))
+                                .Transform(category => new HorizontalTabViewModel(category.Id, category.Name))
                                 .DisposeMany()
                                 .ObserveOn(RxApp.MainThreadScheduler)
                                 .Bind(out _BlogCategories)

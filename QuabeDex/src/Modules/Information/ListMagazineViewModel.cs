@@ -103,7 +103,7 @@ namespace QuabeDex.Modules.Information
 				// leave the list.
 				_MagazineService.Articles.Connect()
 					.ObserveOn(RxApp.TaskpoolScheduler)
-					.Transform(news => new MagazineItemViewModel(news))
+					.Transform(magazine => new MagazineItemViewModel(magazine))
 					.DisposeMany()
 					.ObserveOn(RxApp.MainThreadScheduler)
 					.Bind(out _Magazines)

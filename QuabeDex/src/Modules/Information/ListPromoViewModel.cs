@@ -178,7 +178,7 @@ namespace QuabeDex.Modules.Information
                 _EventService.Events
                     .Connect()
                     .ObserveOn(RxApp.TaskpoolScheduler)
-                    .Transform(news => new NewsItemViewModel(news))
+                    .Transform(item => new NewsItemViewModel(item))
                     .DisposeMany()
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Bind(out _Events)

@@ -108,7 +108,7 @@ namespace QuabeDex.Modules.Information
                     _TestimonyService.Testimonies
                         .Connect()
                         .ObserveOn(RxApp.TaskpoolScheduler)
-                        .Transform(news => new TestimonyItemViewModel(news))
+                        .Transform(testimony => new TestimonyItemViewModel(testimony))
                         .DisposeMany()
                         .ObserveOn(RxApp.MainThreadScheduler)
                         .Bind(out _Testimonies, 25)

@@ -159,7 +159,7 @@ namespace QuabeDex.Modules.Menu
                          .Bind(out _Inboxes)
                          .Throttle(TimeSpan.FromMilliseconds(100))
                          .ObserveOn(RxApp.MainThreadScheduler)
-                         .Do(appointments => IsEmpty = !_Inboxes.Any())
+                         .Do(inboxes => IsEmpty = !_Inboxes.Any())
                          .Subscribe();
 
             // This mirrors the service's CanLoadMore flag, which decides whether another page may

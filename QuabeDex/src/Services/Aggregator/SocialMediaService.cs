@@ -26,7 +26,7 @@ namespace QuabeDex.Services.Aggregator
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<ISocialMediaApi>>();
             // Keyed by Id, so an item with an existing Id replaces the entry.
-            _InternalSourceCache = new SourceCache<Twitter, long>(news => news.Id);
+            _InternalSourceCache = new SourceCache<Twitter, long>(tweet => tweet.Id);
         }
 
         private const string Key = "twitter_feeds";

@@ -28,7 +28,7 @@ namespace QuabeDex.Services.Appointments
         public MyAppointmentService(IApiService<IAppointmentAPI> apiService = null)
         {
             _ApiService = apiService ?? Splat.Locator.Current.GetService<IApiService<IAppointmentAPI>>();
-            _InternalSourceCache = new SourceCache<Appointment, long>(doctor => doctor.Id);
+            _InternalSourceCache = new SourceCache<Appointment, long>(appointment => appointment.Id);
         }
 
         private IObservable<IEnumerable<Appointment>> FetchMyAppointments(int page, int? perPage)

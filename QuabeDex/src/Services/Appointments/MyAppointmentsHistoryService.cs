@@ -30,7 +30,7 @@ namespace QuabeDex.Services.Appointments
             _ApiService = apiService ?? Splat.Locator.Current.GetService<IApiService<IAppointmentAPI>>();
             // Keyed by Id, so an entry seen again on a later page or refresh is replaced, not
             // duplicated.
-            _InternalSourceCache = new SourceCache<Appointment, long>(doctor => doctor.Id);
+            _InternalSourceCache = new SourceCache<Appointment, long>(appointment => appointment.Id);
         }
 
         private IObservable<IEnumerable<Appointment>> FetchMyAppointmentsHistory(int page, int? perPage)

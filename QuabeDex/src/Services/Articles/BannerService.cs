@@ -30,7 +30,7 @@ namespace QuabeDex.Services.Articles
         public BannerService(IApiService<IArticlesAPI> apiService = null)
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IArticlesAPI>>();
-            _InternalSourceCache = new SourceCache<Banner, long>(news => news.Id);
+            _InternalSourceCache = new SourceCache<Banner, long>(banner => banner.Id);
         }
 
         private IObservable<IEnumerable<Banner>> FetchBanners(int page, int? perPage)

@@ -31,7 +31,7 @@ namespace QuabeDex.Services.Articles
         public BlogCategoryService(IApiService<IArticlesAPI> apiService = null)
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IArticlesAPI>>();
-            _InternalSourceCache = new SourceCache<BlogCategory, long>(news => news.Id);
+            _InternalSourceCache = new SourceCache<BlogCategory, long>(category => category.Id);
         }
 
         private IObservable<IEnumerable<BlogCategory>> FetchBlogCategories(int page, int? perPage)

@@ -28,7 +28,7 @@ namespace QuabeDex.Services.Articles
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IArticlesAPI>>();
 
-            _InternalSourceCache = new SourceCache<Event, long>(news => news.Id);
+            _InternalSourceCache = new SourceCache<Event, long>(item => item.Id);
         }
 
         private IObservable<IEnumerable<Event>> FetchEvents(int page, int? perPage)

@@ -30,7 +30,7 @@ namespace QuabeDex.Services.Articles
         public MagazineService(IApiService<IArticlesAPI> apiService = null)
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IArticlesAPI>>();
-            _InternalSourceCache = new SourceCache<Magazine, long>(news => news.Id);
+            _InternalSourceCache = new SourceCache<Magazine, long>(magazine => magazine.Id);
         }
 
         const string Key = "magazines";

@@ -30,7 +30,7 @@ namespace QuabeDex.Services.Articles
         public MatapediaService(IApiService<IArticlesAPI> apiService = null)
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IArticlesAPI>>();
-            _InternalSourceCache = new SourceCache<Magazine, long>(news => news.Id);
+            _InternalSourceCache = new SourceCache<Magazine, long>(magazine => magazine.Id);
         }
 
         IObservable<IEnumerable<Magazine>> FetchMatapedias(int page, int? perPage)

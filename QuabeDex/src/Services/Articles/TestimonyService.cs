@@ -30,7 +30,7 @@ namespace QuabeDex.Services.Articles
         public TestimonyService(IApiService<IArticlesAPI> apiService = null)
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IArticlesAPI>>();
-            _InternalSourceCache = new SourceCache<Testimony, long>(news => news.Id);
+            _InternalSourceCache = new SourceCache<Testimony, long>(testimony => testimony.Id);
         }
 
         IObservable<IEnumerable<Testimony>> FetchTestimonies(int page, int? perPage)

@@ -29,7 +29,7 @@ namespace QuabeDex.Services.Doctors
         {
             // When no service is passed, it is resolved from Splat's Locator at construction.
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IDoctorsAPI>>();
-            _InternalSourceCache = new SourceCache<Speciality, long>(specialist => specialist.Id);
+            _InternalSourceCache = new SourceCache<Speciality, long>(speciality => speciality.Id);
         }
 
         private IObservable<IEnumerable<Speciality>> FetchSpecialists(int? perPage = null, int? page = null)

@@ -32,7 +32,7 @@ namespace QuabeDex.Services.Inboxes
         {
             _ApiService = apiService ?? Locator.Current.GetService<IApiService<IInboxApi>>();
 
-            _InternalSourceCache = new SourceCache<Inbox, long>(doctor => doctor.Id);
+            _InternalSourceCache = new SourceCache<Inbox, long>(inbox => inbox.Id);
         }
 
         private IObservable<IEnumerable<Inbox>> FetchInboxes(int page, int? perPage)

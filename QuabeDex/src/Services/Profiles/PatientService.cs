@@ -32,7 +32,7 @@ namespace QuabeDex.Services.Profiles
 				?? Locator.Current.GetService<IApiService<IProfileAPI>>();
 
 			// Patients are keyed by Id, so a second patient with the same Id replaces the first.
-			_InternalSourceCache = new SourceCache<Patient, long>((doctor) => doctor.Id);
+			_InternalSourceCache = new SourceCache<Patient, long>((patient) => patient.Id);
 
 		}
 
