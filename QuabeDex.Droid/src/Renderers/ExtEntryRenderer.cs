@@ -40,7 +40,7 @@ namespace QuabeDex.Droid.Renderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            var editText = (FormsEditText)this.Control;
+            var editText = this.Control;
 
             if (e.PropertyName.Equals(ExtEntry.EntryBackgroundColorProperty.PropertyName))
             {

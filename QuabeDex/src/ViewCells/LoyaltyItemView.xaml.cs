@@ -63,18 +63,18 @@ namespace QuabeDex.ViewCells
                 {
                     // Only a well-formed URI is passed to the image; anything else leaves the
                     // source empty and the loading placeholder or nothing shows.
-                    VoucherImage.Source = ( (Voucher)ViewModel.Loyalty).ImageFullPath?.IsWellFormedOriginalString() == true ? ( (Voucher)ViewModel.Loyalty).ImageFullPath : null ;
-                    LblTitle.Text = ((Voucher)ViewModel.Loyalty).VoucherName;
-                    LblSubitle.Text = ((Voucher)ViewModel.Loyalty).Subtitle;
-                    TxtPoint.Text = ((Voucher)ViewModel.Loyalty).VoucherPoint;
-                    LblDate.Text = ((Voucher)ViewModel.Loyalty).ExpiredDate.ToDateName();
+                    VoucherImage.Source = ViewModel.Loyalty.ImageFullPath?.IsWellFormedOriginalString() == true ? ViewModel.Loyalty.ImageFullPath : null ;
+                    LblTitle.Text = ViewModel.Loyalty.VoucherName;
+                    LblSubitle.Text = ViewModel.Loyalty.Subtitle;
+                    TxtPoint.Text = ViewModel.Loyalty.VoucherPoint;
+                    LblDate.Text = ViewModel.Loyalty.ExpiredDate.ToDateName();
                     LblDateUsage.Text = AppResources.VALID_UNTIL;
-                    LblSubitle.IsVisible = !string.IsNullOrEmpty(((Voucher)ViewModel.Loyalty).Subtitle);
+                    LblSubitle.IsVisible = !string.IsNullOrEmpty(ViewModel.Loyalty.Subtitle);
                     // Vouchers show their point cost while promos show a status badge instead,
                     // never both.
                     LblPoint.IsVisible = ViewModel.Loyalty.Type == LoyaltyType.Voucher;
                     FrameStatus.IsVisible = !LblPoint.IsVisible;
-                    ( LblStatus.Text,  FrameStatus.BackgroundColor)  =  ((Voucher)ViewModel.Loyalty).VoucherStatus switch
+                    ( LblStatus.Text,  FrameStatus.BackgroundColor)  =  ViewModel.Loyalty.VoucherStatus switch
                     {
                         "expired" => (AppResources.EXPIRED_CAPS, (Color) Application.Current.Resources["TextLightGray"]),
                         "used" => (AppResources.USED_CAPS, Color.FromHex("#0089CF")),
@@ -98,7 +98,7 @@ namespace QuabeDex.ViewCells
                 VoucherImage.Transformations.RemoveAll(x => x.GetType() == typeof(GrayscaleTransformation));
             if (viewModel?.Loyalty.Type == LoyaltyType.Promo)
             {
-                if ( ( (Voucher)viewModel.Loyalty).VoucherStatus == "expired")
+                if ( viewModel.Loyalty.VoucherStatus == "expired")
                 {
                     // One grayscale instance per cell is reused across rebindings, so the list
                     // never holds more than one copy once the removal above runs.

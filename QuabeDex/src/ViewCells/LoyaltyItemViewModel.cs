@@ -25,10 +25,8 @@ namespace QuabeDex.ViewCells
 
                 Share = ReactiveCommand.CreateFromObservable<string, System.Reactive.Unit>((arg) =>
                 {
-                    // Assumes every referral item is a Voucher. Otherwise the cast throws when the
-                    // command runs, and the error reaches ThrownExceptions.
                     var _body = string.Format(AppResources.REFERRAL_CODE_SHARE_BODY,
-                                              ((Voucher)loyalty).Link,
+                                              loyalty.Link,
                                               loyalty.Uuid,
                                               loyalty.PointIn);
 

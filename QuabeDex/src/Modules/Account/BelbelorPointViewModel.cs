@@ -88,7 +88,7 @@ namespace QuabeDex.Modules.Account
             _LoadLoyalty = ReactiveCommand.CreateFromObservable(() =>
             {
                 // A tab Id outside 1 to 4 loads nothing and just completes.
-                switch ((int)tab)
+                switch (tab)
                 {
                     case (int)BelbelorPointTab.History: return _LoyaltyService.GetHistories(page);
                     case (int)BelbelorPointTab.Refer: return _LoyaltyService.ShowReferralCode(PatientLoyalty.ReferralCode, PatientLoyalty.ReferralPoint, PatientLoyalty.Bitly);
@@ -233,9 +233,9 @@ namespace QuabeDex.Modules.Account
                             // The voucher opens only if one of its tier names matches the slug of
                             // the patient's current tier. Otherwise the patient is shown the
                             // voucher's tier names, and nothing is pushed.
-                            if (!(((Voucher)x.Loyalty).Tiers.Values.Any(y => y.Name == PatientLoyalty?.TierNow?.Slug)))
+                            if (!(x.Loyalty.Tiers.Values.Any(y => y.Name == PatientLoyalty?.TierNow?.Slug)))
                             {
-                                Interactions.LoadingDataFailed.Handle(new Exception(string.Format(AppResources.VOUCHER_TIER_NOT_SAME, string.Join(", ", ((Voucher)x.Loyalty).Tiers.Values.Select(y => y.Name))))).Subscribe();
+                                Interactions.LoadingDataFailed.Handle(new Exception(string.Format(AppResources.VOUCHER_TIER_NOT_SAME, string.Join(", ", x.Loyalty.Tiers.Values.Select(y => y.Name))))).Subscribe();
                                 return Observable.Return(Unit.Default);
                             }
                         }

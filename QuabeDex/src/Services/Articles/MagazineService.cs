@@ -51,7 +51,7 @@ namespace QuabeDex.Services.Articles
                     // change is raised by hand.
                     CanLoadMore = response.Data.HasMorePage;
                     this.RaisePropertyChanged(nameof(CanLoadMore));
-                    return (IList<Magazine>)response.Data.Items;
+                    return response.Data.Items;
                 });
         }
 

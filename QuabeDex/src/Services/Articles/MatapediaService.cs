@@ -49,7 +49,7 @@ namespace QuabeDex.Services.Articles
                     // server value. It is raised by hand because the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
                     this.RaisePropertyChanged(nameof(CanLoadMore));
-                    return (IList<Magazine>)response.Data.Items;
+                    return response.Data.Items;
                 });
         }
 

@@ -50,7 +50,7 @@ namespace QuabeDex.Services.Articles
                     // raised manually because the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
                     this.RaisePropertyChanged(nameof(CanLoadMore));
-                    return (IList<News>)response.Data.Items;
+                    return response.Data.Items;
                 });
         }
 

@@ -49,7 +49,7 @@ namespace QuabeDex.Services.Articles
                     // hand because the setter does not notify.
                     CanLoadMore = response.Data.HasMorePage;
                     this.RaisePropertyChanged(nameof(CanLoadMore));
-                    return (IList<Testimony>)response.Data.Items;
+                    return response.Data.Items;
                 });
         }
 
