@@ -29,10 +29,9 @@ namespace QuabeDex.ViewCells
             // Example: 5 March 2024 in id-ID gives "Sel, 5 Maret 2024"; in en-US, "Tue, 5 March
             // 2024".
             var date = appointment.AppointmentDate.ToString("ddd, d MMMM yyyy", culture);
-            var time = appointment.AppointmentTime;
             // AppointmentTime is appended as given, so Description reads like "Tue, 5 March 2024 |
             // 09:00".
-            Description = date + " | " + time;
+            Description = date + " | " + appointment.AppointmentTime;
             AppointmentId = appointment.AppointmentId;
         }
 

@@ -20,8 +20,7 @@ namespace QuabeDex.ViewCells
             var cultureInfo = currentLanguage.ToCultureInfo();
             var date = appointment.AppointmentDate
                       .ToString("ddd, d MMMM yyyy", cultureInfo);
-            var time = appointment.AppointmentTime;
-            Description = date + " | " + time;
+            Description = date + " | " + appointment.AppointmentTime;
             AppointmentId = appointment.AppointmentId;
             switch (appointment.AppointmentStatusId)
             {

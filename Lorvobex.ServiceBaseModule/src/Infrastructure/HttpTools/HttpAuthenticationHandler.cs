@@ -88,9 +88,7 @@ namespace Lorvobex.ServiceBaseModule.Infrastructure.HttpTools
             }
             request.Headers.Add("Accept-Language", language);
 
-            var response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-
-            return response;
+            return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -101,14 +101,12 @@ namespace Lorvobex.ServiceBaseModule.Infrastructure.HttpTools
             }
             request.Headers.Add("Accept-Language", language);
 
-            var http = request;
-
             // Text bodies are read into a string here but the result is discarded.
-            if (http.Content != null)
+            if (request.Content != null)
             {
-                if (http.Content is StringContent || IsTextBasedContentType(http.Headers) || IsTextBasedContentType(http.Content.Headers))
+                if (request.Content is StringContent || IsTextBasedContentType(request.Headers) || IsTextBasedContentType(request.Content.Headers))
                 {
-                    await http.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    await request.Content.ReadAsStringAsync().ConfigureAwait(false);
                 }
             }
 

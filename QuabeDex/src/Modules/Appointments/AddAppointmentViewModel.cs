@@ -432,10 +432,8 @@ namespace QuabeDex.Modules.Appointments
             // its detail page on the main thread.
             MakeAppointment.SelectMany(x =>
             {
-                var message = AppResources.DEFAULT_SUCCESS_MAKE_APPOINTMENT_MESSAGE;
-
                 Interactions.ShowMessage.Handle(new AlertInfo(AppResources.MAKE_APPOINTMENT_SUCCESS,
-                    message,
+                    AppResources.DEFAULT_SUCCESS_MAKE_APPOINTMENT_MESSAGE,
                     imageName: "ic_booking_success")).Subscribe();
 
                 return Observable.Return(x.Item1);

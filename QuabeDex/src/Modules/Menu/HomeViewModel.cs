@@ -252,8 +252,7 @@ namespace QuabeDex.Modules.Menu
             GoToInbox = ReactiveCommand.Create(() =>
             {
                 IsNotificationBellVisible = false;
-                var mainPage = Application.Current.MainPage;
-                if(mainPage is NavigationPage navigationPage)
+                if(Application.Current.MainPage is NavigationPage navigationPage)
                 {
                     if(navigationPage.CurrentPage is TabMenuView tabMenuView)
                     {
