@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using QuabeDex.Common;
 using QuabeDex.Resx;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -16,7 +17,7 @@ namespace QuabeDex.Extensions
         /// <summary>
         /// 2 MiB (2 * 1024 * 1024 bytes), checked after compression.
         /// </summary>
-        const long MAXIMUM_FILE_SIZE = 2097152;
+        const long MAXIMUM_FILE_SIZE = Constant.MaxFileSize;
 
         /// <summary>
         /// Checks the current status, requests the permission only if it is not granted, and throws

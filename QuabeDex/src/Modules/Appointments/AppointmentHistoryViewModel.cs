@@ -20,6 +20,7 @@ using Splat;
 using Xamarin.Forms;
 using Lorvobex.FirebaseAnalytic;
 using Lorvobex.ViewBaseModule;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Appointments
 {
@@ -51,7 +52,7 @@ namespace QuabeDex.Modules.Appointments
 
             var currentLanguage = _LanguageService.GetCurrentLanguage();
 
-            _GetMyAppointmentsHistory = ReactiveCommand.CreateFromObservable(() => _MyAppointmentHistoryService.GetMyAppointmentsHistory(_CurrentPage, 10));
+            _GetMyAppointmentsHistory = ReactiveCommand.CreateFromObservable(() => _MyAppointmentHistoryService.GetMyAppointmentsHistory(_CurrentPage, Constant.ITEMS_PER_PAGE));
             _GetMyAppointmentsHistory.ThrownExceptions
                 .SelectMany(ex =>
                 {
@@ -75,7 +76,7 @@ namespace QuabeDex.Modules.Appointments
                 // after the initial page 1; a failed request steps the counter back.
                 _CurrentPage++;
 
-                return _MyAppointmentHistoryService.GetMyAppointmentsHistory(_CurrentPage, 10);
+                return _MyAppointmentHistoryService.GetMyAppointmentsHistory(_CurrentPage, Constant.ITEMS_PER_PAGE);
             });
             LoadMoreMyAppointments.ThrownExceptions
                 .Subscribe(ex =>

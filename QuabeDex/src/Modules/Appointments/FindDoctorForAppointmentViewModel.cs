@@ -23,6 +23,7 @@ using Lorvobex.ViewBaseModule;
 using QuabeDex.Data.Models.Doctors;
 using QuabeDex.ViewCells;
 using QuabeDex.Services.Doctors;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Appointments
 {
@@ -66,7 +67,7 @@ namespace QuabeDex.Modules.Appointments
 
             // Requests 10 doctors per page, starting at the current page, which ResetPage sets
             // back to 1 for a new search.
-            GetDoctors = ReactiveCommand.CreateFromObservable((string searchByName) => { return _DoctorService.GetDoctors(_CurrentPage, searchByName, _SelectedSpeciality, _SelectedHospitalId, 10); });
+            GetDoctors = ReactiveCommand.CreateFromObservable((string searchByName) => { return _DoctorService.GetDoctors(_CurrentPage, searchByName, _SelectedSpeciality, _SelectedHospitalId, Constant.ITEMS_PER_PAGE); });
             GetDoctors.ThrownExceptions.ObserveOn(RxApp.MainThreadScheduler).Subscribe(exception =>
             {
                 this.Log().Write(exception, $"{VmName}/GetDoctors", Splat.LogLevel.Error);
@@ -84,7 +85,7 @@ namespace QuabeDex.Modules.Appointments
                 // The page number is raised before the request, so page 1 is never fetched here; a
                 // failed request steps the counter back.
                 _CurrentPage += 1;
-                return _DoctorService.GetDoctors(_CurrentPage, this.SearchText, _SelectedSpeciality, _SelectedHospitalId, 10);
+                return _DoctorService.GetDoctors(_CurrentPage, this.SearchText, _SelectedSpeciality, _SelectedHospitalId, Constant.ITEMS_PER_PAGE);
             });
             LoadMoreDoctors.ThrownExceptions.Subscribe(exception =>
             {

@@ -21,6 +21,7 @@ using RxNavigation;
 using ReactiveUI.XamForms;
 using Xamarin.Forms;
 using Lorvobex.FirebaseAnalytic;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Doctor
 {
@@ -70,7 +71,7 @@ namespace QuabeDex.Modules.Doctor
                     hospitalId: _SelectedHospital == 0 ? default(int?) : _SelectedHospital,
                     scheduleDay: _SelectedScheduleDay.HasValue && _SelectedScheduleDay != -1
                         ? ((DayOfWeek)_SelectedScheduleDay.Value).ToString()
-                        : null, 10));
+                        : null, Constant.ITEMS_PER_PAGE));
             GetDoctors.ThrownExceptions
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .SelectMany(exception =>
@@ -107,7 +108,7 @@ namespace QuabeDex.Modules.Doctor
                     hospitalId: _SelectedHospital == 0 ? default(int?) : _SelectedHospital,
                     scheduleDay: _SelectedScheduleDay.HasValue && _SelectedScheduleDay != -1
                         ? ((DayOfWeek)_SelectedScheduleDay.Value).ToString()
-                        : null, 10);
+                        : null, Constant.ITEMS_PER_PAGE);
             });
             LoadMoreDoctors.ThrownExceptions.Subscribe(ex =>
             {

@@ -14,6 +14,7 @@ using ReactiveUI;
 using Lorvobex.ViewBaseModule;
 using ReactiveUI.Fody.Helpers;
 using Splat;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Information
 {
@@ -55,7 +56,7 @@ namespace QuabeDex.Modules.Information
                 // Reset so a reload restarts at page 1 and the error handler can tell a first-load
                 // failure apart.
                 _CurrentPage = 1;
-                return _NewsService.GetNews(_CurrentPage, 10);
+                return _NewsService.GetNews(_CurrentPage, Constant.ITEMS_PER_PAGE);
             });
 
             GetNews.ThrownExceptions
@@ -73,7 +74,7 @@ namespace QuabeDex.Modules.Information
                 // Advanced before the request; a failed load-more steps the counter back so the
                 // page is tried again.
                 _CurrentPage++;
-                return _NewsService.GetNews(_CurrentPage, 10);
+                return _NewsService.GetNews(_CurrentPage, Constant.ITEMS_PER_PAGE);
             });
 
             LoadMoreNews.ThrownExceptions

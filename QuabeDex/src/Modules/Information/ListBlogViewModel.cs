@@ -16,6 +16,7 @@ using Xamarin.Forms;
 using QuabeDex.Services.Articles;
 using QuabeDex.ViewCells;
 using QuabeDex.Resx;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Information
 {
@@ -70,7 +71,7 @@ namespace QuabeDex.Modules.Information
                       // A category change always restarts paging, so a later LoadMoreBlogs asks
                       // for page 2 of the new category.
                       _CurrentPage = 1;
-                      return _BlogService.GetBlog(_CurrentPage, 10, categoryId: categoryId);
+                      return _BlogService.GetBlog(_CurrentPage, Constant.ITEMS_PER_PAGE, categoryId: categoryId);
                   }
             );
             _GetBlogs.ThrownExceptions
@@ -96,7 +97,7 @@ namespace QuabeDex.Modules.Information
                       _CurrentPage++;
                       // SelectedTab must already be set by the first category batch; before that
                       // this dereferences null.
-                      return _BlogService.GetBlog(_CurrentPage, 10, categoryId: SelectedTab.Id);
+                      return _BlogService.GetBlog(_CurrentPage, Constant.ITEMS_PER_PAGE, categoryId: SelectedTab.Id);
                   }
             );
 

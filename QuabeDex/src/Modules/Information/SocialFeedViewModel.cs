@@ -15,6 +15,7 @@ using RxNavigation;
 using Lorvobex.FirebaseAnalytic;
 using QuabeDex.ViewCells;
 using QuabeDex.Services.Aggregator;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Information
 {
@@ -44,7 +45,7 @@ namespace QuabeDex.Modules.Information
                 // Resets paging so a refresh always asks for the first page of 10 again; later
                 // load-more calls continue from here.
                 _CurrentPage = 1;
-                return _SocialMediaService.GetAggregatorSocialMedia(_CurrentPage, 10);
+                return _SocialMediaService.GetAggregatorSocialMedia(_CurrentPage, Constant.ITEMS_PER_PAGE);
             });
 
             // Refresh failures are logged and shown to the user through the LoadingDataFailed
@@ -63,7 +64,7 @@ namespace QuabeDex.Modules.Information
                 // Incremented before the request and stepped back if it fails, so the next attempt
                 // asks for the same page again.
                 _CurrentPage++;
-                return _SocialMediaService.GetAggregatorSocialMedia(_CurrentPage, 10)
+                return _SocialMediaService.GetAggregatorSocialMedia(_CurrentPage, Constant.ITEMS_PER_PAGE)
                     .Do(_ => { }, _ => _CurrentPage--);
             });
 

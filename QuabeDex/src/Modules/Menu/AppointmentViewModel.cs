@@ -25,6 +25,7 @@ using ReactiveUI.Fody.Helpers;
 using RxNavigation;
 using Splat;
 using Xamarin.Forms;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Menu
 {
@@ -63,7 +64,7 @@ namespace QuabeDex.Modules.Menu
             var currentLanguage = _LanguageService.GetCurrentLanguage();
 
             // Reads the current page at each run, always ten items per page.
-            _GetMyAppointments = ReactiveCommand.CreateFromObservable(() => _MyAppointmentService.GetMyAppointments(_CurrentPage, 10));
+            _GetMyAppointments = ReactiveCommand.CreateFromObservable(() => _MyAppointmentService.GetMyAppointments(_CurrentPage, Constant.ITEMS_PER_PAGE));
 
             _GetMyAppointments
                 .ThrownExceptions
@@ -89,7 +90,7 @@ namespace QuabeDex.Modules.Menu
                 // The page advances before the request, so the first load-more asks for page 2
                 // after the initial page 1; a failed request steps the counter back.
                 _CurrentPage++;
-                return _MyAppointmentService.GetMyAppointments(_CurrentPage, 10);
+                return _MyAppointmentService.GetMyAppointments(_CurrentPage, Constant.ITEMS_PER_PAGE);
             });
 
             LoadMoreMyAppointments

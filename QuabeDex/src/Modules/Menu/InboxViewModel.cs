@@ -26,6 +26,7 @@ using Xamarin.Essentials;
 using System.Reactive.Disposables;
 using RxNavigation;
 using DynamicData.Binding;
+using QuabeDex.Common;
 
 namespace QuabeDex.Modules.Menu
 {
@@ -103,7 +104,7 @@ namespace QuabeDex.Modules.Menu
             {
                 // A refresh always restarts at page 1. The page size is fixed at 10.
                 _CurrentPage = 1;
-                return _InboxService.GetInboxes(_CurrentPage, 10);
+                return _InboxService.GetInboxes(_CurrentPage, Constant.ITEMS_PER_PAGE);
             });
             GetInboxes.ThrownExceptions
                       .SelectMany(ex =>
@@ -118,7 +119,7 @@ namespace QuabeDex.Modules.Menu
                 // The counter is increased before the request, so the first load-more after a
                 // refresh asks for page 2. A failed request steps the counter back so it can be retried.
                 _CurrentPage++;
-                return _InboxService.GetInboxes(_CurrentPage, 10)
+                return _InboxService.GetInboxes(_CurrentPage, Constant.ITEMS_PER_PAGE)
                                     .Do(_ => { }, ex => _CurrentPage--);
             });
             LoadMoreInboxes.ThrownExceptions
