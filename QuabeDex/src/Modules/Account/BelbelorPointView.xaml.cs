@@ -62,23 +62,23 @@ namespace QuabeDex.Modules.Account
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Do(x =>
                     {
-                        // Tab ids drive layout: only tab 3 shows the voucher search box, tab 2
-                        // uses taller 220 rows, and tabs 1 and 2 disable row selection.
-                        SearchVoucherEntry.IsVisible = x.Id == 3;
-                        ContentListView.RowHeight = x.Id == 2 ? 220 : 160;
-                        ContentListView.SelectionMode = x.Id == 1 || x.Id == 2 ? ListViewSelectionMode.None : ListViewSelectionMode.Single;
+                        // Tab ids drive layout: only Redeem shows the voucher search box, Refer
+                        // uses taller 220 rows, and History and Refer disable row selection.
+                        SearchVoucherEntry.IsVisible = x.Id == (int)BelbelorPointTab.Redeem;
+                        ContentListView.RowHeight = x.Id == (int)BelbelorPointTab.Refer ? 220 : 160;
+                        ContentListView.SelectionMode = x.Id == (int)BelbelorPointTab.History || x.Id == (int)BelbelorPointTab.Refer ? ListViewSelectionMode.None : ListViewSelectionMode.Single;
                     })
                     .Select(x =>
                     {
-                        // Tabs 1 and 4 scroll the tab strip to its first or last item; other tabs
-                        // leave the strip where it is.
+                        // History and My voucher scroll the tab strip to its first or last item;
+                        // other tabs leave the strip where it is.
                         switch (x.Id)
                         {
-                            case 1:
+                            case (int)BelbelorPointTab.History:
                                 // First() and Last() throw if the tab strip has no children, so
-                                // PointTab must be populated before tab 1 or 4 is selected.
+                                // PointTab must be populated before History or My voucher is selected.
                                 return PointTabHorizontal2.ScrollToAsync(PointTabHorizontal2.Childrens.First(), ScrollToPosition.Start, true).ToObservable();
-                            case 4:
+                            case (int)BelbelorPointTab.MyVoucher:
                                 return PointTabHorizontal2.ScrollToAsync(PointTabHorizontal2.Childrens.Last(), ScrollToPosition.Start, true).ToObservable();
                             default:
                                 return Observable.Return(Unit.Default);

@@ -73,16 +73,16 @@ namespace QuabeDex.Modules.Account
             // tab and page are captured by the command lambdas, so _ShowTab, LoadMore and the
             // search watch all change the state _LoadLoyalty reads. Both start at 1, the History
             // tab and the first page.
-            var tab = 1;
+            var tab = (int)BelbelorPointTab.History;
             var page = 1;
 
             GoToPatientCard = ReactiveCommand.CreateFromObservable(() => ViewStackService.PushPage(new PatientCardViewModel(patient.Patient)));
 
             PointTab = new ReadOnlyObservableCollection<HorizontalTabViewModel>(new ObservableCollection<HorizontalTabViewModel>() {
-                new HorizontalTabViewModel(1, AppResources.HISTORY),
-                new HorizontalTabViewModel(2, AppResources.REFER),
-                new HorizontalTabViewModel(3, AppResources.REDEEM),
-                new HorizontalTabViewModel(4, AppResources.MY_VOUCHER)
+                new HorizontalTabViewModel((int)BelbelorPointTab.History, AppResources.HISTORY),
+                new HorizontalTabViewModel((int)BelbelorPointTab.Refer, AppResources.REFER),
+                new HorizontalTabViewModel((int)BelbelorPointTab.Redeem, AppResources.REDEEM),
+                new HorizontalTabViewModel((int)BelbelorPointTab.MyVoucher, AppResources.MY_VOUCHER)
             });
 
             _LoadLoyalty = ReactiveCommand.CreateFromObservable(() =>
