@@ -17,7 +17,7 @@ using Xunit;
 namespace QuabeDex.Tests
 {
     /// <summary>
-    /// The account jobs (issue 8) as a user runs them on the host against the API stand-in: log in,
+    /// The account jobs as a user runs them on the host against the API stand-in: log in,
     /// register, password, profile, patients, patient card, loyalty points and vouchers.
     /// </summary>
     [Collection(ApiServerFixture.Collection)]

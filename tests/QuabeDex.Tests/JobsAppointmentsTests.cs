@@ -8,7 +8,7 @@ using Xunit;
 namespace QuabeDex.Tests
 {
     /// <summary>
-    /// Issue 9's jobs through the host: make an appointment (chosen or recommended doctor, the
+    /// The appointment jobs through the host: make an appointment (chosen or recommended doctor, the
     /// profile check, the video variant), reschedule, my appointments and detail, cancel with a
     /// reason, history, give a rating.
     /// </summary>

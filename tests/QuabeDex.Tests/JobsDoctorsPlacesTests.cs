@@ -6,7 +6,7 @@ using Xunit;
 namespace QuabeDex.Tests
 {
     /// <summary>
-    /// The doctor, location and clinic-service jobs (issue 10) as a user runs them: typed touch on the
+    /// The doctor, location and clinic-service jobs as a user runs them: typed touch on the
     /// host, the API stand-in behind it.
     /// </summary>
     [Collection(ApiServerFixture.Collection)]

@@ -23,7 +23,7 @@ using ZXing.QrCode;
 namespace QuabeDex.Tests
 {
     /// <summary>
-    /// The information jobs (issue 11) as a user runs them: typed touch on the host, the API stand-in behind it.
+    /// The information jobs as a user runs them: typed touch on the host, the API stand-in behind it.
     /// </summary>
     [Collection(ApiServerFixture.Collection)]
     public class JobsInformationTests

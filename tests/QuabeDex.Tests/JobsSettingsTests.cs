@@ -19,7 +19,7 @@ using Environment = Lorvobex.Configuration.Environment;
 namespace QuabeDex.Tests
 {
     /// <summary>
-    /// Issue 13's jobs through the host: settings and language, advanced settings, push
+    /// The settings jobs through the host: settings and language, advanced settings, push
     /// notifications, the no-internet toast, sleep and resume.
     /// </summary>
     [Collection(ApiServerFixture.Collection)]
