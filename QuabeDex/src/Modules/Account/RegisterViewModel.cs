@@ -111,12 +111,16 @@ namespace QuabeDex.Modules.Account
             // passwords have each been valid at least once.
             var enableSubmit = isFirstNameError.CombineLatest(isLastNameError,
                                                               isEmailError,
+                                                              isPasswordError,
+                                                              isConfirmPasswordError,
                                                               IsCombinedPasswordError,
                                                               isTermsChecked,
-                                                              (firstNameError, lastNameError, emailError, combinedPasswordError, termsChecked) => !(firstNameError ||
-                                                                                                                                                   lastNameError ||
-                                                                                                                                                   emailError.Item1 ||
-                                                                                                                                                   combinedPasswordError) && termsChecked);
+                                                              (firstNameError, lastNameError, emailError, passwordError, confirmPasswordError, combinedPasswordError, termsChecked) => !(firstNameError ||
+                                                                                                                                                                                         lastNameError ||
+                                                                                                                                                                                         emailError.Item1 ||
+                                                                                                                                                                                         passwordError.Item1 ||
+                                                                                                                                                                                         confirmPasswordError.Item1 ||
+                                                                                                                                                                                         combinedPasswordError) && termsChecked);
 
 
             // Pressing register first opens the referral popup; the actual registration runs when
