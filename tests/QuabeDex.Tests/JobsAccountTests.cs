@@ -131,12 +131,14 @@ namespace QuabeDex.Tests
             var output = HostRunner.Run(_Server, null, "pick tabs 4", "tap LoginButton", "tap BtnRegister",
                 "type EntryFirstName Rina", "type EntryLastName Sari", "type EntryMail " + email,
                 "type EntryPassword abc", "type EntryPassword secret1", "type EntryPassword", "type EntryPassword secret1",
-                "type EntryConfirmPassword secret1", "tap CxboxTermsConditions", "tap BtnRegister",
-                "type ReferralCodeEntry NOPE99", "wait 1.5", "type ReferralCodeEntry " + code, "wait 1.5", "tap ConfirmButton");
+                "type EntryConfirmPassword secret1", "tap CxboxTermsConditions", "type EntryConfirmPassword abc", "type EntryConfirmPassword secret1",
+                "tap BtnRegister", "type ReferralCodeEntry NOPE99", "wait 1.5", "type ReferralCodeEntry " + code, "wait 1.5", "tap ConfirmButton");
 
             Assert.Contains("! The password must be more than 5 characters", After(output, "type EntryPassword abc"));
             // After a valid password the field's message follows it again.
             Assert.Contains("EntryPassword ExtErrorEntry: [] (Password) ! Insert password", After(output, "type EntryPassword"));
+            // Shortening a confirmation that matched turns the button off again.
+            Assert.Contains("BtnRegister Button: REGISTER (disabled)", After(output, "type EntryConfirmPassword abc"));
             Assert.Contains("ReferralCodeEntry ExtErrorEntry: [NOPE99] (Referral code) ! The referral code is not valid.", After(output, "wait 1.5"));
             Assert.Contains("MessageLabel Label: Your account has been created. You can log in now.", HostRunner.Last(output));
 
@@ -235,6 +237,7 @@ namespace QuabeDex.Tests
             Assert.Contains("MessageLabel Label: 2 patients have been deleted.", After(output, "tap YES"));
             Assert.DoesNotContain("Rizky Hidayat", HostRunner.Last(output));
             Assert.Contains("NameLabel Label: Eka Putra", HostRunner.Last(output));
+            Assert.Contains("DeleteSelectedButton Button: DELETE SELECTED (disabled)", HostRunner.Last(output));
 
             var patients = (JArray)Call(HttpMethod.Get, "/patient-list", Token(email))["data"];
             Assert.Equal(new[] { "Eka" }, patients.Select(x => (string)x["first_name"]));

@@ -170,7 +170,8 @@ namespace QuabeDex.Modules.Account
             {
                 // Each change of check mode builds a new projection of the service's patient list,
                 // and Switch drops the previous one, so every row is recreated with the current
-                // mode; DisposeMany disposes rows that are removed or replaced.
+                // mode; DisposeMany disposes rows that are removed or replaced. Delete follows the
+                // rows that are still ticked, so recreated or deleted rows turn it off.
                 IsInCheckModeObs.Select(isInCheckMode => _PatientService.Patients.Connect()
                         .ObserveOn(RxApp.TaskpoolScheduler)
                         .Transform(patient => new PatientItemViewModel(patient, isInCheckMode,
@@ -181,7 +182,11 @@ namespace QuabeDex.Modules.Account
                         .Bind(out _Patients)
                         .Throttle(TimeSpan.FromMilliseconds(100))
                         .ObserveOn(RxApp.MainThreadScheduler)
-                        .Do(patients => IsEmpty = !_Patients.Any())
+                        .Do(patients =>
+                        {
+                            IsEmpty = !_Patients.Any();
+                            canDelete.OnNext(_Patients.Any(x => x.IsChecked));
+                        })
                         .Subscribe().DisposeWith(disposable);
 
                 // The confirmation subscription exists only while the view is active, so a Yes
