@@ -67,7 +67,8 @@ namespace QuabeDex.Tests
             Assert.DoesNotContain("[ConfirmationPopup]", output.Substring(0, output.IndexOf("> tap IndonesianButton")));
             Assert.Contains("tabs: *0:Beranda", HostRunner.Last(output));
 
-            output = HostRunner.Run(_Server, dataDir, "tap PromoButton", "back", "pick tabs 4", "tap <setting>");
+            output = HostRunner.Run(_Server, dataDir, "tap VideoAppointmentButton", "tap PromoButton", "back", "pick tabs 4", "tap <setting>");
+            Assert.Matches(@"\[device\] Browser.Open \(SystemPreferred\) \S+/id/teleophthalmology", output);
             Assert.Contains("LblDate Label: 01 Februari 2025", output);
             Assert.Contains("tabs: *0:Beranda | 1:Kotak Masuk", output);
             var screen = HostRunner.Last(output);

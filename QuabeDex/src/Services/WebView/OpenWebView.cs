@@ -41,9 +41,9 @@ namespace QuabeDex.Services.WebView
             System.UriBuilder uri = new System.UriBuilder(_ConfigurationService.GetApiEnvironment(_ConfigurationService.CurrentApiEnvironment(), true))
             {
                 // The path segment depends only on the current language: Language.Indonesian yields
-                // "en", any other language yields "id", e.g.
+                // "id", any other language yields "en", e.g.
                 // "en/websurvey/self-screening-covid-19".
-                Path = _StrBuilder.Append((_LanguageService.GetCurrentLanguage() == Language.Indonesian) ? "en" : "id").Append("/websurvey/self-screening-covid-19").ToString()
+                Path = _StrBuilder.Append((_LanguageService.GetCurrentLanguage() == Language.Indonesian) ? "id" : "en").Append("/websurvey/self-screening-covid-19").ToString()
             };
 
             _StrBuilder.Clear();
@@ -80,7 +80,7 @@ namespace QuabeDex.Services.WebView
             {
                 // An empty or null token opens the language-prefixed teleophthalmology page with
                 // no query. Any other token opens /force-login-by-bearer with bearer=<token>.
-                Path = string.IsNullOrEmpty(x) ? $"/{ (_LanguageService.GetCurrentLanguage() == Language.Indonesian ? "en" : "id") }/teleophthalmology" : "/force-login-by-bearer",
+                Path = string.IsNullOrEmpty(x) ? $"/{ (_LanguageService.GetCurrentLanguage() == Language.Indonesian ? "id" : "en") }/teleophthalmology" : "/force-login-by-bearer",
                 Query = string.IsNullOrEmpty(x) ? null : $"bearer={ x }"
             })
             .Select(x => Browser.OpenAsync(x.Uri))
