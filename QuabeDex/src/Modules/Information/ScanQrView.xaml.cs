@@ -130,8 +130,8 @@ namespace QuabeDex.Modules.Information
                 if (Math.Abs(r.Height - targetHeight) < minDiff)
                 {
                     minDiff = Math.Abs(r.Height - targetHeight);
+                    result = r;
                 }
-                result = r;
             }
 
             return result;
