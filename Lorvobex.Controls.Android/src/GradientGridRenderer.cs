@@ -32,6 +32,13 @@ namespace Lorvobex.Controls.Android
         {
             base.OnElementChanged(e);
 
+            if (e.OldElement != null)
+            {
+                this.ViewGroup.SetBackground(null);
+
+                this._Drawable?.Dispose();
+            }
+
             if (e.NewElement != null)
             {
                 this._Drawable = new GradientDrawable(
@@ -39,13 +46,6 @@ namespace Lorvobex.Controls.Android
                     (e.NewElement as GradientGrid).GradientColors.Select(x => x.ToAndroid().ToArgb()).ToArray());
 
                 this.ViewGroup.SetBackground(this._Drawable);
-            }
-
-            if (e.OldElement != null)
-            {
-                this.ViewGroup.SetBackground(null);
-
-                this._Drawable?.Dispose();
             }
         }
     }
